@@ -1,0 +1,4 @@
+namespace IBM.Data.Tools.DatabaseTasks
+{
+	public enum TaskOutcome{Success}
+}

@@ -1,0 +1,4 @@
+namespace IBM.Data.Tools.Commands
+{
+	public enum DbDataSetFormat {COLUMN=0};
+}

@@ -1,0 +1,11 @@
+namespace IBM.Data.Tools.Commands
+{
+	public class LegacyCommandBuilder
+	{
+
+		public LegacyCommandBuilder()
+		{
+		}
+
+	}
+}

@@ -1,0 +1,125 @@
+using System;
+using IBM.Data.Tools.db2vcxml;
+using IBM.Data.Tools.db2vutlx;
+
+namespace IBM.Data.Tools.DatabaseTasks
+{
+	[System.Runtime.InteropServices.ComVisible(false)]
+	public class CommandBuilderFactory
+	{
+
+		private static TraceLogger m_utlTrace = new TraceLogger();
+		private static TraceLogger m_utlValidate = new TraceLogger();
+		private static TraceLogger.TraceLevel m_dbgctx = TraceLogger.TraceLevel.DBCOMMANDBUILDERFACTORY;
+		private static string s_sourceFile = "DBCommandBuilder.cs";
+
+
+
+		// --------------------------------------------------------------------------
+		// CreateCommandBuilder
+		// --------------------------------------------------------------------------
+		public static IDbCommandSource CreateCommandBuilder(DebuggingSettings debuggingSettings)
+		{
+
+			// declare variables
+			IDbCommandSource DBCmdBld = null;
+			DbPlatformName type;
+			DbPlatformVersion version;
+			System.Xml.XmlNode nodeServerType;
+			CatalogOptions serverinfo;
+			DbPlatformName serverType;
+			DbPlatformVersion serverUniMajorVersion;
+			DbPlatformVersion serverLUWMajorVersion;
+
+			m_utlTrace.a( "DBCommandBuilderFactory.createDBCommandBuilder(DebuggingSettings)", m_dbgctx, 4, s_sourceFile, StatusCodes.TraceSourceId );
+
+		// check arguments
+			if (null == debuggingSettings)
+			{
+				m_utlTrace.a( 0, "debuggingSettings == null", 0 );
+				throw new ArgumentException("debuggingSettings");
+			}
+
+
+			// set variables
+			DBCmdBld = null;
+			type = 0;
+			version = 0;
+			nodeServerType = debuggingSettings.getConnectionXml();
+
+	if (nodeServerType != null)
+	{
+		serverinfo = XmlHelper.a( nodeServerType );
+
+		if (serverinfo != null)
+		{
+			type = serverinfo.getServerType();
+			m_utlTrace.c( 0, string.Format("server type is {0}", type.ToString()) );
+
+			version = serverinfo.getServerVersion();
+			m_utlTrace.c( 0, string.Format("serverVersion is {0}", version.ToString()) );
+		}
+	}
+
+	serverType = type;
+
+	switch ( serverType )
+     {
+
+	case DbPlatformName.IBMDATA_DB2LUW:
+	case DbPlatformName.IBMDATA_ODBCDB2NT:
+	case DbPlatformName.IBMDATA_ODBCDB2UNIX:
+	case DbPlatformName.IBMDATA_ODBCDB2WIN:
+	case DbPlatformName.IBMDATA_OLEDB:
+		serverUniMajorVersion = version;
+		switch ( serverUniMajorVersion )
+		{
+		case DbPlatformVersion.IBMDATA_V8:
+		case DbPlatformVersion.IBMDATA_V9:
+
+
+			// create command builder based on current version of server
+			DBCmdBld = new DBCommandBuilder(debuggingSettings);
+			break;
+		default:
+			throw new DebugNotSupportedException();
+		}
+		break;
+	case DbPlatformName.IBMDATA_DB2ZOS:
+		serverLUWMajorVersion = version;
+		switch ( serverLUWMajorVersion )
+		{
+		case DbPlatformVersion.IBMDATA_V8:
+		case DbPlatformVersion.IBMDATA_V9:
+
+			// create command builder based on current version of server
+
+			DBCmdBld = new DbCommandBuilder(debuggingSettings);
+			break;
+		default:
+			throw new DebugNotSupportedException();
+		}
+		break;
+
+	default:
+		throw new DebugNotSupportedException();
+	}
+	
+
+	m_utlTrace.a( StatusCodes.TraceEventId, DBCmdBld != null );
+
+	return DBCmdBld;
+
+		}
+
+
+		private struct StatusCodes
+		{
+			public static int TraceSourceId = 1;
+			public static int TraceEventId = 2;
+		}
+
+
+	} // class
+
+} // namespace
