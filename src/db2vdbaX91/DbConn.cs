@@ -47,28 +47,28 @@ namespace IBM.Data.Tools.Commands
                 }
 
 
-                if( (inCi.a() != null) && ( inCi.a().Length != 0) )
+                if( (inCi.GetUserId() != null) && ( inCi.GetUserId().Length != 0) )
                 {
-                    authId = inCi.a();
+                    authId = inCi.GetUserId();
                 }
 
-                if (NameValidator.b(inCi.b()))
+                if (NameValidator.IsValid(inCi.b()))
                     sConn += "server=" + inCi.b() + ";";
 
-                 if ((null != inCi.a()) && (inCi.a().Length != 0 )){
-                     authId = inCi.a();
+                 if ((null != inCi.GetUserId()) && (inCi.GetUserId().Length != 0 )){
+                     authId = inCi.GetUserId();
 
-                    sConn += "user id=" + inCi.a() + ";";
+                    sConn += "user id=" + inCi.GetUserId() + ";";
                  }
 
-                 if ((null != inCi.g()) && (inCi.g().Length != 0 )){
-                    sConn += "password=" + inCi.g() + ";";
+                 if ((null != inCi.GetPassword()) && (inCi.GetPassword().Length != 0 )){
+                    sConn += "password=" + inCi.GetPassword() + ";";
                  }
 
-                   if (NameValidator.b(inCi.c()))
+                   if (NameValidator.IsValid(inCi.c()))
                     sConn += "database=" + inCi.c() + ";";
 
-                if (NameValidator.b(inCi.f()))
+                if (NameValidator.IsValid(inCi.f()))
                     sConn += inCi.f();
                 if (inCi.h != null)
                     defaultSchema = inCi.h;
@@ -78,8 +78,8 @@ namespace IBM.Data.Tools.Commands
                     adoConnection.ConnectionString = null;
 
                 // set name and version properties
-                platformName = inCi.a();
-                platformVersion = inCi.a();
+                platformName = inCi.GetPlatformName();
+                platformVersion = inCi.GetPlatformVersion();
 
                 // create command object
                 adoCommand = new DB2Command();
@@ -193,6 +193,56 @@ namespace IBM.Data.Tools.Commands
             }
         }
 
+        // the connection's default schema
+        public string SchemaName
+        {
+            get
+            {
+                return defaultSchema;
+            }
+        }
+
+        // test a connection: the server's product and version, or the error text and a negative code
+        public void a(string connectionString, string userId, string password, string requestId,
+            out string serverInfo, out string errorMessage, out int returnCode)
+        {
+            serverInfo = null;
+            errorMessage = null;
+            returnCode = 0;
+            string sConn = (connectionString != null) ? connectionString : "";
+            if (NameValidator.IsValid(userId))
+                sConn += ";user id=" + userId;
+            if (NameValidator.IsValid(password))
+                sConn += ";password=" + password;
+            sqlTrace.TraceInfo(40, "connection test " + requestId);
+
+            DB2Connection testConnection = new DB2Connection();
+            try
+            {
+                testConnection.ConnectionString = sConn;
+                testConnection.Open();
+                DB2Command levelCommand = new DB2Command();
+                levelCommand.Connection = testConnection;
+                levelCommand.CommandText = "SELECT SERVICE_LEVEL FROM SYSIBMADM.ENV_INST_INFO";
+                serverInfo = (string)levelCommand.ExecuteScalar();
+            }
+            catch (DB2Exception e)
+            {
+                returnCode = (e.Errors.Count != 0 && e.Errors[0].NativeError < 0) ? e.Errors[0].NativeError : -1;
+                for (int i = 0; i < e.Errors.Count; i++)
+                    errorMessage += i + ": " + CNLS.loadString("GeneralError") + ": " + e.Errors[i].Message + ": " + e.Errors[i].SQLState;
+            }
+            catch (Exception e)
+            {
+                returnCode = -1;
+                errorMessage = e.Message;
+            }
+            finally
+            {
+                testConnection.Close();
+            }
+        }
+
         // get db2transaction object
         public DB2Transaction AdoTrans
         {
@@ -215,8 +265,8 @@ namespace IBM.Data.Tools.Commands
             string sql = null;
             int db2Timeout;
 
-            sqlTrace.a("processSql", TraceLogger.TraceLevel.ALL, 1, "DbConn.cs", 10);
-            if (!NameValidator.b(iSql))
+            sqlTrace.TraceEntry("processSql", TraceLogger.TraceLevel.ALL, 1, "DbConn.cs", 10);
+            if (!NameValidator.IsValid(iSql))
                 return null;
 
             if (objectPrefix != null && objectPrefix.Length != 0)
@@ -229,7 +279,7 @@ namespace IBM.Data.Tools.Commands
 
             // pass it on
             adoCommand.CommandText = sql;
-            sqlTrace.b(15, sql);
+            sqlTrace.TraceInfo(15, sql);
             adoCommand.Connection = adoConnection;
 
             // calculate the command timeout
@@ -247,7 +297,7 @@ namespace IBM.Data.Tools.Commands
 
             DataSet r = new DataSet();
             adapter.Fill(r, iTableName);
-            sqlTrace.a(17, 0);
+            sqlTrace.TraceExit(17, 0);
 
             // return result dataset
             return r;
@@ -282,10 +332,10 @@ namespace IBM.Data.Tools.Commands
             DataSet r;
             int maxRows;
 
-            sqlTrace.a("processSqlParam", TraceLogger.TraceLevel.ALL, 1, "DbConn.cs", 20);
-            if (!NameValidator.b(iSql))
+            sqlTrace.TraceEntry("processSqlParam", TraceLogger.TraceLevel.ALL, 1, "DbConn.cs", 20);
+            if (!NameValidator.IsValid(iSql))
                 return null;
-            if (!NameValidator.b(iTableName))
+            if (!NameValidator.IsValid(iTableName))
                 return null;
 
             // prep the command object for the sql
@@ -301,7 +351,7 @@ namespace IBM.Data.Tools.Commands
                 sql = iSql;
 
             adoCommand.CommandText = sql;
-            sqlTrace.b(25, sql);
+            sqlTrace.TraceInfo(25, sql);
 
             // process based on sql type parm
             if (iIsProcedure)
@@ -392,7 +442,7 @@ namespace IBM.Data.Tools.Commands
                     r.Tables.Add(inTable);
             }
 
-            sqlTrace.a(27, 0);
+            sqlTrace.TraceExit(27, 0);
             return r;
         }
 
@@ -514,10 +564,10 @@ namespace IBM.Data.Tools.Commands
             int db2Timeout;
             int rowsAffected;
 
-            sqlTrace.a("processSqlRowsAffected", TraceLogger.TraceLevel.ALL, 1, "DbConn.cs", 30);
-            if (!NameValidator.b(iSql))
+            sqlTrace.TraceEntry("processSqlRowsAffected", TraceLogger.TraceLevel.ALL, 1, "DbConn.cs", 30);
+            if (!NameValidator.IsValid(iSql))
                 return null;
-            if (!NameValidator.b(iTableName))
+            if (!NameValidator.IsValid(iTableName))
                 return null;
 
             if (objectPrefix != null && objectPrefix.Length != 0)
@@ -530,7 +580,7 @@ namespace IBM.Data.Tools.Commands
 
             adoCommand.CommandText = sql;
 
-            sqlTrace.b(35, sql);
+            sqlTrace.TraceInfo(35, sql);
             // pass it on
             adoCommand.Connection = adoConnection;
             db2Timeout = 30;
@@ -550,7 +600,7 @@ namespace IBM.Data.Tools.Commands
             rDR[ SqlStatement.SQLROWSAFFECTED.ToString() ] = rowsAffected;
             rT.Rows.Add( rDR );
             r.Tables.Add( rT );
-            sqlTrace.a(37, 0);
+            sqlTrace.TraceExit(37, 0);
 
             return r;
         }
@@ -620,7 +670,7 @@ namespace IBM.Data.Tools.Commands
             int offs;
             DataSet returnSet = null;
 
-            routineTrace.a("executeSQL390", TraceLogger.TraceLevel.ALL, 1, "DbConn.cs", 50);
+            routineTrace.TraceEntry("executeSQL390", TraceLogger.TraceLevel.ALL, 1, "DbConn.cs", 50);
             if (iBuildOption == default(SPBuildOptions))
                 return returnSet;
 
@@ -634,9 +684,9 @@ namespace IBM.Data.Tools.Commands
                 return returnSet;
 
             optionPath = CacheElem.SP_BUILD.ToString() + "/" + Options390.OPTIONS390.ToString() + "/";
-            routineTrace.c(51, optionPath);
+            routineTrace.TraceInfo(51, optionPath);
             if (iOptions != null)
-                routineTrace.a(51, iOptions.OuterXml);
+                routineTrace.TraceInfo(51, iOptions.OuterXml);
 
             // the build utility to call
             value = null;
@@ -646,7 +696,7 @@ namespace IBM.Data.Tools.Commands
             callStmt = "CALL ";
             if (value != null && value.Length != 0)
             {
-                routineTrace.a(52, value);
+                routineTrace.TraceInfo(52, value);
                 callStmt += value;
             }
             else
@@ -658,7 +708,7 @@ namespace IBM.Data.Tools.Commands
             }
 
             callStmt += " (?,?,?,?,?,?,?,?,?,?,?,?,?)";
-            routineTrace.b(52, callStmt);
+            routineTrace.TraceInfo(52, callStmt);
             parms = new ArrayList();
 
             // function
@@ -668,7 +718,7 @@ namespace IBM.Data.Tools.Commands
             parm.Direction = ParameterDirection.Input;
             parm.Value = iBuildOption.ToString();
             parms.Add(parm);
-            routineTrace.c(54, (string)parm.Value);
+            routineTrace.TraceInfo(54, (string)parm.Value);
 
             // procedure name
             parm = new DB2Parameter();
@@ -691,7 +741,7 @@ namespace IBM.Data.Tools.Commands
                 else if (authId != null && authId.Length != 0)
                     parm.Value = authId + "." + iProcName;
             }
-            routineTrace.c(56, (string)parm.Value);
+            routineTrace.TraceInfo(56, (string)parm.Value);
             parms.Add(parm);
 
             // procedure source
@@ -705,7 +755,7 @@ namespace IBM.Data.Tools.Commands
             else
                 parm.Value = "";
             parms.Add(parm);
-            routineTrace.c(58, (string)parm.Value);
+            routineTrace.TraceInfo(58, (string)parm.Value);
 
             // bind options
             parm = new DB2Parameter();
@@ -719,7 +769,7 @@ namespace IBM.Data.Tools.Commands
             else
                 parm.Value = "";
             parms.Add(parm);
-            routineTrace.c(60, (string)parm.Value);
+            routineTrace.TraceInfo(60, (string)parm.Value);
 
             // compile options
             parm = new DB2Parameter();
@@ -733,7 +783,7 @@ namespace IBM.Data.Tools.Commands
             else
                 parm.Value = "";
             parms.Add(parm);
-            routineTrace.c(62, (string)parm.Value);
+            routineTrace.TraceInfo(62, (string)parm.Value);
 
             // precompile options
             parm = new DB2Parameter();
@@ -747,7 +797,7 @@ namespace IBM.Data.Tools.Commands
             else
                 parm.Value = "";
             parms.Add(parm);
-            routineTrace.c(64, (string)parm.Value);
+            routineTrace.TraceInfo(64, (string)parm.Value);
 
             // prelink options
             parm = new DB2Parameter();
@@ -761,7 +811,7 @@ namespace IBM.Data.Tools.Commands
             else
                 parm.Value = "";
             parms.Add(parm);
-            routineTrace.c(66, (string)parm.Value);
+            routineTrace.TraceInfo(66, (string)parm.Value);
 
             // link options
             parm = new DB2Parameter();
@@ -775,7 +825,7 @@ namespace IBM.Data.Tools.Commands
             else
                 parm.Value = "";
             parms.Add(parm);
-            routineTrace.c(68, (string)parm.Value);
+            routineTrace.TraceInfo(68, (string)parm.Value);
 
             // runtime options
             parm = new DB2Parameter();
@@ -784,7 +834,7 @@ namespace IBM.Data.Tools.Commands
             parm.Direction = ParameterDirection.Input;
             parm.Value = "";
             parms.Add(parm);
-            routineTrace.c(70, (string)parm.Value);
+            routineTrace.TraceInfo(70, (string)parm.Value);
 
             // source data set
             parm = new DB2Parameter();
@@ -793,7 +843,7 @@ namespace IBM.Data.Tools.Commands
             parm.Direction = ParameterDirection.Input;
             parm.Value = "";
             parms.Add(parm);
-            routineTrace.c(72, (string)parm.Value);
+            routineTrace.TraceInfo(72, (string)parm.Value);
 
             // build owner
             parm = new DB2Parameter();
@@ -809,7 +859,7 @@ namespace IBM.Data.Tools.Commands
             else
                 parm.Value = "";
             parms.Add(parm);
-            routineTrace.c(74, (string)parm.Value);
+            routineTrace.TraceInfo(74, (string)parm.Value);
 
             // build utility
             parm = new DB2Parameter();
@@ -823,7 +873,7 @@ namespace IBM.Data.Tools.Commands
             else
                 parm.Value = "SYSPROC.DSNTPSMP";
             parms.Add(parm);
-            routineTrace.c(76, (string)parm.Value);
+            routineTrace.TraceInfo(76, (string)parm.Value);
 
             // return code
             parm = new DB2Parameter();
@@ -835,9 +885,9 @@ namespace IBM.Data.Tools.Commands
             // build and run it
             returnSet = this.ProcessSqlParam(ObjectType.PROCEDURE.ToString(), callStmt, parms, false);
             if (returnSet != null)
-                routineTrace.a(80, returnSet.GetXml());
+                routineTrace.TraceInfo(80, returnSet.GetXml());
 
-            routineTrace.a(82, 0);
+            routineTrace.TraceExit(82, 0);
             return returnSet;
         }
 

@@ -66,7 +66,7 @@ namespace IBM.Data.Tools.Commands
 					clause = "where";
 				}
 				column = null;
-				switch (item.GetField())
+				switch (item.GetFilterType())
 				{
 					case FilterType.Name:
 						column = nameColumn;
@@ -232,7 +232,7 @@ namespace IBM.Data.Tools.Commands
 					clause += ")";
 				}
 			}
-			if (criteria.ExcludeSystemObjects())
+			if (criteria.ExcludeSystemSchemas())
 			{
 				if (criteria.GetItems().Count != 0)
 				{
@@ -299,7 +299,7 @@ namespace IBM.Data.Tools.Commands
 			hasCondition = false;
 			foreach (FilterItem item in criteria.GetItems())
 			{
-				if (item.GetField() == FilterType.Language)
+				if (item.GetFilterType() == FilterType.Language)
 				{
 					continue;
 				}
@@ -313,7 +313,7 @@ namespace IBM.Data.Tools.Commands
 					clause = "where";
 				}
 				column = null;
-				switch (item.GetField())
+				switch (item.GetFilterType())
 				{
 					case FilterType.Name:
 						column = nameColumn;
@@ -479,10 +479,10 @@ namespace IBM.Data.Tools.Commands
 					clause += ")";
 				}
 			}
-			if (criteria.ExcludeSystemObjects())
+			if (criteria.ExcludeSystemSchemas())
 			{
 				if (criteria.GetItems().Count == 0
-					|| (criteria.GetItems().Count == 1 && ((FilterItem)criteria.GetItems()[0]).GetField() == FilterType.Language))
+					|| (criteria.GetItems().Count == 1 && ((FilterItem)criteria.GetItems()[0]).GetFilterType() == FilterType.Language))
 				{
 					clause = "where";
 				}

@@ -62,7 +62,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			Command.Parms = new ArrayList();
 
 			DB2Parameter outputParm = null;
-			if (NameValidator.IsNotEmpty(projectUser) && NameValidator.IsNotEmpty(projectPassword))
+			if (NameValidator.IsValid(projectUser) && NameValidator.IsValid(projectPassword))
 			{
 				outputParm = new DB2Parameter("wuid", DB2Type.VarChar, 50);
 				outputParm.Direction = ParameterDirection.Input;
@@ -182,7 +182,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			{
 				DbConnection.BeginTransaction();
 
-				if (Command.CommitRollback != DbCommitRollback.None)
+				if (Command.CommitRollback != DbCommitRollback.NONE)
 					Disconnect();
 
 				if (Command.PreExecScript != null && Command.PreExecScript.Length > 0)
@@ -201,10 +201,10 @@ namespace IBM.Data.Tools.DatabaseTasks
 					AddMessage("Post Exec Script completed");
 				}
 
-				if (Command.CommitRollback != DbCommitRollback.None)
+				if (Command.CommitRollback != DbCommitRollback.NONE)
 					CompleteTransaction(Command.CommitRollback);
 
-				if (!NameValidator.IsNotEmpty(error))
+				if (!NameValidator.IsValid(error))
 				{
 					outputParm = (DB2Parameter)Command.Parms[Command.Parms.Count - 1];
 					if (outputParm != null)
@@ -252,7 +252,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			finally
 			{
 				if (DbConnection != null)
-					DbConnection.Close();
+					DbConnection.Close2();
 			}
 
 			return (list);

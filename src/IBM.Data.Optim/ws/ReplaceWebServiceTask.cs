@@ -70,7 +70,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			Command.Parms = new ArrayList();
 			AddFileParameters(wsservicename, wscontent, groupname);
 
-			if (NameValidator.IsNotEmpty(projectUser) && NameValidator.IsNotEmpty(projectPassword))
+			if (NameValidator.IsValid(projectUser) && NameValidator.IsValid(projectPassword))
 			{
 				DB2Parameter inputParm = new DB2Parameter("wuid", DB2Type.VarChar, 50);
 				inputParm.Direction = ParameterDirection.Input;
@@ -200,7 +200,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			{
 				DbConnection.BeginTransaction();
 
-				if (Command.CommitRollback != DbCommitRollback.None)
+				if (Command.CommitRollback != DbCommitRollback.NONE)
 					Disconnect();
 				
 				if (Command.PreExecScript != null && Command.PreExecScript.Length > 0)
@@ -219,10 +219,10 @@ namespace IBM.Data.Tools.DatabaseTasks
 					AddMessage("Post Exec Script completed");
 				}
 				
-				if (Command.CommitRollback != DbCommitRollback.None)
+				if (Command.CommitRollback != DbCommitRollback.NONE)
 					CompleteTransaction(Command.CommitRollback);
 				
-				if (!NameValidator.IsNotEmpty(error))
+				if (!NameValidator.IsValid(error))
 				{
 					parmObject = (DB2Parameter)Command.Parms[Command.Parms.Count - 1];
 					if (parmObject != null)
@@ -274,7 +274,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			finally
 			{				
 				if (DbConnection != null)
-					DbConnection.Close();
+					DbConnection.Close2();
 			}
 			
 			return(list);

@@ -31,7 +31,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			DbPlatformVersion serverUniMajorVersion;
 			DbPlatformVersion serverLUWMajorVersion;
 
-			m_utlTrace.a( "DBCommandBuilderFactory.createDBCommandBuilder(DebuggingSettings)", m_dbgctx, 4, s_sourceFile, StatusCodes.TraceSourceId );
+			m_utlTrace.TraceEntry( "DBCommandBuilderFactory.createDBCommandBuilder(DebuggingSettings)", m_dbgctx, 4, s_sourceFile, StatusCodes.TraceSourceId );
 
 		// check arguments
 			if (null == debuggingSettings)
@@ -53,11 +53,11 @@ namespace IBM.Data.Tools.DatabaseTasks
 
 		if (serverinfo != null)
 		{
-			type = serverinfo.getServerType();
-			m_utlTrace.c( 0, string.Format("server type is {0}", type.ToString()) );
+			type = serverinfo.GetPlatformName();
+			m_utlTrace.TraceInfo( 0, string.Format("server type is {0}", type.ToString()) );
 
-			version = serverinfo.getServerVersion();
-			m_utlTrace.c( 0, string.Format("serverVersion is {0}", version.ToString()) );
+			version = serverinfo.GetPlatformVersion();
+			m_utlTrace.TraceInfo( 0, string.Format("serverVersion is {0}", version.ToString()) );
 		}
 	}
 
@@ -106,7 +106,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 	}
 	
 
-	m_utlTrace.a( StatusCodes.TraceEventId, DBCmdBld != null );
+	m_utlTrace.TraceExit( StatusCodes.TraceEventId, DBCmdBld != null );
 
 	return DBCmdBld;
 

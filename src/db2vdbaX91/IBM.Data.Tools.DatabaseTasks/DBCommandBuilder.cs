@@ -79,10 +79,6 @@ namespace IBM.Data.Tools.DatabaseTasks
             }
         }
 
-        DB2Command IDbCommandSource.Reset()
-        {
-            return GetReportCommand;
-        }
 
         public DB2Command InitSessionCommand
         {
@@ -94,10 +90,6 @@ namespace IBM.Data.Tools.DatabaseTasks
             }
         }
 
-        DB2Command IDbCommandSource.GetInitSessionCommand()
-        {
-            return InitSessionCommand;
-        }
 
         public DB2Command SendCommand
         {
@@ -109,10 +101,6 @@ namespace IBM.Data.Tools.DatabaseTasks
             }
         }
 
-        DB2Command IDbCommandSource.GetSendCommand()
-        {
-            return SendCommand;
-        }
 
         public DB2Command SetSessionCommand
         {
@@ -124,10 +112,6 @@ namespace IBM.Data.Tools.DatabaseTasks
             }
         }
 
-        DB2Command IDbCommandSource.GetSetSessionCommand()
-        {
-            return SetSessionCommand;
-        }
 
         public DB2Command CleanupCommand
         {
@@ -139,10 +123,6 @@ namespace IBM.Data.Tools.DatabaseTasks
             }
         }
 
-        DB2Command IDbCommandSource.GetCleanupCommand()
-        {
-            return CleanupCommand;
-        }
 
         public DB2Command KillSessionCommand
         {
@@ -154,10 +134,6 @@ namespace IBM.Data.Tools.DatabaseTasks
             }
         }
 
-        DB2Command IDbCommandSource.GetKillSessionCommand()
-        {
-            return KillSessionCommand;
-        }
 
         public DB2Command BuildInitSession()
         {

@@ -48,7 +48,7 @@ namespace IBM.Data.Tools.Commands
 
             string clause = null;
             bool hasCondition = false;
-            foreach (FilterItem item in criteria.GetFilters())
+            foreach (FilterItem item in criteria.GetItems())
             {
                 if (hasCondition)
                 {
@@ -110,7 +110,7 @@ namespace IBM.Data.Tools.Commands
 
             string clause = null;
             bool hasCondition = false;
-            foreach (FilterItem item in criteria.GetFilters())
+            foreach (FilterItem item in criteria.GetItems())
             {
                 if (item.GetFilterType() == FilterType.Language)
                 {

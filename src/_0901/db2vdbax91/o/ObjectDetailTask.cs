@@ -3,7 +3,6 @@ using IBM.Data.Tools.TaskFramework;
 using System.Data;
 
 using IBM.Data.DB2;
-using IBM.Data.Tools.Utilities.Diagnostic;
 using System.Collections;
 using System.Xml.Serialization;
 using IBM.Data.Tools.db2vcxml;
@@ -23,7 +22,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 		{
 			if ((object) options != null)
 			{
-				connName = options.e();
+				connName = options.GetConnectionString();
 			}
 		    	
 			base.Initialize (options);
@@ -93,7 +92,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 		{
 		    try
 			{
-                DataSet ds = this.DbConnection.jk(objectType, filter);
+                DataSet ds = this.DbConnection.GetColumnsByCriteria(objectType, filter);
                 if (ds != null)
 				{
 					this.AddResultSet(ds);
@@ -128,7 +127,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             {
                 if (DbConnection != null)
                 {
-                    DbConnection.jg();
+                    DbConnection.Close2();
                 }
             }
 		}
@@ -144,7 +143,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             messages = null;
             try
             {
-                DataSet ds = this.DbConnection.jk(this.objectType, this.filter);
+                DataSet ds = this.DbConnection.GetColumnsByCriteria(this.objectType, this.filter);
                 if (ds != null)
                 {
                     retVal.Add(ds);
@@ -180,7 +179,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             {
                 if (DbConnection != null)
                 {
-                    DbConnection.jg();
+                    DbConnection.Close2();
                 }
             }
 

@@ -4,8 +4,6 @@ using IBM.Data.Tools.db2vcxml;
 using IBM.Data.Tools.TaskFramework;
 using IBM.Data.DB2;
 using System.Data;
-using IBM.Data.Tools.Utilities.Diagnostic;
-
 namespace IBM.Data.Tools.DatabaseTasks
 {
 	public class ObjectListTask : DbAccessTask
@@ -94,7 +92,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 		{
 			try
 			{
-                DataSet ds = DbConnection.jh(this.objectType, this.filter);
+                DataSet ds = DbConnection.GetObjectData(this.objectType, this.filter);
 
 				if (ds != null && ds.Tables.Count != 0)
 				{
@@ -132,7 +130,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			{
 				if (DbConnection != null)
 				{
-					DbConnection.jg();
+					DbConnection.Close2();
 				}
 			}
 		}
@@ -147,7 +145,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             messages = null;
             try
             {
-                DataSet ds = DbConnection.jh(this.objectType, this.filter);
+                DataSet ds = DbConnection.GetObjectData(this.objectType, this.filter);
 
                 if (ds != null && ds.Tables.Count != 0)
                 {  
@@ -187,7 +185,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             {
                 if (DbConnection != null)
                 {
-                    DbConnection.jg();
+                    DbConnection.Close2();
                 }
             }
 

@@ -3,7 +3,6 @@ namespace IBM.Data.Tools.DatabaseTasks
     using IBM.Data.DB2;
     using IBM.Data.Tools.db2vcxml;
     using IBM.Data.Tools.Commands;
-    using IBM.Data.Tools.db2vcutl;
     using IBM.Data.Tools.TaskFramework;
     using IBM.Data.Tools.Utilities.Common;
     using System;
@@ -62,7 +61,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             ArrayList results = new ArrayList();
             try
             {
-                base.DbConnection.d();
+                base.DbConnection.Open2();
                 base.DbConnection.a(this.ConnectionString, this.UserId, this.Password, this.RequestId, out this.ServerInfo, out this.ErrorMessage, out this.ReturnCode);
                 try
                 {
@@ -125,7 +124,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             {
                 if (base.DbConnection != null)
                 {
-                    base.DbConnection.jg();
+                    base.DbConnection.Close2();
                 }
             }
         }
@@ -226,7 +225,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             DataSet dataSet;
             try
             {
-                dataSet = base.DbConnection.ji(this.objectType, this.owner, this.uniqueName);
+                dataSet = base.DbConnection.GetObjectDataByName(this.objectType, this.owner, this.uniqueName);
                 this.AddResultSet(dataSet);
                 if ((dataSet == null) || (dataSet.Tables == null) || (dataSet.Tables.Count == 0) || (dataSet.Tables[0].Rows == null) || (dataSet.Tables[0].Rows.Count == 0))
                 {
@@ -268,7 +267,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             {
                 if (base.DbConnection != null)
                 {
-                    base.DbConnection.jg();
+                    base.DbConnection.Close2();
                 }
             }
         }
@@ -280,7 +279,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             errorMessage = null;
             try
             {
-                dataSet = base.DbConnection.ji(this.objectType, this.owner, this.uniqueName);
+                dataSet = base.DbConnection.GetObjectDataByName(this.objectType, this.owner, this.uniqueName);
                 if (dataSet != null)
                 {
                     list.Add(dataSet);
@@ -315,7 +314,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             {
                 if (base.DbConnection != null)
                 {
-                    base.DbConnection.jg();
+                    base.DbConnection.Close2();
                 }
             }
         }

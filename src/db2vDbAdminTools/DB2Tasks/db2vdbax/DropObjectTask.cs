@@ -3,7 +3,6 @@ using System.Collections;
 using System.Data;
 using System.Diagnostics;
 using IBM.Data.DB2;
-using IBM.Data.Tools.db2vcnui;
 using IBM.Data.Tools.db2vcxml;
 using IBM.Data.Tools.Commands;
 using IBM.Data.Tools.DatabaseTasks;
@@ -149,7 +148,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 
     public override void Run()
     {
-      trace.a("Run", TraceLogger.TraceLevel.Entry, 1, "TaskDeleteObject.cs", 40);
+      trace.TraceEntry("Run", TraceLogger.TraceLevel.Entry, 1, "TaskDeleteObject.cs", 40);
 
       switch (objType)
       {
@@ -202,24 +201,24 @@ namespace IBM.Data.Tools.DatabaseTasks
 
           try
           {
-            DbConnection.d();
+            DbConnection.Open2();
             string schemaStatement = null;
 
-            if (NameValidator.b(DbConnection.ce))
+            if (NameValidator.IsValid(DbConnection.SchemaName))
             {
               if (DbConnection.PlatformName != DbPlatformName.DB2ZOS)
-                schemaStatement = "set current schema " + DbConnection.ce + ";";
+                schemaStatement = "set current schema " + DbConnection.SchemaName + ";";
               else
-                schemaStatement = "set current sqlid ='" + (DbConnection.ce ?? "").Replace("'", "''") + "';";
+                schemaStatement = "set current sqlid ='" + (DbConnection.SchemaName ?? "").Replace("'", "''") + "';";
             }
 
             Disconnect();
 
-            if (NameValidator.b(DbConnection.ce))
+            if (NameValidator.IsValid(DbConnection.SchemaName))
             {
-              if (NameValidator.b(schemaStatement))
+              if (NameValidator.IsValid(schemaStatement))
               {
-                DbConnection.b(schemaStatement);
+                DbConnection.ExecuteQuery(schemaStatement);
               }
             }
 
@@ -228,7 +227,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             base.CompleteTransaction(DbCommitRollback.Commit);
 
             completionCode = 1;
-            trace.c(42, "completion notify success");
+            trace.TraceInfo(42, "completion notify success");
             this.AddMessage(model.loadString("executedSuccessfully"));
           }
           catch (DB2Exception e)
@@ -254,7 +253,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             }
 
             completionCode = 2;
-            trace.c(44, "completion notify fail");
+            trace.TraceInfo(44, "completion notify fail");
           }
           catch (Exception e)
           {
@@ -272,19 +271,19 @@ namespace IBM.Data.Tools.DatabaseTasks
             }
 
             completionCode = 2;
-            trace.c(46, "completion notify fail");
+            trace.TraceInfo(46, "completion notify fail");
           }
           finally
           {
             if (DbConnection != null)
             {
-              DbConnection.jg();
+              DbConnection.Close2();
             }
           }
         }
       }
 
-      trace.a(50, 0);
+      trace.TraceExit(50, 0);
     }
 
     /// <summary>
@@ -349,24 +348,24 @@ namespace IBM.Data.Tools.DatabaseTasks
 
           try
           {
-            DbConnection.d();
+            DbConnection.Open2();
             string schemaStatement = null;
 
-            if (NameValidator.b(DbConnection.ce))
+            if (NameValidator.IsValid(DbConnection.SchemaName))
             {
               if (DbConnection.PlatformName != DbPlatformName.DB2ZOS)
-                schemaStatement = "set current schema " + DbConnection.ce + ";";
+                schemaStatement = "set current schema " + DbConnection.SchemaName + ";";
               else
-                schemaStatement = "set current sqlid ='" + (DbConnection.ce ?? "").Replace("'", "''") + "';";
+                schemaStatement = "set current sqlid ='" + (DbConnection.SchemaName ?? "").Replace("'", "''") + "';";
             }
 
             Disconnect();
 
-            if (NameValidator.b(DbConnection.ce))
+            if (NameValidator.IsValid(DbConnection.SchemaName))
             {
-              if (NameValidator.b(schemaStatement))
+              if (NameValidator.IsValid(schemaStatement))
               {
-                DbConnection.b(schemaStatement);
+                DbConnection.ExecuteQuery(schemaStatement);
               }
             }
 
@@ -427,7 +426,7 @@ namespace IBM.Data.Tools.DatabaseTasks
           {
             if (DbConnection != null)
             {
-              DbConnection.jg();
+              DbConnection.Close2();
             }
           }
         }

@@ -136,24 +136,24 @@ namespace IBM.Data.Tools.DatabaseTasks {
 			string saved_schema = null;
 			DataSet ds = null;
 			try { 
-				this.DbConnection.Open();
+				this.DbConnection.Open2();
 				base.Disconnect();
 
 				if (NameValidator.IsValid(DbConnection.SchemaName))
 				{
-					ds = DbConnection.ExecuteQuery(DbConnection.CREATE_SCHEMA_SQL());
+					ds = DbConnection.ExecuteQuery(DbConnection.GetDefaultStatement());
 					if (ds != null && ds.Tables != null && ds.Tables[0] != null && ds.Tables[0].Rows.Count > 0)
 					{
 						saved_schema = (string)ds.Tables[0].Rows[0][0];
 					}
-					DbConnection.ExecuteQuery(DbConnection.SetCurrentSchemaSql(DbConnection.SchemaName));
+					DbConnection.ExecuteQuery(DbConnection.BuildStatement(DbConnection.SchemaName));
 				}
 
 				ExecuteScript(this.sp, this.config);
 
 				if (NameValidator.IsValid(DbConnection.SchemaName) && NameValidator.IsValid(saved_schema))
 				{
-					DbConnection.ExecuteQuery(DbConnection.SetCurrentSchemaSql(saved_schema));
+					DbConnection.ExecuteQuery(DbConnection.BuildStatement(saved_schema));
 				}
 
 				CompleteTransaction(DbCommitRollback.Commit);
@@ -169,7 +169,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
 				{ 
 					if (NameValidator.IsValid(DbConnection.SchemaName) && NameValidator.IsValid(saved_schema))
 					{ 
-						DbConnection.ExecuteQuery(DbConnection.SetCurrentSchemaSql(saved_schema));
+						DbConnection.ExecuteQuery(DbConnection.BuildStatement(saved_schema));
 					} 
 				} 
 				catch (Exception) { }
@@ -202,7 +202,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
 				{ 
 					if (NameValidator.IsValid(DbConnection.SchemaName) && NameValidator.IsValid(saved_schema))
 					{ 
-						DbConnection.ExecuteQuery(DbConnection.SetCurrentSchemaSql(saved_schema));
+						DbConnection.ExecuteQuery(DbConnection.BuildStatement(saved_schema));
 					} 
 				} 
 				catch (Exception) { }
@@ -225,7 +225,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
 			{
 				if (DbConnection != null)
 				{ 
-					this.DbConnection.Close();
+					this.DbConnection.Close2();
 				} 
 			} //in finally
 
@@ -249,7 +249,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
             string make_current_schema = null;
             try
             {
-                this.DbConnection.Open();
+                this.DbConnection.Open2();
                 if (NameValidator.IsValid(DbConnection.SchemaName))
                 {
                     if (DbConnection.PlatformName == DbPlatformName.ZOS)
@@ -315,7 +315,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
             {
                 if (DbConnection != null)
                 {
-                    this.DbConnection.Close();
+                    this.DbConnection.Close2();
                 }
             } //in finally
 
@@ -340,24 +340,24 @@ namespace IBM.Data.Tools.DatabaseTasks {
             DataSet ds = null;
             try
             {
-                this.DbConnection.Open();
+                this.DbConnection.Open2();
                 base.Disconnect();
 
                 if (NameValidator.IsValid(DbConnection.SchemaName))
                 {
-                    ds = DbConnection.ExecuteQuery(DbConnection.CREATE_SCHEMA_SQL());
+                    ds = DbConnection.ExecuteQuery(DbConnection.GetDefaultStatement());
                     if (ds != null && ds.Tables != null && ds.Tables[0] != null && ds.Tables[0].Rows.Count > 0)
                     {
                         saved_schema = (string)ds.Tables[0].Rows[0][0];
                     }
-                    DbConnection.ExecuteQuery(DbConnection.SetCurrentSchemaSql(DbConnection.SchemaName));
+                    DbConnection.ExecuteQuery(DbConnection.BuildStatement(DbConnection.SchemaName));
                 }
 
                 retValue = ExecuteScript(this.sp, this.config);
 
                 if (NameValidator.IsValid(DbConnection.SchemaName) && NameValidator.IsValid(saved_schema))
                 {
-                    DbConnection.ExecuteQuery(DbConnection.SetCurrentSchemaSql(saved_schema));
+                    DbConnection.ExecuteQuery(DbConnection.BuildStatement(saved_schema));
                 }
 
                 CompleteTransaction(DbCommitRollback.Commit);
@@ -373,7 +373,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
                 try {
                     if (NameValidator.IsValid(DbConnection.SchemaName) && NameValidator.IsValid(saved_schema))
                     {
-                        DbConnection.ExecuteQuery(DbConnection.SetCurrentSchemaSql(saved_schema));
+                        DbConnection.ExecuteQuery(DbConnection.BuildStatement(saved_schema));
                     }
                 }
                 catch (Exception) { }
@@ -407,7 +407,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
                 try {
                     if (NameValidator.IsValid(DbConnection.SchemaName) && NameValidator.IsValid(saved_schema))
                     {
-                        DbConnection.ExecuteQuery(DbConnection.SetCurrentSchemaSql(saved_schema));
+                        DbConnection.ExecuteQuery(DbConnection.BuildStatement(saved_schema));
                     }
                 }
                 catch (Exception) { }
@@ -427,7 +427,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
             {
                 if (DbConnection != null)
                 {
-                    this.DbConnection.Close();
+                    this.DbConnection.Close2();
                 }
             } //in finally
 

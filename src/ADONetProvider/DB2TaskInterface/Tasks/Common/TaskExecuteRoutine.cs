@@ -7,7 +7,6 @@ using IBM.Data.Tools.db2vutlx;
 using IBM.Data.Tools.db2vcxml;
 using IBM.Data.Tools.Commands;
 using IBM.Data.Tools.TaskFramework;
-using IBM.Data.Tools.db2vcmui.nongui;
 using IBM.Data.Tools.db2vcmui.nongui.utilities;
 using IBM.Data.Tools.Utilities.Common;
 
@@ -129,7 +128,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 					SetIsolationLevel(IsolationLevel.ReadCommitted);
 				}
 
-				if (RuntimeSettings != null && NameValidator.b(RuntimeSettings.SessionID) && setSessionCommand != null)
+				if (RuntimeSettings != null && NameValidator.IsValid(RuntimeSettings.SessionID) && setSessionCommand != null)
 				{
 					setSessionCommand.Connection  = DbConnection.AdoConn;
 					setSessionCommand.Transaction = DbConnection.AdoTrans;
@@ -141,7 +140,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 
 				ExecuteRoutine();
 
-				if (RuntimeSettings != null && NameValidator.b(RuntimeSettings.SessionID) && cleanupSessionCommand != null)
+				if (RuntimeSettings != null && NameValidator.IsValid(RuntimeSettings.SessionID) && cleanupSessionCommand != null)
 				{
 					cleanupSessionCommand.Connection  = DbConnection.AdoConn;
 					cleanupSessionCommand.Transaction = DbConnection.AdoTrans;
@@ -184,7 +183,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 
 		public override ArrayList GetMessages(out string completionMsg)
 		{
-			runSyncTrace.a("TaskExecuteRoutineDbg.RunSync", EntryTraceLevel, TraceCategory, SourceFileName, 0);
+			runSyncTrace.TraceEntry("TaskExecuteRoutineDbg.RunSync", EntryTraceLevel, TraceCategory, SourceFileName, 0);
 
 			ArrayList objList = new ArrayList();
 
@@ -197,7 +196,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 
 			try
 			{
-				runSyncTrace.c(0, "starting DbConnection.open");
+				runSyncTrace.TraceInfo(0, "starting DbConnection.open");
 				DbConnection.Open2();
 
 				// capture these values now, before they're changed by the debugger settings.
@@ -212,49 +211,49 @@ namespace IBM.Data.Tools.DatabaseTasks
 					string data = String.Format("DB2DEBUGD-{0}:{1}", host, port);
 					string workstation = String.Format("SESSION-{0}", RuntimeSettings.SessionID);
 
-					runSyncTrace.c(0, String.Format("setting applicationInformation={0}", data));
+					runSyncTrace.TraceInfo(0, String.Format("setting applicationInformation={0}", data));
 					(this.DbConnection.AdoConn).ClientApplicationInformation = data;
 
-					runSyncTrace.c(0, String.Format("setting workstation={0}", workstation));
+					runSyncTrace.TraceInfo(0, String.Format("setting workstation={0}", workstation));
 					(this.DbConnection.AdoConn).ClientWorkStation = workstation;
 
-					runSyncTrace.c(0, "finished setting workstation");
+					runSyncTrace.TraceInfo(0, "finished setting workstation");
 				}
 
 				if (RuntimeSettings.CommitRollback != DbCommitRollback.Commit)
 				{
-					runSyncTrace.c(0, "starting beginTransaction");
+					runSyncTrace.TraceInfo(0, "starting beginTransaction");
 					this.Disconnect();
 				}
 
-				if (RuntimeSettings != null && NameValidator.b(RuntimeSettings.SessionID) && setSessionCommand != null)
+				if (RuntimeSettings != null && NameValidator.IsValid(RuntimeSettings.SessionID) && setSessionCommand != null)
 				{
 					setSessionCommand.Connection  = DbConnection.AdoConn;
 					setSessionCommand.Transaction = DbConnection.AdoTrans;
 					((DB2Parameter)setSessionCommand.Parameters["SESSIONID"]).Value = (double)int.Parse(RuntimeSettings.SessionID);
-					runSyncTrace.c(0, String.Format("SetSession:     SessionID: {0}", RuntimeSettings.SessionID));
-					runSyncTrace.c(0, "starting mSetSessionCommand.ExecuteNonQuery");
+					runSyncTrace.TraceInfo(0, String.Format("SetSession:     SessionID: {0}", RuntimeSettings.SessionID));
+					runSyncTrace.TraceInfo(0, "starting mSetSessionCommand.ExecuteNonQuery");
 					setSessionCommand.ExecuteNonQuery();
 				}
 
 				try
 				{
-					runSyncTrace.c(0, "starting executeRoutine");
+					runSyncTrace.TraceInfo(0, "starting executeRoutine");
 					objList = ExecuteRoutine();
 				}
 				catch (DB2Exception de)
 				{
-					runSyncTrace.c(0, "DB2Exception caught from executeRoutine");
+					runSyncTrace.TraceInfo(0, "DB2Exception caught from executeRoutine");
 					completionMsg = "";
 					for (int i= 0; i < de.Errors.Count; i++)
 					{
 						completionMsg += ""+i + ": " + CNLS.loadString("GeneralError")+": "+de.Errors[i].Message+": "+de.Errors[i].NativeError+": "+de.Errors[i].Source+": "+de.Errors[i].SQLState;
-						runSyncTrace.c(0, completionMsg);
+						runSyncTrace.TraceInfo(0, completionMsg);
 					}
 					completionCode = CompletionError;
 				}
 
-				if (RuntimeSettings != null && NameValidator.b(RuntimeSettings.SessionID) && cleanupSessionCommand != null)
+				if (RuntimeSettings != null && NameValidator.IsValid(RuntimeSettings.SessionID) && cleanupSessionCommand != null)
 				{
 					// cleanup session
 					cleanupSessionCommand.Connection  = DbConnection.AdoConn;
@@ -262,8 +261,8 @@ namespace IBM.Data.Tools.DatabaseTasks
 
 					((DB2Parameter)cleanupSessionCommand.Parameters["SESSIONID"]).Value = (double)int.Parse(RuntimeSettings.SessionID);
 
-					runSyncTrace.c(0, "Cleanup command text : " + cleanupSessionCommand.CommandText);
-					runSyncTrace.c(0, String.Format("CleanupSession: SessionID: {0}", RuntimeSettings.SessionID));
+					runSyncTrace.TraceInfo(0, "Cleanup command text : " + cleanupSessionCommand.CommandText);
+					runSyncTrace.TraceInfo(0, String.Format("CleanupSession: SessionID: {0}", RuntimeSettings.SessionID));
 
 					cleanupSessionCommand.ExecuteNonQuery();
 				}
@@ -271,17 +270,17 @@ namespace IBM.Data.Tools.DatabaseTasks
 				{
 					if (RuntimeSettings == null)
 					{
-						runSyncTrace.c(0, "RuntimeSettings == null");
+						runSyncTrace.TraceInfo(0, "RuntimeSettings == null");
 					}
 
-					if (!NameValidator.b(RuntimeSettings.SessionID))
+					if (!NameValidator.IsValid(RuntimeSettings.SessionID))
 					{
-						runSyncTrace.c(0, "!StringUtil.bIsStringValid(RuntimeSettings.SessionID)");
+						runSyncTrace.TraceInfo(0, "!StringUtil.bIsStringValid(RuntimeSettings.SessionID)");
 					}
 
 					if (cleanupSessionCommand == null)
 					{
-						runSyncTrace.c(0, "mCleanupCommand == null");
+						runSyncTrace.TraceInfo(0, "mCleanupCommand == null");
 					}
 				}
 
@@ -294,26 +293,26 @@ namespace IBM.Data.Tools.DatabaseTasks
 				{
 					if (RuntimeSettings.CommitRollback != DbCommitRollback.Commit)
 					{
-						runSyncTrace.c(0, "starting RuntimeSettings.CommitRollback");
+						runSyncTrace.TraceInfo(0, "starting RuntimeSettings.CommitRollback");
 						CompleteTransaction(RuntimeSettings.CommitRollback);
 					}
 				}
 				else
 				{
-					runSyncTrace.c(0, "starting RuntimeSettings.Rollback");
+					runSyncTrace.TraceInfo(0, "starting RuntimeSettings.Rollback");
 					CompleteTransaction(DbCommitRollback.Rollback);
 				}
 			}
 			catch (DB2Exception de)
 			{
-				runSyncTrace.c(0, "DB2Exception caught from SetSession or CleanupSession.");
+				runSyncTrace.TraceInfo(0, "DB2Exception caught from SetSession or CleanupSession.");
 				if (completionMsg == null || completionMsg.Length == 0)
 				{
 					completionMsg = "";
 					for (int i= 0; i < de.Errors.Count; i++)
 					{
 						completionMsg += ""+i + ": " + CNLS.loadString("GeneralError")+": "+de.Errors[i].Message+": "+de.Errors[i].NativeError+": "+de.Errors[i].Source+": "+de.Errors[i].SQLState;
-						runSyncTrace.c(0, completionMsg);
+						runSyncTrace.TraceInfo(0, completionMsg);
 					}
 				}
 
@@ -324,12 +323,12 @@ namespace IBM.Data.Tools.DatabaseTasks
 			}
 			catch (Exception ex)
 			{
-				runSyncTrace.c(0, "Exception caught");
+				runSyncTrace.TraceInfo(0, "Exception caught");
 				if (completionMsg == null || completionMsg.Length == 0)
 				{
 					completionMsg = ex.Message;
 				}
-				runSyncTrace.c(0, completionMsg);
+				runSyncTrace.TraceInfo(0, completionMsg);
 
 				CompleteTransaction(DbCommitRollback.Rollback);
 
@@ -347,13 +346,13 @@ namespace IBM.Data.Tools.DatabaseTasks
 					DbConnection.AdoConn.ClientApplicationInformation = applCtxName;
 					DbConnection.AdoConn.ClientWorkStation = workstationName;
 
-					runSyncTrace.c(0, "starting DbConnection.close");
+					runSyncTrace.TraceInfo(0, "starting DbConnection.close");
 					DbConnection.Close2();
 					DbConnection = null;
 				}
 			}
 
-			runSyncTrace.a(0, (objList != null) ? objList.Count : 0);
+			runSyncTrace.TraceExit(0, (objList != null) ? objList.Count : 0);
 
 			return objList;
 		}
@@ -367,7 +366,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 		/// <exception cref="DB2Exception">Thrown when a sql err occurs executing the routine</exception>
 		public ArrayList ExecuteRoutine()
 		{
-			executeTrace.a("TaskExecuteRoutineDbg.executeRoutine", EntryTraceLevel, TraceCategory, SourceFileName, 0);
+			executeTrace.TraceEntry("TaskExecuteRoutineDbg.executeRoutine", EntryTraceLevel, TraceCategory, SourceFileName, 0);
 
 			ArrayList nameParts = NameFormatter.a(RoutineName);
 			if (nameParts != null && nameParts.Count == 2)
@@ -380,20 +379,20 @@ namespace IBM.Data.Tools.DatabaseTasks
 			string sql = null;
 			DataSet resultSet = null;
 
-			executeTrace.c(0, "setting DebugOn = true");
+			executeTrace.TraceInfo(0, "setting DebugOn = true");
 			DbConnection.AdoConn.DebugOn = true;
 
 			string application = DbConnection.AdoConn.ClientApplicationInformation;
 			string workstation = DbConnection.AdoConn.ClientWorkStation;
-			executeTrace.c(0, String.Format("application: {0}", application));
-			executeTrace.c(0, String.Format("workstation: {0}", workstation));
+			executeTrace.TraceInfo(0, String.Format("application: {0}", application));
+			executeTrace.TraceInfo(0, String.Format("workstation: {0}", workstation));
 
 			switch (RoutineObjectType)
 			{
 				case ObjectType.ExecuteRoutine:
-					executeTrace.c(0, "starting DbConnection.executeSP");
+					executeTrace.TraceInfo(0, "starting DbConnection.executeSP");
 					resultSet = DbConnection.FillResultSetWithTimeout(RoutineName, RuntimeSettings.Parms, dbCmdTimeoutSecs_);
-					executeTrace.c(0, "completed DbConnection.executeSP");
+					executeTrace.TraceInfo(0, "completed DbConnection.executeSP");
 					break;
 
 				case ObjectType.TableFunction:
@@ -431,7 +430,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 
 			AddMessage(CNLS.loadString("executedSuccessfully"));
 
-			executeTrace.a(0, (retObj != null) ? retObj.Count : 0);
+			executeTrace.TraceExit(0, (retObj != null) ? retObj.Count : 0);
 			return retObj;
 		}
 

@@ -4,7 +4,6 @@ using IBM.Data.DB2;
 
 using IBM.Data.Tools.TaskFramework;
 using IBM.Data.Tools.Utilities.Common;
-using IBM.Data.Tools.db2vcutl;
 namespace IBM.Data.Tools.DatabaseTasks
 {
     /// <summary>

@@ -9,7 +9,6 @@ using IBM.Data.DB2;
 using IBM.Data.Tools.Commands;
 using IBM.Data.Tools.TaskFramework;
 using IBM.Data.Tools.db2vutlx;
-using IBM.Data.Tools.db2vcmui.nongui;
 using IBM.Data.Tools.db2vcmui.nongui.utilities;
 using IBM.Data.Tools.db2vcxml;
 using CNLS = IBM.Data.Tools.Utilities.Common.CNLS;
@@ -63,7 +62,7 @@ namespace IBM.Data.Tools.DatabaseTasks
         {
             try
             {
-                base.DbConnection.d();
+                base.DbConnection.Open2();
 
                 if (0 != Request.CommitRollback)
                 {
@@ -129,7 +128,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             {
                 if (null != base.DbConnection)
                 {
-                    base.DbConnection.jg();
+                    base.DbConnection.Close2();
                 }
             }
         }
@@ -137,11 +136,11 @@ namespace IBM.Data.Tools.DatabaseTasks
         // RunSync
         public override ArrayList RunSync()
         {
-            logger.a("RunSync", TraceLogger.TraceLevel.Entry, 1, "TaskExecuteRoutine.cs", 10);
+            logger.TraceEntry("RunSync", TraceLogger.TraceLevel.Entry, 1, "TaskExecuteRoutine.cs", 10);
             ArrayList rl = new ArrayList();
             try
             {
-                base.DbConnection.d();
+                base.DbConnection.Open2();
 
                 if (0 != Request.CommitRollback)
                 {
@@ -195,11 +194,11 @@ namespace IBM.Data.Tools.DatabaseTasks
             {
                 if (null != base.DbConnection)
                 {
-                    base.DbConnection.jg();
+                    base.DbConnection.Close2();
                 }
             }
 
-            logger.a(20, 0);
+            logger.TraceExit(20, 0);
             return rl;
         }
 
@@ -210,7 +209,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 
             try
             {
-                base.DbConnection.d();
+                base.DbConnection.Open2();
 
                 if (0 != Request.CommitRollback)
                 {
@@ -275,7 +274,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             {
                 if (null != base.DbConnection)
                 {
-                    base.DbConnection.jg();
+                    base.DbConnection.Close2();
                 }
             }
 
@@ -304,7 +303,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             {
                 case ObjectType.SPROC:
                 {
-                    ds = base.DbConnection.jm(RoutineName, Request.Parms);
+                    ds = base.DbConnection.FillResultSet(RoutineName, Request.Parms);
                     if (null != ds)
                     {
                         rl.Add(ds);
@@ -322,7 +321,7 @@ namespace IBM.Data.Tools.DatabaseTasks
                         + RoutineName + "(";
                     AppendParameters(ref s);
                     s += ") ) as z";
-                    ds = base.DbConnection.b(s, Request.Parms);
+                    ds = base.DbConnection.ExecuteSql(s, Request.Parms);
                     if (null != ds)
                     {
                         rl.Add(ds);
@@ -350,7 +349,7 @@ namespace IBM.Data.Tools.DatabaseTasks
                         AppendParameters(ref s);
                         s += ")";
                     }
-                    ds = base.DbConnection.b(s, Request.Parms);  // no cast to get scalar
+                    ds = base.DbConnection.ExecuteSql(s, Request.Parms);  // no cast to get scalar
                     if (null != ds)
                     {
                         rl.Add(ds);

@@ -104,7 +104,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
 			{
 				dataSet=this.BuildDataSet(out messages);
 
-				if(NameValidator.b(messages)||dataSet==null)
+				if(NameValidator.IsValid(messages)||dataSet==null)
 				{
 					completionCode=StatusFailed;
 
@@ -164,7 +164,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
 				dataSet=null;
 				dataSet=this.BuildDataSet(out messages);
 
-				if(NameValidator.b(messages)||dataSet==null)
+				if(NameValidator.IsValid(messages)||dataSet==null)
 				{
 					completionCode=StatusFailed;
 
@@ -239,12 +239,12 @@ namespace IBM.Data.Tools.DatabaseTasks {
 
 				startInfo=new ProcessStartInfo();
 
-				if(!NameValidator.b(cmdName))
+				if(!NameValidator.IsValid(cmdName))
 				{
 					return dataSet;
 				}
 
-				if(!NameValidator.b(cmdArgs))
+				if(!NameValidator.IsValid(cmdArgs))
 				{
 					return dataSet;
 				}
@@ -260,12 +260,12 @@ namespace IBM.Data.Tools.DatabaseTasks {
 				output=process.StandardOutput.ReadToEnd();
 				process.WaitForExit();
 
-				if(!NameValidator.b(DatasetName))
+				if(!NameValidator.IsValid(DatasetName))
 				{
 					return dataSet;
 				}
 
-				if(!NameValidator.b(output))
+				if(!NameValidator.IsValid(output))
 				{
 					messages=CNLS.loadString("CreateScriptFailed",names);
 

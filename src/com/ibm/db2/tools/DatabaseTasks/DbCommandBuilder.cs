@@ -21,7 +21,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
 
         public void Reset(){
             // #trace logging
-            s_resetTracer.a("DBCommandBuilder.build()", TRACE_FACILITY, TRACE_PROBE_LEVEL, SOURCE_FILE, 1);
+            s_resetTracer.TraceEntry("DBCommandBuilder.build()", TRACE_FACILITY, TRACE_PROBE_LEVEL, SOURCE_FILE, 1);
             // end trace logging
 
             m_initSessionCmd = BuildInitSession();
@@ -32,13 +32,13 @@ namespace IBM.Data.Tools.DatabaseTasks {
             m_killSessionCmd = CreateSendCommand();
 
             // #trace logging
-            s_resetTracer.a(2, 0);
+            s_resetTracer.TraceExit(2, 0);
             // end trace logging
         }
 
         public void SetConnection(DB2Connection conn){
             // #trace logging
-            s_setConnectionTracer.a("DBCommandBuilder.build(String, DB2Connection)", TRACE_FACILITY, TRACE_PROBE_LEVEL, SOURCE_FILE, 3);
+            s_setConnectionTracer.TraceEntry("DBCommandBuilder.build(String, DB2Connection)", TRACE_FACILITY, TRACE_PROBE_LEVEL, SOURCE_FILE, 3);
             // end trace logging
 
             Reset();
@@ -48,98 +48,80 @@ namespace IBM.Data.Tools.DatabaseTasks {
             m_killSessionCmd.Connection = conn;
 
             // #trace logging
-            s_setConnectionTracer.a(4, 0);
+            s_setConnectionTracer.TraceExit(4, 0);
             // end trace logging
         }
 
         public DB2Command GetReportCommand {
             get {
                 // #trace logging
-                s_getReportCommandTracer.a("DBCommandBuilder.GetReportCommand", TRACE_FACILITY, TRACE_PROBE_LEVEL, SOURCE_FILE, 5);
-                s_getReportCommandTracer.a(6, m_getReportCmd != null ? 1 : 0);
+                s_getReportCommandTracer.TraceEntry("DBCommandBuilder.GetReportCommand", TRACE_FACILITY, TRACE_PROBE_LEVEL, SOURCE_FILE, 5);
+                s_getReportCommandTracer.TraceExit(6, m_getReportCmd != null ? 1 : 0);
                 // end trace logging
                 return m_getReportCmd;
             }
         }
 
-        DB2Command IDbCommandSource.getReportCommand() {
-            return GetReportCommand;
-        }
 
         public DB2Command InitSessionCommand {
             get {
                  // #trace logging
-                s_initSessionCommandTracer.a("DBCommandBuilder.InitSessionCommand", TRACE_FACILITY, TRACE_PROBE_LEVEL, SOURCE_FILE, 9);
-                s_initSessionCommandTracer.a(10, m_initSessionCmd != null ? 1 : 0);
+                s_initSessionCommandTracer.TraceEntry("DBCommandBuilder.InitSessionCommand", TRACE_FACILITY, TRACE_PROBE_LEVEL, SOURCE_FILE, 9);
+                s_initSessionCommandTracer.TraceExit(10, m_initSessionCmd != null ? 1 : 0);
                 // end trace logging
                 return m_initSessionCmd;
            }
         }
 
-        DB2Command IDbCommandSource.initSessionCommand() {
-            return InitSessionCommand;
-        }
 
         public DB2Command SendCommand {
             get {
                  // #trace logging
-                s_sendCommandTracer.a("DBCommandBuilder.SendCommand", TRACE_FACILITY, TRACE_PROBE_LEVEL, SOURCE_FILE, 11);
-                s_sendCommandTracer.a(12, m_sendCmd != null ? 1 : 0);
+                s_sendCommandTracer.TraceEntry("DBCommandBuilder.SendCommand", TRACE_FACILITY, TRACE_PROBE_LEVEL, SOURCE_FILE, 11);
+                s_sendCommandTracer.TraceExit(12, m_sendCmd != null ? 1 : 0);
                 // end trace logging
                 return m_sendCmd;
            }
         }
 
-        DB2Command IDbCommandSource.sendCommand() {
-            return SendCommand;
-        }
 
         public DB2Command SetSessionCommand {
             get {
                 // #trace logging
-                s_setSessionCommandTracer.a("DBCommandBuilder.SetSessionCommand", TRACE_FACILITY, TRACE_PROBE_LEVEL, SOURCE_FILE, 13);
-                s_setSessionCommandTracer.a(14, m_setSessionCmd != null ? 1 : 0);
+                s_setSessionCommandTracer.TraceEntry("DBCommandBuilder.SetSessionCommand", TRACE_FACILITY, TRACE_PROBE_LEVEL, SOURCE_FILE, 13);
+                s_setSessionCommandTracer.TraceExit(14, m_setSessionCmd != null ? 1 : 0);
                 // end trace logging
                 return m_setSessionCmd;
             }
         }
 
-        DB2Command IDbCommandSource.setSessionCommand() {
-            return SetSessionCommand;
-        }
 
         public DB2Command CleanupCommand {
             get {
                 // #trace logging
-                s_cleanupCommandTracer.a("DBCommandBuilder.CleanupCommand", TRACE_FACILITY, TRACE_PROBE_LEVEL, SOURCE_FILE, 15);
-                s_cleanupCommandTracer.a(16, m_cleanupCmd != null ? 1 : 0);
+                s_cleanupCommandTracer.TraceEntry("DBCommandBuilder.CleanupCommand", TRACE_FACILITY, TRACE_PROBE_LEVEL, SOURCE_FILE, 15);
+                s_cleanupCommandTracer.TraceExit(16, m_cleanupCmd != null ? 1 : 0);
                 // end trace logging
                 return m_cleanupCmd;
             }
         }
 
-        DB2Command IDbCommandSource.cleanupCommand() {
-            return CleanupCommand;
-        }
 
         public DB2Command KillSessionCommand {
             get {
                 // #trace logging
-                s_killSessionCommandTracer.a("DBCommandBuilder.KillSessionCommand", TRACE_FACILITY, TRACE_PROBE_LEVEL, SOURCE_FILE, 17);
-                s_killSessionCommandTracer.a(18, m_killSessionCmd != null ? 1 : 0);
+                s_killSessionCommandTracer.TraceEntry("DBCommandBuilder.KillSessionCommand", TRACE_FACILITY, TRACE_PROBE_LEVEL, SOURCE_FILE, 17);
+                s_killSessionCommandTracer.TraceExit(18, m_killSessionCmd != null ? 1 : 0);
                 // end trace logging
                 return m_killSessionCmd;
             }
         }
 
-        DB2Command IDbCommandSource.killSessionCommand() {
-            return KillSessionCommand;
-        }
 
         // builds the won't ever change commands
         public DB2Command BuildInitSession() {
             // #trace logging
-            s_buildInitSessionTracer.a("DBCommandBuilder.buildInitSession()", TRACE_FACILITY, TRACE_PROBE_LEVEL, SOURCE_FILE, 19);
+            s_buildInitSessionTracer.TraceEntry("DBCommandBuilder.buildInitSession()", TRACE_FACILITY, TRACE_PROBE_LEVEL, SOURCE_FILE, 19);
             // end trace logging
 
             DB2Command cmd = new DB2Command();
@@ -153,7 +135,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
             cmd.Parameters.Add(new DB2Parameter("RESULT", DB2Type.Integer, 4, ParameterDirection.Output, true, 0, 0, "RESULT", DataRowVersion.Current, null));
 
             // #trace logging
-            s_buildInitSessionTracer.a(20, cmd != null ? 1 : 0);
+            s_buildInitSessionTracer.TraceExit(20, cmd != null ? 1 : 0);
             // end trace logging
             return cmd;
         }
@@ -165,8 +147,8 @@ namespace IBM.Data.Tools.DatabaseTasks {
         // builds the won't ever change (until we build more functionality into the debugger daemon!) commands
         public DB2Command BuildSetSession() {
             // #trace logging
-            s_buildSetSessionTracer.a("DBCommandBuilder.buildSetSession()", TRACE_FACILITY, TRACE_PROBE_LEVEL, SOURCE_FILE, 21);
-            s_buildSetSessionTracer.a(22, 0);
+            s_buildSetSessionTracer.TraceEntry("DBCommandBuilder.buildSetSession()", TRACE_FACILITY, TRACE_PROBE_LEVEL, SOURCE_FILE, 21);
+            s_buildSetSessionTracer.TraceExit(22, 0);
             // end trace logging
 
             return null;
@@ -178,7 +160,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
 
         public DB2Command BuildSendCommand() {
             // #trace logging
-            s_buildSendCommandTracer.a("DBCommandBuilder.buildSendCommand()", TRACE_FACILITY, TRACE_PROBE_LEVEL, SOURCE_FILE, 23);
+            s_buildSendCommandTracer.TraceEntry("DBCommandBuilder.buildSendCommand()", TRACE_FACILITY, TRACE_PROBE_LEVEL, SOURCE_FILE, 23);
             // end trace logging
 
             DB2Command cmd = new DB2Command();
@@ -193,7 +175,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
             cmd.Parameters.Add(new DB2Parameter("RESULT", DB2Type.Integer, 4, ParameterDirection.Output, true, 0, 0, "RESULT", DataRowVersion.Current, null));
 
             // #trace logging
-            s_buildSendCommandTracer.a(24, cmd != null ? 1 : 0);
+            s_buildSendCommandTracer.TraceExit(24, cmd != null ? 1 : 0);
             // end trace logging
             return cmd;
         }
@@ -204,7 +186,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
 
         public DB2Command CreateInitSessionCommand() {
              // #trace logging
-            s_buildGetReportTracer.a("DBCommandBuilder.buildGetReport()", TRACE_FACILITY, TRACE_PROBE_LEVEL, SOURCE_FILE, 25);
+            s_buildGetReportTracer.TraceEntry("DBCommandBuilder.buildGetReport()", TRACE_FACILITY, TRACE_PROBE_LEVEL, SOURCE_FILE, 25);
             // end trace logging
 
             DB2Command cmd = new DB2Command();
@@ -221,7 +203,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
             cmd.Parameters.Add(new DB2Parameter("RESULT", DB2Type.Integer, 4, ParameterDirection.Output, true, 0, 0, null, DataRowVersion.Current, null));
 
             // #trace logging
-            s_buildGetReportTracer.a(26, cmd != null ? 1 : 0);
+            s_buildGetReportTracer.TraceExit(26, cmd != null ? 1 : 0);
             // end trace logging
 
             return cmd;
@@ -233,8 +215,8 @@ namespace IBM.Data.Tools.DatabaseTasks {
 
         public DB2Command CreateCleanupCommand() {
             //  #trace logging
-            s_buildCleanupSessionTracer.a("DBCommandBuilder.buildCleanupSession()", TRACE_FACILITY, TRACE_PROBE_LEVEL, SOURCE_FILE, 27);
-            s_buildCleanupSessionTracer.a(28, 0);
+            s_buildCleanupSessionTracer.TraceEntry("DBCommandBuilder.buildCleanupSession()", TRACE_FACILITY, TRACE_PROBE_LEVEL, SOURCE_FILE, 27);
+            s_buildCleanupSessionTracer.TraceExit(28, 0);
             // end trace logging
 
             return null;
@@ -242,7 +224,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
 
         public DB2Command CreateSendCommand() {
              // #trace logging
-            s_buildKillSessionTracer.a("DBCommandBuilder.buildKillSession()", TRACE_FACILITY, TRACE_PROBE_LEVEL, SOURCE_FILE, 29);
+            s_buildKillSessionTracer.TraceEntry("DBCommandBuilder.buildKillSession()", TRACE_FACILITY, TRACE_PROBE_LEVEL, SOURCE_FILE, 29);
             // end trace logging
 
             DB2Command cmd = new DB2Command();
@@ -255,7 +237,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
             cmd.Parameters.Add(new DB2Parameter("RESULT", DB2Type.Integer, 4, ParameterDirection.Output, true, 0, 0, "RESULT", DataRowVersion.Current, null));
 
             // #trace logging
-            s_buildKillSessionTracer.a(30, cmd != null ? 1 : 0);
+            s_buildKillSessionTracer.TraceExit(30, cmd != null ? 1 : 0);
             // end trace logging
 
             return cmd;

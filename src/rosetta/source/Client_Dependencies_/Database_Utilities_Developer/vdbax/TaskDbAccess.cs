@@ -12,7 +12,7 @@ using Common = IBM.Data.Tools.Utilities.Common;
 
 namespace IBM.Data.Tools.DatabaseTasks
 {
-    public class DbAccessTask : DbTask
+    public abstract class DbAccessTask : DbTask
 	{
         private static TraceLogger scriptTrace = new TraceLogger();
         private static TraceLogger vload = new TraceLogger();
@@ -38,8 +38,8 @@ namespace IBM.Data.Tools.DatabaseTasks
 
         internal void Initialize(CatalogOptions dbconninfo)
         {
-            vload.Enter("initializeConn", TraceLogger.TraceLevel.Function, 1, "TaskDbAccess.cs", 100);
-            vload.Trace(105, dbconninfo.GetPlatformName().ToString());
+            vload.TraceEntry("initializeConn", TraceLogger.TraceLevel.Function, 1, "TaskDbAccess.cs", 100);
+            vload.TraceInfo(105, dbconninfo.GetPlatformName().ToString());
             switch (dbconninfo.GetPlatformName())
             {
                 case DbPlatformName.LUW:
@@ -63,7 +63,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             this.platformName = dbconninfo.GetPlatformName();
             this.platformVersion = dbconninfo.GetPlatformVersion();
             this.ConnectionLabel = dbconninfo.GetConnectionString();
-            vload.Exit(110, 0);
+            vload.TraceExit(110, 0);
             return;
         }
 
@@ -242,10 +242,10 @@ namespace IBM.Data.Tools.DatabaseTasks
 	    	 bool runOnLUW;
              bool checkQueryLevel;
              string statementSeparator;
-			 scriptTrace.Enter("executeScript", TraceLogger.TraceLevel.Function, 1, "TaskDbAccess.cs", 10);
+			 scriptTrace.TraceEntry("executeScript", TraceLogger.TraceLevel.Function, 1, "TaskDbAccess.cs", 10);
             if ((parentDir != null) && (parentDir.Length != 0))
             {
-                scriptTrace.Probe(12, parentDir);
+                scriptTrace.TraceInfo(12, parentDir);
             }
 
             dsl = new System.Collections.ArrayList();
@@ -292,7 +292,7 @@ namespace IBM.Data.Tools.DatabaseTasks
                     statementSeparator = "@";
             }
 
-            scriptTrace.Trace(15, "statementSeperator:" + statementSeparator);
+            scriptTrace.TraceInfo(15, "statementSeperator:" + statementSeparator);
             AddMessage(Common.CNLS.loadString("ExecutingScript"));
             string[] allScriptStatementsArray = _SQL.Split(new char[] { statementSeparator[0] });
 
@@ -302,7 +302,7 @@ namespace IBM.Data.Tools.DatabaseTasks
                 try
                 {
                     cmdSQL = cmdSQL.Trim();
-                    scriptTrace.Log(20, cmdSQL);
+                    scriptTrace.TraceInfo(20, cmdSQL);
 
                     // skip leading comment lines, reading the script options they may hold
                     while (cmdSQL.StartsWith("--"))
@@ -341,11 +341,11 @@ namespace IBM.Data.Tools.DatabaseTasks
                     if ((cmdSQL == null) || (cmdSQL.Length == 0))
                         continue;
 
-                    scriptTrace.Log(30, cmdSQL);
+                    scriptTrace.TraceInfo(30, cmdSQL);
                     AddMessage(Common.CNLS.loadString("ExecutingSQL") + cmdSQL);
-                    scriptTrace.Log(31, "Conn Platform:" + dbConnection.PlatformName.ToString());
-                    scriptTrace.Log(32, "Platform Script option:platform390:" + runOn390.ToString());
-                    scriptTrace.Log(33, "Platform Script option:platformLUW:" + runOnLUW.ToString());
+                    scriptTrace.TraceInfo(31, "Conn Platform:" + dbConnection.PlatformName.ToString());
+                    scriptTrace.TraceInfo(32, "Platform Script option:platform390:" + runOn390.ToString());
+                    scriptTrace.TraceInfo(33, "Platform Script option:platformLUW:" + runOnLUW.ToString());
 
                     bool runHere = (runOn390 && (dbConnection.PlatformName == DbPlatformName.UDB390))
                         || (runOnLUW && ((dbConnection.PlatformName == DbPlatformName.LUW)
@@ -377,7 +377,7 @@ namespace IBM.Data.Tools.DatabaseTasks
                                     throw new Exception(ds.GetXml());
                                 }
                                 checkQueryLevel = false;
-                                scriptTrace.Trace(32, checkQueryLevel.ToString());
+                                scriptTrace.TraceInfo(32, checkQueryLevel.ToString());
                             }
 
                             ds = null;
@@ -387,11 +387,11 @@ namespace IBM.Data.Tools.DatabaseTasks
                                 if (gridDisplay)
                                 {
                                     string tableErrors = tableEmptyMessage(ds);
-                                    if (NameValidator.IsNotEmpty(tableErrors))
+                                    if (NameValidator.IsValid(tableErrors))
                                         throw new Exception(tableErrors);
                                 }
                                 dsl.Add(ds);
-                                scriptTrace.Probe(35, ds.GetXml());
+                                scriptTrace.TraceInfo(35, ds.GetXml());
                             }
                         }
                     }
@@ -459,7 +459,7 @@ namespace IBM.Data.Tools.DatabaseTasks
                         if (gridDisplay)
                             AddResultSet(ds);
                         dsl.Add(ds);
-                        scriptTrace.Probe(40, ds.GetXml());
+                        scriptTrace.TraceInfo(40, ds.GetXml());
                     }
 
                     if (debugProcedure && !compileModeFailed
@@ -514,7 +514,7 @@ namespace IBM.Data.Tools.DatabaseTasks
                 }
             }
 
-            scriptTrace.Exit(50, 0);
+            scriptTrace.TraceExit(50, 0);
             return dsl;
         }
 
@@ -548,7 +548,7 @@ namespace IBM.Data.Tools.DatabaseTasks
                                 if (tableError != null)
                                 {
                                     if ((string.Compare(CacheElem.CurrentSchema.ToString(), tableError.Name) == 0)
-                                        && !NameValidator.IsNotEmpty(tableError.InnerText))
+                                        && !NameValidator.IsValid(tableError.InnerText))
                                     {
                                         tableErrors = "";
                                     }
@@ -558,7 +558,7 @@ namespace IBM.Data.Tools.DatabaseTasks
                                     }
                                 }
                             }
-                            if (NameValidator.IsNotEmpty(tableErrors))
+                            if (NameValidator.IsValid(tableErrors))
                                 errors = errors + tableErrors;
                         }
                     }
@@ -733,7 +733,7 @@ namespace IBM.Data.Tools.DatabaseTasks
                 {
                     string xpath = CacheElem.ScriptOptions.ToString() + "/" + CacheElem.Debug.ToString();
                     XmlNode xmlNode = xmlDoc.SelectSingleNode(xpath);
-                    if ((xmlNode != null) && NameValidator.IsNotEmpty(xmlNode.InnerText))
+                    if ((xmlNode != null) && NameValidator.IsValid(xmlNode.InnerText))
                     {
                         debug = Convert.ToBoolean(xmlNode.InnerText);
                     }

@@ -65,8 +65,8 @@ namespace IBM.Data.Tools.DatabaseTasks
 
             // add WAS id and pwd.
             DB2Parameter iparm = null;
-            if (NameValidator.b(uid) &&
-                NameValidator.b(pwd))
+            if (NameValidator.IsValid(uid) &&
+                NameValidator.IsValid(pwd))
             {
                 // For WebSphere UID and WebSphere PWD
                 iparm = new DB2Parameter("wuid", DB2Type.VarChar,
@@ -128,12 +128,12 @@ namespace IBM.Data.Tools.DatabaseTasks
 
             iparm = new DB2Parameter("uid", DB2Type.VarChar, 8);
             iparm.Direction = System.Data.ParameterDirection.Input;		
-            iparm.Value = aDb2CliConn.a();
+            iparm.Value = aDb2CliConn.GetUserId();
             Context.Parms.Add(iparm);
 
             iparm = new DB2Parameter("pwd", DB2Type.VarChar, 18);
             iparm.Direction = System.Data.ParameterDirection.Input;		
-            iparm.Value = aDb2CliConn.g();
+            iparm.Value = aDb2CliConn.GetPassword();
             Context.Parms.Add(iparm);
             
             if (aDb2CliConn.b().IndexOf(":") < 0)
@@ -153,7 +153,7 @@ namespace IBM.Data.Tools.DatabaseTasks
                 string[] servStr = aDb2CliConn.b().Split(new char[]{':'});
                 if (servStr != null && servStr.Length == 2)
                 {
-                    if (NameValidator.b(servStr[0]) && NameValidator.b(servStr[1]))
+                    if (NameValidator.IsValid(servStr[0]) && NameValidator.IsValid(servStr[1]))
                     {
                         iparm = new DB2Parameter("server", DB2Type.VarChar, 50);
                         iparm.Direction = System.Data.ParameterDirection.Input;		
@@ -223,11 +223,11 @@ namespace IBM.Data.Tools.DatabaseTasks
 			try
 			{
 				// Connect
-				DbConnection.d();
+				DbConnection.Open2();
 		
 				// Determine if we need to change the underlying connection's
 				// connection behavior.
-				if (Context.CommitRollback != DbCommitRollback.NoneCommitRollback)
+				if (Context.CommitRollback != DbCommitRollback.NONE)
 				{
 					Disconnect();
 				}
@@ -252,12 +252,12 @@ namespace IBM.Data.Tools.DatabaseTasks
                 }
 
 				// We're done - commit/rollback/none as needed
-				if (Context.CommitRollback != DbCommitRollback.NoneCommitRollback)
+				if (Context.CommitRollback != DbCommitRollback.NONE)
 				{
 					CompleteTransaction(Context.CommitRollback);
 				}				
 
-				if (!NameValidator.b(sqlerrmc))
+				if (!NameValidator.IsValid(sqlerrmc))
 				{
 					// The output parameters are the last three
 					int outCount = Context.Parms.Count;
@@ -325,7 +325,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			{
                 // Done with the connection
                 if (DbConnection != null)
-				    DbConnection.jg();
+				    DbConnection.Close2();
 			}
 
 			return resultSet;
@@ -392,7 +392,7 @@ public class ExternalCommandTask : DbTask
 			RunProcess(out errmc);
 
 			// Time to notify failure - task completes unsuccessfully
-			if (NameValidator.b(errmc))
+			if (NameValidator.IsValid(errmc))
 			{
 				completionCode = 2;
 				this.Complete(2);
@@ -428,7 +428,7 @@ public class ExternalCommandTask : DbTask
 			RunProcess(out sqlerrmc);
 
 			// Time to notify failure - task completes unsuccessfully
-			if (NameValidator.b(sqlerrmc))
+			if (NameValidator.IsValid(sqlerrmc))
 			{
 				completionCode = 2;
 				this.Complete(2);
@@ -465,9 +465,9 @@ public class ExternalCommandTask : DbTask
 		try
 		{
 			si = new ProcessStartInfo();
-			if (NameValidator.b(cmdName))
+			if (NameValidator.IsValid(cmdName))
 			{
-				if (NameValidator.b(cmdArgs))
+				if (NameValidator.IsValid(cmdArgs))
 				{
                     si.FileName = cmdName;
                     si.Arguments = cmdArgs;

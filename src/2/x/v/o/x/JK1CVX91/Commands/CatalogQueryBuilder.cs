@@ -40,11 +40,11 @@ namespace IBM.Data.Tools.Commands
 			}
 			string where = null;
 			bool hasCondition = false;
-			foreach (IBM.Data.Tools.db2vcxml.FilterItem item in filter.a())
+			foreach (IBM.Data.Tools.db2vcxml.FilterItem item in filter.GetItems())
 			{
 				if (hasCondition)
 				{
-					where = where + " " + filter.a().ToString() + " ";
+					where = where + " " + filter.GetConjunction().ToString() + " ";
 				}
 				else
 				{
@@ -52,7 +52,7 @@ namespace IBM.Data.Tools.Commands
 					hasCondition = true;
 				}
 				string column = null;
-				IBM.Data.Tools.db2vcxml.FilterType filterType = item.a();
+				IBM.Data.Tools.db2vcxml.FilterType filterType = item.GetFilterType();
 				switch (filterType)
 				{
 				case IBM.Data.Tools.db2vcxml.FilterType.Name:
@@ -66,12 +66,12 @@ namespace IBM.Data.Tools.Commands
 					break;
 				}
 				bool hasValue = false;
-				if (String.Compare(item.a(), "IN", true) == 0 || String.Compare(item.a(), "NOT IN", true) == 0)
+				if (String.Compare(item.GetOperator(), "IN", true) == 0 || String.Compare(item.GetOperator(), "NOT IN", true) == 0)
 				{
 					where = where + " " + column + " ";
-					where += item.a();
+					where += item.GetOperator();
 					where += " (";
-					foreach (string entry in item.a())
+					foreach (string entry in item.GetValues())
 					{
 						if (hasValue)
 						{
@@ -101,14 +101,14 @@ namespace IBM.Data.Tools.Commands
 					}
 					where += ")";
 				}
-				else if (String.Compare(item.a(), "contains", true) == 0)
+				else if (String.Compare(item.GetOperator(), "contains", true) == 0)
 				{
 					where += " (";
-					foreach (string entry in item.a())
+					foreach (string entry in item.GetValues())
 					{
 						if (hasValue)
 						{
-							where = where + " " + item.a().ToString() + " ";
+							where = where + " " + item.GetConjunction().ToString() + " ";
 						}
 						else
 						{
@@ -136,14 +136,14 @@ namespace IBM.Data.Tools.Commands
 					}
 					where += ")";
 				}
-				else if (String.Compare(item.a(), "endswith", true) == 0)
+				else if (String.Compare(item.GetOperator(), "endswith", true) == 0)
 				{
 					where += " (";
-					foreach (string entry in item.a())
+					foreach (string entry in item.GetValues())
 					{
 						if (hasValue)
 						{
-							where = where + " " + item.a().ToString() + " ";
+							where = where + " " + item.GetConjunction().ToString() + " ";
 						}
 						else
 						{
@@ -178,14 +178,14 @@ namespace IBM.Data.Tools.Commands
 					}
 					where += ")";
 				}
-				else if (String.Compare(item.a(), "startswith", true) == 0)
+				else if (String.Compare(item.GetOperator(), "startswith", true) == 0)
 				{
 					where += " (";
-					foreach (string entry in item.a())
+					foreach (string entry in item.GetValues())
 					{
 						if (hasValue)
 						{
-							where = where + " " + item.a().ToString() + " ";
+							where = where + " " + item.GetConjunction().ToString() + " ";
 						}
 						else
 						{
@@ -214,13 +214,13 @@ namespace IBM.Data.Tools.Commands
 					where += ")";
 				}
 			}
-			if (!filter.b())
+			if (!filter.ExcludeSystemSchemas())
 			{
 				return where;
 			}
-			if (filter.a().Count != 0)
+			if (filter.GetItems().Count != 0)
 			{
-				where = where + " " + filter.a().ToString() + " ";
+				where = where + " " + filter.GetConjunction().ToString() + " ";
 			}
 			else
 			{
@@ -231,13 +231,13 @@ namespace IBM.Data.Tools.Commands
 			where += "not like ";
 			where += "'SYS%'";
 			where += ")";
-			where = where + " " + filter.a().ToString() + " ";
+			where = where + " " + filter.GetConjunction().ToString() + " ";
 			where += " (";
 			where = where + " " + schemaColumn + " ";
 			where += "NOT IN ";
 			where += "'SQLJ'";
 			where += ")";
-			where = where + " " + filter.a().ToString() + " ";
+			where = where + " " + filter.GetConjunction().ToString() + " ";
 			where += " (";
 			where = where + " " + schemaColumn + " ";
 			where += "NOT IN ";
@@ -279,16 +279,16 @@ namespace IBM.Data.Tools.Commands
 			}
 			string where = null;
 			bool hasCondition = false;
-			foreach (IBM.Data.Tools.db2vcxml.FilterItem item in filter.a())
+			foreach (IBM.Data.Tools.db2vcxml.FilterItem item in filter.GetItems())
 			{
-				IBM.Data.Tools.db2vcxml.FilterType filterType = item.a();
+				IBM.Data.Tools.db2vcxml.FilterType filterType = item.GetFilterType();
 				if (filterType == IBM.Data.Tools.db2vcxml.FilterType.Language)
 				{
 					continue;
 				}
 				if (hasCondition)
 				{
-					where = where + " " + filter.a().ToString() + " ";
+					where = where + " " + filter.GetConjunction().ToString() + " ";
 				}
 				else
 				{
@@ -309,12 +309,12 @@ namespace IBM.Data.Tools.Commands
 					break;
 				}
 				bool hasValue = false;
-				if (String.Compare(item.a(), "IN", true) == 0 || String.Compare(item.a(), "NOT IN", true) == 0)
+				if (String.Compare(item.GetOperator(), "IN", true) == 0 || String.Compare(item.GetOperator(), "NOT IN", true) == 0)
 				{
 					where = where + " " + column + " ";
-					where += item.a();
+					where += item.GetOperator();
 					where += " (";
-					foreach (string entry in item.a())
+					foreach (string entry in item.GetValues())
 					{
 						if (hasValue)
 						{
@@ -344,14 +344,14 @@ namespace IBM.Data.Tools.Commands
 					}
 					where += ")";
 				}
-				else if (String.Compare(item.a(), "contains", true) == 0)
+				else if (String.Compare(item.GetOperator(), "contains", true) == 0)
 				{
 					where += " (";
-					foreach (string entry in item.a())
+					foreach (string entry in item.GetValues())
 					{
 						if (hasValue)
 						{
-							where = where + " " + item.a().ToString() + " ";
+							where = where + " " + item.GetConjunction().ToString() + " ";
 						}
 						else
 						{
@@ -379,14 +379,14 @@ namespace IBM.Data.Tools.Commands
 					}
 					where += ")";
 				}
-				else if (String.Compare(item.a(), "endswith", true) == 0)
+				else if (String.Compare(item.GetOperator(), "endswith", true) == 0)
 				{
 					where += " (";
-					foreach (string entry in item.a())
+					foreach (string entry in item.GetValues())
 					{
 						if (hasValue)
 						{
-							where = where + " " + item.a().ToString() + " ";
+							where = where + " " + item.GetConjunction().ToString() + " ";
 						}
 						else
 						{
@@ -421,14 +421,14 @@ namespace IBM.Data.Tools.Commands
 					}
 					where += ")";
 				}
-				else if (String.Compare(item.a(), "startswith", true) == 0)
+				else if (String.Compare(item.GetOperator(), "startswith", true) == 0)
 				{
 					where += " (";
-					foreach (string entry in item.a())
+					foreach (string entry in item.GetValues())
 					{
 						if (hasValue)
 						{
-							where = where + " " + item.a().ToString() + " ";
+							where = where + " " + item.GetConjunction().ToString() + " ";
 						}
 						else
 						{
@@ -457,13 +457,13 @@ namespace IBM.Data.Tools.Commands
 					where += ")";
 				}
 			}
-			if (!filter.b())
+			if (!filter.ExcludeSystemSchemas())
 			{
 				return where;
 			}
-			if (filter.a().Count != 0)
+			if (filter.GetItems().Count != 0)
 			{
-				where = where + " " + filter.a().ToString() + " ";
+				where = where + " " + filter.GetConjunction().ToString() + " ";
 			}
 			else
 			{
@@ -474,13 +474,13 @@ namespace IBM.Data.Tools.Commands
 			where += "not like ";
 			where += "'SYS%'";
 			where += ")";
-			where = where + " " + filter.a().ToString() + " ";
+			where = where + " " + filter.GetConjunction().ToString() + " ";
 			where += " (";
 			where = where + " " + schemaColumn + " ";
 			where += "NOT IN ";
 			where += "'SQLJ'";
 			where += ")";
-			where = where + " " + filter.a().ToString() + " ";
+			where = where + " " + filter.GetConjunction().ToString() + " ";
 			where += " (";
 			where = where + " " + schemaColumn + " ";
 			where += "NOT IN ";
@@ -490,8 +490,8 @@ namespace IBM.Data.Tools.Commands
 		}
 		public override string BuildSelectStatementByName(IBM.Data.Tools.db2vcxml.ObjectType objectType, string schema, string name)
 		{
-			IBM.Data.Tools.db2vcxml.IdentifierHelper.a(ref schema);
-			IBM.Data.Tools.db2vcxml.IdentifierHelper.a(ref name);
+			IBM.Data.Tools.db2vcxml.IdentifierHelper.Normalize(ref schema);
+			IBM.Data.Tools.db2vcxml.IdentifierHelper.Normalize(ref name);
 			string where = BuildNameWhereClause(objectType, schema, name);
 			if (where == null)
 			{
@@ -647,8 +647,8 @@ namespace IBM.Data.Tools.Commands
 		}
 		public override string BuildObjectStatementByName(IBM.Data.Tools.db2vcxml.ObjectType objectType, string schema, string name)
 		{
-			IBM.Data.Tools.db2vcxml.IdentifierHelper.a(ref schema);
-			IBM.Data.Tools.db2vcxml.IdentifierHelper.a(ref name);
+			IBM.Data.Tools.db2vcxml.IdentifierHelper.Normalize(ref schema);
+			IBM.Data.Tools.db2vcxml.IdentifierHelper.Normalize(ref name);
 			string where = BuildNameWhereClause(objectType, schema, name);
 			if (where == null)
 			{
@@ -686,8 +686,8 @@ namespace IBM.Data.Tools.Commands
 		public override string BuildColumnStatement(IBM.Data.Tools.db2vcxml.ObjectType objectType, string schema, string name)
 		{
 			string query = null;
-			IBM.Data.Tools.db2vcxml.IdentifierHelper.a(ref schema);
-			IBM.Data.Tools.db2vcxml.IdentifierHelper.a(ref name);
+			IBM.Data.Tools.db2vcxml.IdentifierHelper.Normalize(ref schema);
+			IBM.Data.Tools.db2vcxml.IdentifierHelper.Normalize(ref name);
 			switch (objectType)
 			{
 			case IBM.Data.Tools.db2vcxml.ObjectType.Procedure:
@@ -722,7 +722,7 @@ namespace IBM.Data.Tools.Commands
 		public override string BuildStatement(string schema)
 		{
 			string statement = null;
-			if (IBM.Data.Tools.db2vcxml.NameValidator.b(schema))
+			if (IBM.Data.Tools.db2vcxml.NameValidator.IsValid(schema))
 			{
 				statement = "set current schema " + schema;
 			}

@@ -123,53 +123,53 @@ namespace IBM.Data.Tools.DatabaseTasks
 
 		public DropObjectTask CreateDeleteObjectTask(string A_sName, string A_sSchemaName, ObjectType A_oObjectType, string A_sObjectName, DbPlatformName A_oPlatform, IntPtr A_hHandle, string A_sSpecificName, TaskRequestor A_oRequestor, TaskManager A_oManager, CatalogOptions A_oOptions)
 		{
-			objTrace.a("createTaskDeleteObject", TraceLogger.TraceLevel.Entry, 1, "TaskDbAccess.cs", 10);
+			objTrace.TraceEntry("createTaskDeleteObject", TraceLogger.TraceLevel.Entry, 1, "TaskDbAccess.cs", 10);
 			DropObjectTask return_value = null;
 			if (A_oOptions != null)
 			{
 				return_value = new DropObjectTask(A_sName, A_sSchemaName, A_oObjectType, A_sObjectName, A_oPlatform, A_hHandle, A_sSpecificName, this, A_oRequestor, A_oManager, 20);
 				return_value.Initialize(A_oOptions);
 			}
-			objTrace.a(11, 0);
+			objTrace.TraceExit(11, 0);
 			return return_value;
 		}
 
 		public ExecuteScriptTask CreateExecuteScriptTask(string A_sName, string A_sScript, TaskRequestor A_oRequestor, TaskManager A_oManager, CatalogOptions A_oOptions)
 		{
-			objTrace.a("createTaskExecuteScript", TraceLogger.TraceLevel.Entry, 1, "TaskDbAccess.cs", 10);
+			objTrace.TraceEntry("createTaskExecuteScript", TraceLogger.TraceLevel.Entry, 1, "TaskDbAccess.cs", 10);
 			ExecuteScriptTask return_value = null;
 			if (A_oOptions != null)
 			{
 				return_value = new ExecuteScriptTask(A_sName, A_sScript, this, A_oRequestor, A_oManager, 1);
 				return_value.Initialize(A_oOptions);
 			}
-			objTrace.a(11, 0);
+			objTrace.TraceExit(11, 0);
 			return return_value;
 		}
 
 		public ExecuteScriptTask CreateExecuteScriptTaskWithXml(string A_sName, string A_sScript, TaskManager A_oManager, CatalogOptions A_oOptions)
 		{
-			objTrace.a("createTaskExecuteScript", TraceLogger.TraceLevel.Entry, 1, "TaskDbAccess.cs", 20);
+			objTrace.TraceEntry("createTaskExecuteScript", TraceLogger.TraceLevel.Entry, 1, "TaskDbAccess.cs", 20);
 			ExecuteScriptTask return_value = null;
 			if (A_oOptions != null)
 			{
 				return_value = new ExecuteScriptTask(A_sName, A_sScript, this, A_oManager, 1);
 				return_value.Initialize(A_oOptions);
 			}
-			objTrace.a(21, 0);
+			objTrace.TraceExit(21, 0);
 			return return_value;
 		}
 
 		public ExecuteScriptTask CreateExecuteScriptTaskFromStrings(string A_sName, string A_sScript, TaskRequestor A_oRequestor, TaskManager A_oManager, string A_sConnectionXml, string A_sComment)
 		{
-			objTrace.a("createTaskExecuteScript", TraceLogger.TraceLevel.Entry, 1, "TaskDbAccess.cs", 30);
+			objTrace.TraceEntry("createTaskExecuteScript", TraceLogger.TraceLevel.Entry, 1, "TaskDbAccess.cs", 30);
 			if (A_sScript != null && A_sScript.Length != 0)
 			{
-				objTrace.b(31, A_sScript);
+				objTrace.TraceInfo(31, A_sScript);
 			}
 			if (A_sComment != null && A_sComment.Length != 0)
 			{
-				objTrace.b(31, A_sComment);
+				objTrace.TraceInfo(31, A_sComment);
 			}
 			ExecuteScriptTask return_value = null;
 			if (A_sConnectionXml != null && A_sConnectionXml.Length != 0)
@@ -181,7 +181,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 					return_value.Initialize(options);
 				}
 			}
-			objTrace.a(31, 0);
+			objTrace.TraceExit(31, 0);
 			return return_value;
 		}
 
@@ -276,7 +276,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 		public ExternalCommandTask CreateNamedTask(string A_sName, string A_sArguments, TaskRequestor A_oRequestor, TaskManager A_oManager)
 		{
 			ExternalCommandTask return_value = null;
-			if (NameValidator.b(A_sName))
+			if (NameValidator.IsValid(A_sName))
 			{
 				return_value = new ExternalCommandTask(A_sName, A_sArguments, this, A_oRequestor, A_oManager, 19);
 			}
@@ -285,7 +285,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 
 		public ExecuteScriptTask CreateExecuteScriptByName(string A_sName, string A_sScript, TaskManager A_oManager, string A_sConnectionXml)
 		{
-			objTrace.a("createTaskExecuteScript", TraceLogger.TraceLevel.Entry, 1, "TaskDbAccess.cs", 40);
+			objTrace.TraceEntry("createTaskExecuteScript", TraceLogger.TraceLevel.Entry, 1, "TaskDbAccess.cs", 40);
 			ExecuteScriptTask return_value = null;
 			if (A_sConnectionXml != null && A_sConnectionXml.Length != 0)
 			{
@@ -296,7 +296,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 					return_value.Initialize(options);
 				}
 			}
-			objTrace.a(41, 0);
+			objTrace.TraceExit(41, 0);
 			return return_value;
 		}
 
@@ -345,7 +345,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			CreateScriptTask return_value = null;
 			if (A_oOptions != null)
 			{
-				return_value = new CreateScriptTask(A_oObjectType, A_sSchemaName, A_sObjectName, this, A_oRequestor, A_oManager, 4, A_oOptions.e(), A_oOptions.c(), A_sValue1, A_sValue2, A_sValue3);
+				return_value = new CreateScriptTask(A_oObjectType, A_sSchemaName, A_sObjectName, this, A_oRequestor, A_oManager, 4, A_oOptions.GetConnectionString(), A_oOptions.c(), A_sValue1, A_sValue2, A_sValue3);
 			}
 			return return_value;
 		}
@@ -355,7 +355,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			CreateScriptTask return_value = null;
 			if (A_oOptions != null)
 			{
-				return_value = new CreateScriptTask(A_oObjectType, A_sSchemaName, A_sObjectName, this, A_oRequestor, A_oManager, 4, A_oOptions.e(), A_oOptions.c(), A_sValue1, A_sValue2, A_sValue3, A_sValue4);
+				return_value = new CreateScriptTask(A_oObjectType, A_sSchemaName, A_sObjectName, this, A_oRequestor, A_oManager, 4, A_oOptions.GetConnectionString(), A_oOptions.c(), A_sValue1, A_sValue2, A_sValue3, A_sValue4);
 			}
 			return return_value;
 		}

@@ -39,15 +39,15 @@ namespace IBM.Data.Tools.DatabaseTasks
 			settings.Parms = new System.Collections.ArrayList();
 			this.ExecuteScript(group, password);
 			DB2Parameter parameter = null;
-			if (NameValidator.b(userId) && NameValidator.b(userPassword))
+			if (NameValidator.IsValid(userId) && NameValidator.IsValid(userPassword))
 			{
 				parameter = new DB2Parameter("wuid", DB2Type.VarChar, 50);
 				parameter.Direction = ParameterDirection.Input;
-				parameter.Value = options.a();
+				parameter.Value = options.GetUserId();
 				settings.Parms.Add(parameter);
 				parameter = new DB2Parameter("wpwd", DB2Type.VarChar, 50);
 				parameter.Direction = ParameterDirection.Input;
-				parameter.Value = options.g();
+				parameter.Value = options.GetPassword();
 				settings.Parms.Add(parameter);
 			}
 
@@ -129,7 +129,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			{
 				try
 				{
-					base.DbConnection.d();
+					base.DbConnection.Open2();
 					if (settings.CommitRollback != DbCommitRollback.NONE)
 					{
 						this.Disconnect();
@@ -151,7 +151,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 					{
 						base.CompleteTransaction(settings.CommitRollback);
 					}
-					if (!NameValidator.b(messages))
+					if (!NameValidator.IsValid(messages))
 					{
 						parameter = (DB2Parameter) settings.Parms[3];
 						if (parameter != null)
@@ -205,7 +205,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			{
 				if (base.DbConnection != null)
 				{
-					base.DbConnection.jg();
+					base.DbConnection.Close2();
 				}
 			}
 			return results;

@@ -104,7 +104,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 
 			try
 			{
-				dataSet = DbConnection.jn(objectType, owner, uniqueName);
+				dataSet = DbConnection.GetObjectDataWithSchema(objectType, owner, uniqueName);
 				this.AddResultSet(dataSet);
 				base.completionCode = 1;
 				this.Complete(1);
@@ -134,7 +134,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			{
 				if (DbConnection != null)
 				{
-					DbConnection.jg();
+					DbConnection.Close2();
 				}
 			}
 		}
@@ -149,7 +149,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			messages = null;
 			try
 			{
-				dataSet = DbConnection.jn(objectType, owner, uniqueName);
+				dataSet = DbConnection.GetObjectDataWithSchema(objectType, owner, uniqueName);
 				if (dataSet != null)
 				{
 					results.Add(dataSet);
@@ -184,7 +184,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			{
 				if (DbConnection != null)
 				{
-					DbConnection.jg();
+					DbConnection.Close2();
 				}
 			}
 			return results;
@@ -277,7 +277,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 
 			try
 			{
-				dataSet = DbConnection.jj(objectType, owner, uniqueName);
+				dataSet = DbConnection.GetColumnsByName(objectType, owner, uniqueName);
 				if (dataSet != null)
 				{
 					if (dataSet.Tables.Count > 0)
@@ -314,7 +314,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			{
 				if (DbConnection != null)
 				{
-					DbConnection.jg();
+					DbConnection.Close2();
 				}
 			}
 		}
@@ -329,7 +329,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			messages = null;
 			try
 			{
-				dataSet = DbConnection.jj(objectType, owner, uniqueName);
+				dataSet = DbConnection.GetColumnsByName(objectType, owner, uniqueName);
 				if (dataSet != null)
 				{
 					if (dataSet.Tables.Count > 0)
@@ -366,7 +366,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			{
 				if (DbConnection != null)
 				{
-					DbConnection.jg();
+					DbConnection.Close2();
 				}
 			}
 			return results;

@@ -1,0 +1,76 @@
+using System;
+using System.Globalization;
+using System.IO;
+
+namespace IBM.Data.Tools.db2vcxml
+{
+	/// <summary>
+	/// The library's settings, read from db2vdbax.settings beside the library:
+	/// one "key = value" a line, '#' starts a comment, an empty value is unset.
+	/// </summary>
+	public class DbConfig
+	{
+		public const string FileName = "db2vdbax.settings";
+
+		// the most rows a query hands back; -1 when unset: no limit
+		public static void d(out int maxRows)
+		{
+			maxRows = ReadInt("maxRows", -1);
+		}
+
+		// the command timeout in seconds; 30 when unset
+		public static void f(out int timeoutSeconds)
+		{
+			timeoutSeconds = ReadInt("commandTimeout", 30);
+		}
+
+		// the z/OS build utility; false when unset
+		public static bool q(out string buildUtility)
+		{
+			buildUtility = Read("buildUtility");
+			return NameValidator.IsValid(buildUtility);
+		}
+
+		// the script statement separator; empty when unset
+		public static void GetStatementSeparator(out string separator)
+		{
+			separator = Read("statementSeparator");
+			if (separator == null)
+				separator = "";
+		}
+
+		internal static bool IsTraceOn()
+		{
+			string trace = Read("trace");
+			return trace != null && (string.Compare(trace, "on", true) == 0 || string.Compare(trace, "true", true) == 0);
+		}
+
+		private static int ReadInt(string key, int unset)
+		{
+			int value;
+			string text = Read(key);
+			if (text == null || !int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out value))
+				return unset;
+			return value;
+		}
+
+		private static string Read(string key)
+		{
+			string path = Path.Combine(Path.GetDirectoryName(typeof(DbConfig).Assembly.Location), FileName);
+			if (!File.Exists(path))
+				return null;
+			foreach (string line in File.ReadAllLines(path))
+			{
+				string text = line.Trim();
+				if (text.StartsWith("#"))
+					continue;
+				int equals = text.IndexOf('=');
+				if (equals <= 0 || string.Compare(text.Substring(0, equals).Trim(), key, true) != 0)
+					continue;
+				string value = text.Substring(equals + 1).Trim();
+				return (value.Length != 0) ? value : null;
+			}
+			return null;
+		}
+	}
+}
