@@ -4,14 +4,14 @@
 # by it, then loads stubs/db2server.sql (the stand-in catalog and routines).
 #
 # Usage: bash stubs/db2server.sh        (as root; safe to run again)
-# Environment: DB2_HOST (default localhost), DB2_PORT (default 5432).
+# Environment: DB2_HOST (default localhost), DB2_PORT (default 5432), DB2_DATABASE (default db2test).
 set -euo pipefail
 
 DB2_HOST="${DB2_HOST:-localhost}"
 DB2_PORT="${DB2_PORT:-5432}"
 DB2_ROLE="db2admin"
 DB2_ROLE_PASSWORD="db2admin"
-DB2_DATABASE="db2test"
+DB2_DATABASE="${DB2_DATABASE:-db2test}"
 SCRIPT_DIR="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
 SQL_FILE="$SCRIPT_DIR/db2server.sql"
 

@@ -19,9 +19,11 @@ namespace IBM.Data.Tools.Tests
 		{
 			string host = Environment.GetEnvironmentVariable("DB2_HOST");
 			string port = Environment.GetEnvironmentVariable("DB2_PORT");
+			string database = Environment.GetEnvironmentVariable("DB2_DATABASE");
 			return "<connection name=\"test\" server=\"" + (host != null && host.Length != 0 ? host : "localhost")
 				+ ":" + (port != null && port.Length != 0 ? port : "5432")
-				+ "\" database=\"db2test\" userId=\"db2admin\" password=\"db2admin\" " + extraAttributes + "/>";
+				+ "\" database=\"" + (database != null && database.Length != 0 ? database : "db2test")
+				+ "\" userId=\"db2admin\" password=\"db2admin\" " + extraAttributes + "/>";
 		}
 
 		public static CatalogOptions Options()
