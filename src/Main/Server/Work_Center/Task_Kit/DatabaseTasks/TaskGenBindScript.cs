@@ -235,7 +235,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
 
 			try
 			{
-				executablePath=InstallPaths.a()+"\\bin\\"+DB2Utils.DB2BATCH.ToString();
+				executablePath=System.IO.Path.Combine(InstallPaths.a(),"bin",DB2Utils.DB2BATCH.ToString());
 
 				startInfo=new ProcessStartInfo();
 
