@@ -25,3 +25,94 @@ CREATE VIEW sysibmadm.env_inst_info AS
 -- ==== routine and debugger session procedures (jobs 8 and 9) ====
 
 -- ==== web-service procedures (jobs 10 to 13) ====
+
+-- Stands in for the registry of DB2's embedded application server: the DADX groups (one a database, with
+-- the server, port and database user its services run as) and the web services deployed in them.
+CREATE TABLE db2eas.dadxgroups (groupname text PRIMARY KEY, server text, port integer, userid text, password text);
+CREATE TABLE db2eas.dadxservices (groupname text REFERENCES db2eas.dadxgroups, filename text, content text,
+    webuser text, PRIMARY KEY (groupname, filename));
+
+-- Stands in for db2eas.createdadxwebservice: deploys the DADX file in the group of its database and answers
+-- its URL; a file the group holds already is not deployed again (-601).
+CREATE PROCEDURE db2eas.createdadxwebservice(p_file text, p_content text, p_db text, p_uid text, p_pwd text,
+    p_server text, p_port integer, p_wuid text, p_wpwd text, OUT url text, OUT outmsg text, OUT outrc integer)
+LANGUAGE plpgsql AS $$
+BEGIN
+    IF EXISTS (SELECT 1 FROM db2eas.dadxservices WHERE groupname = p_db AND filename = p_file) THEN
+        outrc := -601; outmsg := format('Web service %s is deployed in group %s already', p_file, p_db);
+        RETURN;
+    END IF;
+    INSERT INTO db2eas.dadxgroups VALUES (p_db, p_server, p_port, p_uid, p_pwd) ON CONFLICT (groupname)
+        DO UPDATE SET server = p_server, port = p_port, userid = p_uid, password = p_pwd;
+    INSERT INTO db2eas.dadxservices VALUES (p_db, p_file, p_content, p_wuid);
+    url := 'http://' || p_server || ':' || p_port || '/' || p_db || '/' || p_file;
+    outrc := 0; outmsg := format('Web service %s deployed in group %s', p_file, p_db) || coalesce(' by ' || p_wuid, '');
+END $$;
+
+-- the same call without the web user and password
+CREATE PROCEDURE db2eas.createdadxwebservice(p_file text, p_content text, p_db text, p_uid text, p_pwd text,
+    p_server text, p_port integer, OUT url text, OUT outmsg text, OUT outrc integer)
+LANGUAGE plpgsql AS $$
+BEGIN
+    CALL db2eas.createdadxwebservice(p_file, p_content, p_db, p_uid, p_pwd, p_server, p_port, NULL, NULL, url, outmsg, outrc);
+END $$;
+
+-- Stands in for db2eas.replacedadxwebservice: replaces a deployed service's DADX file and answers its URL.
+CREATE PROCEDURE db2eas.replacedadxwebservice(p_group text, p_file text, p_content text, p_wuid text, p_wpwd text,
+    OUT url text, OUT outmsg text, OUT outrc integer)
+LANGUAGE plpgsql AS $$
+BEGIN
+    UPDATE db2eas.dadxservices SET content = p_content, webuser = p_wuid WHERE groupname = p_group AND filename = p_file;
+    IF NOT FOUND THEN
+        outrc := -204; outmsg := format('Web service %s is not deployed in group %s', p_file, p_group);
+        RETURN;
+    END IF;
+    SELECT 'http://' || server || ':' || port || '/' || groupname || '/' || p_file INTO url
+        FROM db2eas.dadxgroups WHERE groupname = p_group;
+    outrc := 0; outmsg := format('Web service %s redeployed in group %s', p_file, p_group) || coalesce(' by ' || p_wuid, '');
+END $$;
+
+CREATE PROCEDURE db2eas.replacedadxwebservice(p_group text, p_file text, p_content text,
+    OUT url text, OUT outmsg text, OUT outrc integer)
+LANGUAGE plpgsql AS $$
+BEGIN
+    CALL db2eas.replacedadxwebservice(p_group, p_file, p_content, NULL, NULL, url, outmsg, outrc);
+END $$;
+
+-- Stands in for db2eas.removedadxwebservice: undeploys a service.
+CREATE PROCEDURE db2eas.removedadxwebservice(p_group text, p_file text, p_wuid text, p_wpwd text,
+    OUT outmsg text, OUT outrc integer)
+LANGUAGE plpgsql AS $$
+BEGIN
+    DELETE FROM db2eas.dadxservices WHERE groupname = p_group AND filename = p_file;
+    IF NOT FOUND THEN
+        outrc := -204; outmsg := format('Web service %s is not deployed in group %s', p_file, p_group);
+        RETURN;
+    END IF;
+    outrc := 0; outmsg := format('Web service %s removed from group %s', p_file, p_group) || coalesce(' by ' || p_wuid, '');
+END $$;
+
+CREATE PROCEDURE db2eas.removedadxwebservice(p_group text, p_file text, OUT outmsg text, OUT outrc integer)
+LANGUAGE plpgsql AS $$
+BEGIN
+    CALL db2eas.removedadxwebservice(p_group, p_file, NULL, NULL, outmsg, outrc);
+END $$;
+
+-- Stands in for db2eas.updatepassword: sets the database password a group's services connect with.
+CREATE PROCEDURE db2eas.updatepassword(p_group text, p_password text, p_wuid text, p_wpwd text,
+    OUT outmsg text, OUT outrc integer)
+LANGUAGE plpgsql AS $$
+BEGIN
+    UPDATE db2eas.dadxgroups SET password = p_password WHERE groupname = p_group;
+    IF NOT FOUND THEN
+        outrc := -204; outmsg := format('Group %s does not exist', p_group);
+        RETURN;
+    END IF;
+    outrc := 0; outmsg := format('Password of group %s updated', p_group) || coalesce(' by ' || p_wuid, '');
+END $$;
+
+CREATE PROCEDURE db2eas.updatepassword(p_group text, p_password text, OUT outmsg text, OUT outrc integer)
+LANGUAGE plpgsql AS $$
+BEGIN
+    CALL db2eas.updatepassword(p_group, p_password, NULL, NULL, outmsg, outrc);
+END $$;
