@@ -36,6 +36,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 		{
 			Command = spDescriptor;
 			Command.Parms = new ArrayList();
+			AddFileParameters(wsservicename, groupName, catalogOptions);
 
 			/* add output 
 			 * ouput is parm'd last in all cases */
@@ -60,6 +61,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 		{
 			Command = spDescriptor;
 			Command.Parms = new ArrayList();
+			AddFileParameters(wsservicename, groupname, catalogOptions);
 
 			DB2Parameter outputParm = null;
 			if (NameValidator.IsValid(projectUser) && NameValidator.IsValid(projectPassword))
@@ -180,7 +182,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			error = null;
 			try
 			{
-				DbConnection.BeginTransaction();
+				DbConnection.Open2();
 
 				if (Command.CommitRollback != DbCommitRollback.NONE)
 					Disconnect();

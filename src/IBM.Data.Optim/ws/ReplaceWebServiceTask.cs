@@ -198,7 +198,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			error = null;
 			try
 			{
-				DbConnection.BeginTransaction();
+				DbConnection.Open2();
 
 				if (Command.CommitRollback != DbCommitRollback.NONE)
 					Disconnect();

@@ -153,12 +153,12 @@ namespace IBM.Data.Tools.DatabaseTasks
 					}
 					if (!NameValidator.IsValid(messages))
 					{
-						parameter = (DB2Parameter) settings.Parms[3];
+						parameter = (DB2Parameter) settings.Parms[settings.Parms.Count - 1];
 						if (parameter != null)
 						{
 							returnCode = (int) parameter.Value;
 						}
-						parameter = (DB2Parameter) settings.Parms[2];
+						parameter = (DB2Parameter) settings.Parms[settings.Parms.Count - 2];
 						if (parameter != null)
 						{
 							message = (string) parameter.Value;
