@@ -579,6 +579,7 @@ namespace IBM.Data.Tools.Commands
                 sql = iSql;
 
             adoCommand.CommandText = sql;
+            adoCommand.CommandType = CommandType.Text;
 
             sqlTrace.TraceInfo(35, sql);
             // pass it on
