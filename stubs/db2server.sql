@@ -20,6 +20,164 @@ CREATE VIEW sysibmadm.env_inst_info AS
 
 -- ==== catalog: SYSCAT and SYSIBM views over PostgreSQL's catalog (jobs 2 to 6) ====
 
+-- Stands in for DB2 LUW's catalog views (SYSCAT, and the SYSIBM ones CatalogQueryBuilder reads) over
+-- PostgreSQL's own catalog: an object outside PostgreSQL's own schemas shows up as soon as it exists.
+-- Names as DB2 holds them: an ordinary (lower-case) name upper-cased, any other as it is.
+-- A routine's SPECIFICNAME is its name.
+CREATE FUNCTION sysibm.db2name(text) RETURNS text LANGUAGE sql IMMUTABLE
+    RETURN CASE WHEN $1 = lower($1) THEN upper($1) ELSE $1 END;
+
+-- DB2's name of a data type: the built-in ones as SYSIBM names them, any other by its own name
+CREATE FUNCTION sysibm.db2type(oid) RETURNS text LANGUAGE sql STABLE
+    RETURN (SELECT CASE t.typname WHEN 'int2' THEN 'SMALLINT' WHEN 'int4' THEN 'INTEGER' WHEN 'int8' THEN 'BIGINT'
+        WHEN 'float4' THEN 'REAL' WHEN 'float8' THEN 'DOUBLE' WHEN 'numeric' THEN 'DECIMAL' WHEN 'bpchar' THEN 'CHARACTER'
+        WHEN 'text' THEN 'LONG VARCHAR' WHEN 'bytea' THEN 'BLOB' ELSE sysibm.db2name(t.typname) END
+        FROM pg_type t WHERE t.oid = $1);
+
+-- the schema of a type: SYSIBM for PostgreSQL's own
+CREATE FUNCTION sysibm.db2typeschema(oid) RETURNS text LANGUAGE sql STABLE
+    RETURN (SELECT CASE WHEN n.nspname = 'pg_catalog' THEN 'SYSIBM' ELSE sysibm.db2name(n.nspname) END
+        FROM pg_type t JOIN pg_namespace n ON n.oid = t.typnamespace WHERE t.oid = $1);
+
+CREATE VIEW syscat.schemata AS
+    SELECT sysibm.db2name(n.nspname) AS schemaname, upper(pg_get_userbyid(n.nspowner)) AS owner,
+        upper(pg_get_userbyid(n.nspowner)) AS definer, CAST(NULL AS timestamp) AS create_time,
+        obj_description(n.oid, 'pg_namespace') AS remarks
+    FROM pg_namespace n WHERE n.nspname NOT LIKE 'pg\_%' AND n.nspname <> 'information_schema';
+
+CREATE VIEW syscat.tables AS
+    SELECT sysibm.db2name(n.nspname) AS tabschema, sysibm.db2name(c.relname) AS tabname,
+        CASE WHEN c.relkind IN ('v', 'm') THEN 'V' ELSE 'T' END AS type,
+        CASE WHEN c.relkind IN ('r', 'p') THEN upper(coalesce(ts.spcname, 'pg_default')) END AS tbspace,
+        (SELECT count(*) FROM pg_attribute a WHERE a.attrelid = c.oid AND a.attnum > 0 AND NOT a.attisdropped) AS colcount,
+        obj_description(c.oid, 'pg_class') AS remarks
+    FROM pg_class c JOIN pg_namespace n ON n.oid = c.relnamespace LEFT JOIN pg_tablespace ts ON ts.oid = c.reltablespace
+    WHERE c.relkind IN ('r', 'p', 'v', 'm') AND n.nspname NOT LIKE 'pg\_%' AND n.nspname <> 'information_schema';
+
+CREATE VIEW syscat.views AS
+    SELECT sysibm.db2name(n.nspname) AS viewschema, sysibm.db2name(c.relname) AS viewname, 'N' AS viewcheck,
+        sysibm.db2name(n.nspname) AS qualifier, pg_get_viewdef(c.oid) AS text
+    FROM pg_class c JOIN pg_namespace n ON n.oid = c.relnamespace
+    WHERE c.relkind IN ('v', 'm') AND n.nspname NOT LIKE 'pg\_%' AND n.nspname <> 'information_schema';
+
+CREATE VIEW syscat.columns AS
+    SELECT sysibm.db2name(n.nspname) AS tabschema, sysibm.db2name(c.relname) AS tabname, a.attnum - 1 AS colno,
+        sysibm.db2name(a.attname) AS colname, sysibm.db2typeschema(a.atttypid) AS typeschema, sysibm.db2type(a.atttypid) AS typename,
+        CASE WHEN a.attlen > 0 THEN a.attlen WHEN a.atttypmod < 4 THEN 0
+            WHEN a.atttypid = 'numeric'::regtype THEN (a.atttypmod - 4) >> 16 ELSE a.atttypmod - 4 END AS length,
+        CASE WHEN a.atttypid = 'numeric'::regtype AND a.atttypmod >= 4 THEN (a.atttypmod - 4) & 65535 ELSE 0 END AS scale,
+        CASE WHEN t.typcategory = 'S' THEN 1208 ELSE 0 END AS codepage,
+        CASE WHEN a.attnotnull THEN 'N' ELSE 'Y' END AS nulls,
+        (SELECT k.n FROM pg_index i, unnest(i.indkey) WITH ORDINALITY AS k(attnum, n)
+            WHERE i.indrelid = c.oid AND i.indisprimary AND k.attnum = a.attnum) AS keyseq,
+        CASE WHEN a.attidentity <> '' THEN 'Y' ELSE 'N' END AS identity, col_description(c.oid, a.attnum) AS remarks
+    FROM pg_attribute a JOIN pg_class c ON c.oid = a.attrelid JOIN pg_namespace n ON n.oid = c.relnamespace
+        JOIN pg_type t ON t.oid = a.atttypid
+    WHERE a.attnum > 0 AND NOT a.attisdropped AND c.relkind IN ('r', 'p', 'v', 'm')
+        AND n.nspname NOT LIKE 'pg\_%' AND n.nspname <> 'information_schema';
+
+-- user-defined types (PostgreSQL's domains) and the type each is based on
+CREATE VIEW syscat.datatypes AS
+    SELECT sysibm.db2typeschema(t.oid) AS typeschema, sysibm.db2type(t.oid) AS typename, sysibm.db2type(t.typbasetype) AS sourcename
+    FROM pg_type t JOIN pg_namespace n ON n.oid = t.typnamespace
+    WHERE t.typtype = 'd' AND n.nspname NOT LIKE 'pg\_%' AND n.nspname <> 'information_schema';
+
+CREATE VIEW syscat.triggers AS
+    SELECT sysibm.db2name(n.nspname) AS trigschema, sysibm.db2name(g.tgname) AS trigname,
+        upper(pg_get_userbyid(c.relowner)) AS definer, sysibm.db2name(n.nspname) AS tabschema, sysibm.db2name(c.relname) AS tabname,
+        CASE WHEN g.tgtype & 2 <> 0 THEN 'B' WHEN g.tgtype & 64 <> 0 THEN 'I' ELSE 'A' END AS trigtime,
+        CASE WHEN g.tgtype & 4 <> 0 THEN 'I' WHEN g.tgtype & 8 <> 0 THEN 'D' ELSE 'U' END AS trigevent,
+        CASE WHEN g.tgtype & 1 <> 0 THEN 'R' ELSE 'S' END AS granularity,
+        pg_get_triggerdef(g.oid) AS text, obj_description(g.oid, 'pg_trigger') AS remarks
+    FROM pg_trigger g JOIN pg_class c ON c.oid = g.tgrelid JOIN pg_namespace n ON n.oid = c.relnamespace
+    WHERE NOT g.tgisinternal AND n.nspname NOT LIKE 'pg\_%' AND n.nspname <> 'information_schema';
+
+CREATE VIEW syscat.indexes AS
+    SELECT sysibm.db2name(n.nspname) AS indschema, sysibm.db2name(x.relname) AS indname,
+        sysibm.db2name(n.nspname) AS tabschema, sysibm.db2name(c.relname) AS tabname,
+        (SELECT string_agg('+' || sysibm.db2name(a.attname), '' ORDER BY k.n) FROM unnest(i.indkey) WITH ORDINALITY AS k(attnum, n)
+            JOIN pg_attribute a ON a.attrelid = c.oid AND a.attnum = k.attnum) AS colnames,
+        CASE WHEN i.indisprimary THEN 'P' WHEN i.indisunique THEN 'U' ELSE 'D' END AS uniquerule,
+        'REG' AS indextype, CAST(NULL AS varchar(128)) AS iename, obj_description(x.oid, 'pg_class') AS remarks
+    FROM pg_index i JOIN pg_class x ON x.oid = i.indexrelid JOIN pg_class c ON c.oid = i.indrelid
+        JOIN pg_namespace n ON n.oid = c.relnamespace
+    WHERE n.nspname NOT LIKE 'pg\_%' AND n.nspname <> 'information_schema';
+
+-- procedures ('P', PostgreSQL's prokind 'p') and functions ('F', prokind 'f') with their source
+CREATE VIEW syscat.routines AS
+    SELECT sysibm.db2name(n.nspname) AS routineschema, sysibm.db2name(p.proname) AS routinename,
+        sysibm.db2name(p.proname) AS specificname, upper(p.prokind) AS routinetype, upper(pg_get_userbyid(p.proowner)) AS definer,
+        CASE WHEN l.lanname IN ('sql', 'plpgsql') THEN 'SQL' ELSE upper(l.lanname) END AS language,
+        CASE WHEN l.lanname IN ('sql', 'plpgsql') THEN 'Q' ELSE 'E' END AS origin,
+        CASE WHEN p.proretset THEN 'T' ELSE 'S' END AS functiontype,
+        coalesce(cardinality(array_remove(p.proargmodes, 't')), p.pronargs) AS parm_count,
+        coalesce(cardinality(array_positions(p.proargmodes, 't')), 1) AS result_cols,
+        CASE p.provolatile WHEN 'v' THEN 'M' ELSE 'R' END AS sql_data_access,
+        CASE WHEN p.proisstrict THEN 'N' ELSE 'Y' END AS nullcall, 'N' AS fenced, 'SQL' AS parameter_style,
+        CAST(NULL AS varchar(384)) AS class, CAST(NULL AS varchar(128)) AS jar_id, 'S' AS program_type, 0 AS result_sets,
+        pg_get_functiondef(p.oid) AS text, obj_description(p.oid, 'pg_proc') AS remarks
+    FROM pg_proc p JOIN pg_namespace n ON n.oid = p.pronamespace JOIN pg_language l ON l.oid = p.prolang
+    WHERE p.prokind IN ('p', 'f') AND n.nspname NOT LIKE 'pg\_%' AND n.nspname <> 'information_schema';
+
+-- their parameters: ROWTYPE 'P' in, 'O' out, 'B' both, 'C' a column of a table function's result
+CREATE VIEW syscat.routineparms AS
+    SELECT sysibm.db2name(n.nspname) AS routineschema, sysibm.db2name(p.proname) AS routinename,
+        sysibm.db2name(p.proname) AS specificname, upper(p.prokind) AS routinetype, sysibm.db2name(nullif(a.name, '')) AS parmname,
+        CAST(a.ordinal AS smallint) AS ordinal,
+        CASE a.mode WHEN 'o' THEN 'O' WHEN 'b' THEN 'B' WHEN 't' THEN 'C' ELSE 'P' END AS rowtype,
+        sysibm.db2typeschema(a.type) AS typeschema, sysibm.db2type(a.type) AS typename,
+        greatest(t.typlen, 0) AS length, 0 AS scale, CASE WHEN t.typcategory = 'S' THEN 1208 ELSE 0 END AS codepage
+    FROM pg_proc p JOIN pg_namespace n ON n.oid = p.pronamespace,
+        unnest(coalesce(p.proallargtypes, p.proargtypes::oid[]), p.proargmodes, p.proargnames) WITH ORDINALITY AS a(type, mode, name, ordinal)
+        JOIN pg_type t ON t.oid = a.type
+    WHERE p.prokind IN ('p', 'f') AND n.nspname NOT LIKE 'pg\_%' AND n.nspname <> 'information_schema';
+
+CREATE VIEW syscat.procedures AS
+    SELECT routineschema AS procschema, routinename AS procname, specificname, definer, parm_count, fenced, language, class,
+        jar_id, parameter_style AS parm_style, sql_data_access AS contains_sql, program_type, result_sets, remarks
+    FROM syscat.routines WHERE routinetype = 'P';
+
+-- DB2 V7's name of the same
+CREATE VIEW sysibm.sysprocedures AS SELECT * FROM syscat.procedures;
+
+CREATE VIEW syscat.procparms AS
+    SELECT routineschema AS procschema, routinename AS procname, specificname, ordinal, parmname, typeschema, typename,
+        length, scale, CASE rowtype WHEN 'O' THEN 'OUT' WHEN 'B' THEN 'INOUT' ELSE 'IN' END AS parm_mode,
+        'N' AS as_locator, 'Y' AS nulls, codepage, 0 AS dbcs_codepage
+    FROM syscat.routineparms WHERE routinetype = 'P';
+
+CREATE VIEW syscat.functions AS
+    SELECT routineschema AS funcschema, routinename AS funcname, specificname, definer, origin, functiontype AS type, fenced,
+        nullcall, sql_data_access AS contains_sql, language, class, jar_id, parameter_style AS parm_style, result_cols,
+        'N' AS method, remarks
+    FROM syscat.routines WHERE routinetype = 'F';
+
+CREATE VIEW syscat.funcparms AS
+    SELECT routineschema AS funcschema, routinename AS funcname, specificname, ordinal, parmname, rowtype, typeschema,
+        typename, length, scale, 'N' AS as_locator, codepage
+    FROM syscat.routineparms WHERE routinetype = 'F';
+
+-- what a routine depends on ('T' a table, 'V' a view: PostgreSQL records it for a routine with an SQL-standard body)
+CREATE VIEW sysibm.sysdependencies AS
+    SELECT sysibm.db2name(n.nspname) AS dschema, sysibm.db2name(p.proname) AS dname,
+        CASE WHEN c.relkind IN ('v', 'm') THEN 'V' ELSE 'T' END AS btype,
+        sysibm.db2name(cn.nspname) AS bschema, sysibm.db2name(c.relname) AS bname
+    FROM pg_depend d JOIN pg_proc p ON d.classid = 'pg_proc'::regclass AND p.oid = d.objid
+        JOIN pg_namespace n ON n.oid = p.pronamespace
+        JOIN pg_class c ON d.refclassid = 'pg_class'::regclass AND c.oid = d.refobjid JOIN pg_namespace cn ON cn.oid = c.relnamespace;
+
+-- PostgreSQL's tablespaces (directories: DB2's system-managed 'S') and its one buffer pool
+CREATE VIEW syscat.tablespaces AS
+    SELECT upper(s.spcname) AS tbspace, 'S' AS tbspacetype, 'A' AS datatype, CAST(NULL AS integer) AS extentsize,
+        CAST(NULL AS integer) AS prefetchsize, CAST(NULL AS double precision) AS overhead,
+        CAST(NULL AS double precision) AS transferrate, CAST(NULL AS varchar(128)) AS ngname, 1 AS bufferpoolid,
+        shobj_description(s.oid, 'pg_tablespace') AS remarks, s.oid AS tbspaceid,
+        CAST(current_setting('block_size') AS integer) AS pagesize
+    FROM pg_tablespace s;
+
+CREATE VIEW syscat.bufferpools AS
+    SELECT 1 AS bufferpoolid, 'IBMDEFAULTBP' AS bpname, CAST(current_setting('block_size') AS integer) AS pagesize;
+
 -- ==== script routines: assembly install, z/OS build utility (jobs 1, 20 to 22) ====
 
 -- ==== routine and debugger session procedures (jobs 8 and 9) ====

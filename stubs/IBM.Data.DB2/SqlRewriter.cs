@@ -19,6 +19,7 @@ namespace IBM.Data.DB2
     ///   VALUES expr (no parenthesis next) -> SELECT expr
     ///   trailing FOR FETCH ONLY, FOR READ ONLY, WITH UR -> removed
     ///   LONG VARCHAR -> TEXT; CAST(x AS DOUBLE) -> CAST(x AS DOUBLE PRECISION)
+    ///   x [NOT] IN 'a'                    -> x [NOT] IN ('a')
     ///   DROP SPECIFIC PROCEDURE|FUNCTION  -> DROP PROCEDURE|FUNCTION
     ///   FROM TABLE (f(...)) AS z          -> FROM f(...) AS z
     ///   INTEGER(x), VARCHAR(x), DATE(x), ... in SELECT/VALUES/CALL -> CAST(x AS type)
@@ -37,6 +38,7 @@ namespace IBM.Data.DB2
         private static readonly Regex ValuesPattern = new Regex(@"^(\s*)VALUES\b(?!\s*\()", Options);
         private static readonly Regex CurrentSchemaPattern = new Regex(@"\bCURRENT\s+(SCHEMA|SQLID)\b", Options);
         private static readonly Regex LongVarcharPattern = new Regex(@"\bLONG\s+VARCHAR\b", Options);
+        private static readonly Regex InConstantPattern = new Regex(@"\bIN\s+('[^']*')", Options);
         private static readonly Regex AsDoublePattern = new Regex(@"\bAS\s+DOUBLE(?=\s*\))", Options);
         private static readonly Regex TableFunctionPattern = new Regex(@"(\bFROM|\bJOIN|,)\s*(TABLE\s*)\(", Options);
         private static readonly Regex FunctionCallPattern = new Regex(@"^\s*[\w$.""\u0001]+\s*\(", Options);
@@ -68,6 +70,7 @@ namespace IBM.Data.DB2
             sql = Replace(sql, ValuesPattern, delegate(string text, Match m) { return Text(text, m.Groups[1]) + "SELECT"; });
             sql = Replace(sql, CurrentSchemaPattern, delegate(string text, Match m) { return "UPPER(CURRENT_SCHEMA)"; });
             sql = Replace(sql, LongVarcharPattern, delegate(string text, Match m) { return "TEXT"; });
+            sql = Replace(sql, InConstantPattern, delegate(string text, Match m) { return "IN (" + Text(text, m.Groups[1]) + ")"; });
             sql = Replace(sql, AsDoublePattern, delegate(string text, Match m) { return Text(text, m) + " PRECISION"; });
             sql = RewriteTableFunctions(sql);
 
