@@ -461,7 +461,7 @@ namespace IBM.Data.Tools.Commands
 			{
 				return where;
 			}
-			if (filter.GetItems().Count != 0)
+			if (where != null)
 			{
 				where = where + " " + filter.GetConjunction().ToString() + " ";
 			}
