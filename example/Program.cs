@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Data;
 using IBM.Data.Tools.db2vcxml;
 using IBM.Data.Tools.DatabaseTasks;
@@ -45,12 +46,23 @@ namespace IBM.Data.Tools.Example
 			manager.AddTask(factory.CreateExecuteScriptTask("CREATE TABLE EXAMPLE_GREETING (ID INTEGER, TEXT VARCHAR(40));\n"
 				+ "INSERT INTO EXAMPLE_GREETING VALUES (1, 'hello');\n"
 				+ "INSERT INTO EXAMPLE_GREETING VALUES (2, 'world');\n"
-				+ "SELECT ID, TEXT FROM EXAMPLE_GREETING ORDER BY ID;\n"
-				+ "DROP TABLE EXAMPLE_GREETING", null,
+				+ "SELECT ID, TEXT FROM EXAMPLE_GREETING ORDER BY ID", null,
 				requestor, manager, connection));
 			manager.Run();
 			manager.Wait();
-			return 0;
+
+			// list the tables named EXAMPLE_GREETING: the catalog shows the table the script made
+			FilterCriteria filter = new FilterCriteria();
+			filter.Add(new FilterItem(FilterType.Name, "IN", new ArrayList(new string[] { "example_greeting" })));
+			string errors;
+			foreach (DataSet tables in factory.CreateScopeTask(ObjectType.Table, filter, requestor, null, connection).GetMessages(out errors))
+				requestor.OnResultSet(null, tables);
+
+			manager = new TaskManager();
+			manager.AddTask(factory.CreateExecuteScriptTask("DROP TABLE EXAMPLE_GREETING", null, requestor, manager, connection));
+			manager.Run();
+			manager.Wait();
+			return errors == null ? 0 : 1;
 		}
 	}
 }
