@@ -111,7 +111,6 @@ namespace IBM.Data.Tools.DatabaseTasks
       this.platform = platform;
       this.handle = handle;
 
-      AddListener(tsk);
     }
 
     public DropObjectTask(string objSchema, string objUniqueName, ObjectType objType, string connName, DbPlatformName platform, IntPtr handle, string taskName, TaskFactory tsm, TaskManager tum, int ID)

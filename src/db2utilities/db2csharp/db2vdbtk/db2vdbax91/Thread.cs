@@ -69,6 +69,7 @@ namespace IBM.Data.Tools.DatabaseTasks
                     break;
                 }
             }
+            completionCode = (errorScript != null && errorScript.Length != 0) ? 2 : 1;
         }
     }
 }
