@@ -50,6 +50,7 @@ namespace IBM.Data.Tools.Tests
 
 			Assert.Null(error);
 			Assert.Equal(1, recorder.Code);
+			Assert.Equal(1, recorder.Completions);
 			Assert.Equal(url + file, task.URL);
 			Assert.Equal("Web service " + file + " deployed in group SAMPLE", task.OutMessage);
 		}

@@ -46,7 +46,6 @@ namespace IBM.Data.Tools.DatabaseTasks
 			outputParm = new DB2Parameter("outrc", DB2Type.Integer);
 			outputParm.Direction = ParameterDirection.Output;
 			Command.Parms.Add(outputParm);
-			AddListener(taskRequestor);
 		}
 
 		/*--------------------------------------------------------------------------------
@@ -84,7 +83,6 @@ namespace IBM.Data.Tools.DatabaseTasks
 			outputParm = new DB2Parameter("outrc", DB2Type.Integer);
 			outputParm.Direction = ParameterDirection.Output;
 			Command.Parms.Add(outputParm);
-			AddListener(taskRequestor);
 		}
         #endregion
 

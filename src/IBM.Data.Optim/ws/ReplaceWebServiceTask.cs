@@ -52,7 +52,6 @@ namespace IBM.Data.Tools.DatabaseTasks
 			outputParm.Direction = ParameterDirection.Output;
 			Command.Parms.Add(outputParm);
 
-			AddListener(taskRequestor);
 		}
 
         /*--------------------------------------------------------------------------------
@@ -95,7 +94,6 @@ namespace IBM.Data.Tools.DatabaseTasks
             outputParm.Direction = ParameterDirection.Output;
             Command.Parms.Add(outputParm);
 
-			AddListener(taskRequestor);
 		}
 
         #endregion

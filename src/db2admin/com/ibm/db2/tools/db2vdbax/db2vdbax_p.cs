@@ -48,7 +48,6 @@ namespace IBM.Data.Tools.DatabaseTasks
             iparm.Direction = System.Data.ParameterDirection.Output;
             Context.Parms.Add(iparm);
 
-            AddListener((TaskListener)listener);
             DisplayGrid = false;  			
 		}
 
@@ -102,7 +101,6 @@ namespace IBM.Data.Tools.DatabaseTasks
             iparm.Direction = System.Data.ParameterDirection.Output;
             Context.Parms.Add(iparm);
             
-            AddListener((TaskListener)listener);
             DisplayGrid = false;  			
         }
 

@@ -29,7 +29,6 @@ namespace IBM.Data.Tools.DatabaseTasks
 			parameter = new DB2Parameter("outrc", DB2Type.Integer);
 			parameter.Direction = ParameterDirection.Output;
 			settings.Parms.Add(parameter);
-			this.AddListener(requestor);
 			this.DisplayGrid = false;
 		}
 
@@ -59,7 +58,6 @@ namespace IBM.Data.Tools.DatabaseTasks
 			parameter.Direction = ParameterDirection.Output;
 			settings.Parms.Add(parameter);
 
-			this.AddListener(requestor);
 			this.DisplayGrid = false;
 		}
 
