@@ -13,8 +13,9 @@ namespace IBM.Data.DB2
     /// quoted identifiers, comments and dollar-quoted bodies is looked at; everything not
     /// listed below passes through unchanged:
     ///   ? markers                         -> $1, $2, ...
-    ///   SET [CURRENT] SCHEMA [=] x        -> SET search_path TO x
-    ///   SET CURRENT SQLID = 'x'           -> SET search_path TO x
+    ///   SET [CURRENT] SCHEMA [=] x        -> SET search_path TO x, public
+    ///   SET CURRENT SQLID = 'x'           -> SET search_path TO x, public
+    ///   (public stays on the path: DB2 finds routines through its own path, not the current schema)
     ///   CURRENT SCHEMA, CURRENT SQLID     -> UPPER(CURRENT_SCHEMA)
     ///   VALUES expr (no parenthesis next) -> SELECT expr
     ///   trailing FOR FETCH ONLY, FOR READ ONLY, WITH UR -> removed
@@ -254,7 +255,7 @@ namespace IBM.Data.DB2
                     schema = "\"" + schema.ToLowerInvariant().Replace("\"", "\"\"") + "\"";
                 }
             }
-            return "SET search_path TO " + schema;
+            return "SET search_path TO " + schema + ", public";
         }
 
         /// <summary>Index of the parenthesis closing the one at open, or -1.</summary>
