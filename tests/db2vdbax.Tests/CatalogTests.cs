@@ -35,34 +35,13 @@ namespace IBM.Data.Tools.Tests
 		private static int Run(string script)
 		{
 			Recorder recorder = new Recorder();
-			recorder.RunThrough(new TaskDbAccess().CreateExecuteScriptTask(script, null, recorder, null, TestServer.Options()));
+			TestServer.Run(new TaskDbAccess().CreateExecuteScriptTask(script, null, recorder, null, TestServer.Options()));
 			return recorder.Code;
 		}
 	}
 
 	public class CatalogTests : IClassFixture<CatalogObjects>
 	{
-		// a caller's own requestor: the catalog tasks hand their result sets to one derived from TaskRequestor
-		private class Primary : TaskRequestor
-		{
-			public ArrayList ResultSets = new ArrayList();
-			public int Code;
-
-			public override void OnTaskCompleted(DbTask task, int completionCode)
-			{
-				Code = completionCode;
-			}
-
-			public override void OnResultSet(DbTask task, DataSet resultSet)
-			{
-				ResultSets.Add(resultSet);
-			}
-
-			public override void OnMessage(DbTask task, string message)
-			{
-			}
-		}
-
 		private static FilterCriteria Filter(bool excludeSystemSchemas, params FilterItem[] items)
 		{
 			FilterCriteria filter = new FilterCriteria("AND", excludeSystemSchemas);
@@ -98,7 +77,7 @@ namespace IBM.Data.Tools.Tests
 		public void ListTaskHandsBackTheFilteredObjects(ObjectType type, FilterType field, string op, string value, string column, string expected)
 		{
 			Primary primary = new Primary();
-			new Recorder().RunThrough(new TaskDbAccess().CreateScopeTask(type, Filter(true, Item(field, op, value)), primary, null, TestServer.Options()));
+			TestServer.Run(new TaskDbAccess().CreateScopeTask(type, Filter(true, Item(field, op, value)), primary, null, TestServer.Options()));
 
 			Assert.Equal(1, primary.Code);
 			Assert.Equal(expected, Column(primary.ResultSets, column));
@@ -115,7 +94,7 @@ namespace IBM.Data.Tools.Tests
 			if (type == ObjectType.Procedure || type == ObjectType.Function)
 				filter.Add(Item(FilterType.Language, "IN", "SQL"));
 			Primary primary = new Primary();
-			new Recorder().RunThrough(new TaskDbAccess().CreateItemTask(type, filter, primary, null, TestServer.Options()));
+			TestServer.Run(new TaskDbAccess().CreateItemTask(type, filter, primary, null, TestServer.Options()));
 
 			Assert.Equal(1, primary.Code);
 			Assert.Equal(expected, Column(primary.ResultSets, column));
@@ -128,7 +107,7 @@ namespace IBM.Data.Tools.Tests
 		public void RetrievalTaskFindsOneObjectBySchemaAndName(ObjectType type, string name, string column)
 		{
 			Primary primary = new Primary();
-			new Recorder().RunThrough(new TaskDbAccess().CreateFieldTask(type, "public", name, primary, null, TestServer.Options()));
+			TestServer.Run(new TaskDbAccess().CreateFieldTask(type, "public", name, primary, null, TestServer.Options()));
 
 			Assert.Equal(1, primary.Code);
 			Assert.Equal(name.Trim('"').ToUpper(), Column(primary.ResultSets, column));
@@ -150,7 +129,7 @@ namespace IBM.Data.Tools.Tests
 		public void ObjectTaskHandsBackTheRoutinesSource(ObjectType type, string name, string source)
 		{
 			Recorder recorder = new Recorder();
-			recorder.RunThrough(new TaskDbAccess().CreateObjectTaskSimple(type, "PUBLIC", name, recorder, null, TestServer.Options()));
+			TestServer.Run(new TaskDbAccess().CreateObjectTaskSimple(type, "PUBLIC", name, recorder, null, TestServer.Options()));
 
 			Assert.Equal(1, recorder.Code);
 			Assert.Contains(source, (string)recorder.Rows(type.ToString())[0]["text"]);

@@ -32,25 +32,7 @@ CREATE OR REPLACE FUNCTION rt_repeat(n integer, word varchar) RETURNS varchar
 
 		public RoutineTests()
 		{
-			Sql(Setup);
-		}
-
-		private static DataTable Sql(string text)
-		{
-			Db2Connector connector = new Db2Connector(TestServer.Options());
-			connector.Open2();
-			try
-			{
-				DataTable table = new DataTable();
-				DB2DataAdapter adapter = new DB2DataAdapter();
-				adapter.SelectCommand = new DB2Command(text, connector.AdoConn);
-				adapter.Fill(table);
-				return table;
-			}
-			finally
-			{
-				connector.Close2();
-			}
+			TestServer.Sql(Setup);
 		}
 
 		private static DB2Parameter Parm(string name, DB2Type type, ParameterDirection direction, object value)
@@ -74,7 +56,7 @@ CREATE OR REPLACE FUNCTION rt_repeat(n integer, word varchar) RETURNS varchar
 		private static string Log()
 		{
 			ArrayList entries = new ArrayList();
-			foreach (DataRow row in Sql("SELECT entry FROM rt_log ORDER BY seq").Rows)
+			foreach (DataRow row in TestServer.Sql("SELECT entry FROM rt_log ORDER BY seq").Rows)
 				entries.Add(row[0]);
 			return string.Join(",", (string[])entries.ToArray(typeof(string)));
 		}
@@ -89,7 +71,7 @@ CREATE OR REPLACE FUNCTION rt_repeat(n integer, word varchar) RETURNS varchar
 			RoutineTask task = new TaskDbAccess().CreateConnectTask("PUBLIC.RT_ORDER", ObjectType.SPROC,
 				new ScriptSettings("INSERT INTO RT_LOG (ENTRY) VALUES ('pre')", "INSERT INTO RT_LOG (ENTRY) VALUES ('post')", parms, mode),
 				recorder, null, TestServer.Options());
-			recorder.RunThrough(task);
+			TestServer.Run(task);
 
 			Assert.Equal(1, recorder.Code);
 			Assert.Equal("10", recorder.Rows("OUTPUT")[0]["OUTPUT"]);
@@ -129,7 +111,7 @@ CREATE OR REPLACE FUNCTION rt_repeat(n integer, word varchar) RETURNS varchar
 			RoutineTask task = new TaskDbAccess().CreateConnectTask(name, type,
 				new ScriptSettings("INSERT INTO RT_LOG (ENTRY) VALUES ('pre')", null, parms, DbCommitRollback.Commit),
 				recorder, null, TestServer.Options());
-			recorder.RunThrough(task);
+			TestServer.Run(task);
 
 			Assert.Equal(2, recorder.Code);
 			Assert.Contains(error, recorder.AllMessages());
@@ -160,7 +142,7 @@ CREATE OR REPLACE FUNCTION rt_repeat(n integer, word varchar) RETURNS varchar
 			Assert.Null(messages);
 			Assert.Equal(1, recorder.Code);
 			Assert.Equal("5", ((DataSet)results[0]).Tables["OUTPUT"].Rows[0]["OUTPUT"]);
-			DataTable session = Sql("SELECT application_name, client_workstation, cleared_at FROM sysproc.psmd_sessions WHERE sessionid = 77");
+			DataTable session = TestServer.Sql("SELECT application_name, client_workstation, cleared_at FROM sysproc.psmd_sessions WHERE sessionid = 77");
 			Assert.Equal(sessions, session.Rows.Count);
 			if (sessions != 0)
 			{
@@ -184,7 +166,7 @@ CREATE OR REPLACE FUNCTION rt_repeat(n integer, word varchar) RETURNS varchar
 
 			Assert.Equal(2, recorder.Code);
 			Assert.Contains("quantity 0 is not positive", messages);
-			Assert.Equal(1, Sql("SELECT 1 FROM sysproc.psmd_sessions WHERE sessionid = 78 AND cleared_at IS NOT NULL").Rows.Count);
+			Assert.Equal(1, TestServer.Sql("SELECT 1 FROM sysproc.psmd_sessions WHERE sessionid = 78 AND cleared_at IS NOT NULL").Rows.Count);
 		}
 
 		[Theory]

@@ -24,7 +24,7 @@ namespace IBM.Data.Tools.Tests
 		private static Recorder Run(string script, string config, string connection)
 		{
 			Recorder recorder = new Recorder();
-			recorder.RunThrough(new TaskDbAccess().CreateExecuteScriptTaskFromStrings(script, config, recorder, null,
+			TestServer.Run(new TaskDbAccess().CreateExecuteScriptTaskFromStrings(script, config, recorder, null,
 				TestServer.ConnectionXml(connection), null));
 			return recorder;
 		}
@@ -85,7 +85,7 @@ namespace IBM.Data.Tools.Tests
 			foreach (object[] dropped in objects)
 			{
 				Recorder recorder = new Recorder();
-				recorder.RunThrough(new TaskDbAccess().CreateDeleteObjectTask("PUBLIC", (string)dropped[1], (ObjectType)dropped[0], "test",
+				TestServer.Run(new TaskDbAccess().CreateDeleteObjectTask("PUBLIC", (string)dropped[1], (ObjectType)dropped[0], "test",
 					DbPlatformName.LUW, IntPtr.Zero, "drop", recorder, null, TestServer.Options()));
 
 				Assert.Equal((int)dropped[2], recorder.Code);
@@ -118,7 +118,7 @@ namespace IBM.Data.Tools.Tests
 			ArrayList scripts = new ArrayList();
 			scripts.Add(factory.CreateExecuteScriptTask("--<ScriptOptions statementSeparator=\";\" errors=\"off\"/>\nDROP TABLE BATCH_T;CREATE TABLE BATCH_T (A INT);INSERT INTO BATCH_T VALUES (7)", null, first, null, TestServer.Options()));
 			scripts.Add(factory.CreateExecuteScriptTask("SELECT A FROM BATCH_T;DROP TABLE BATCH_T", null, second, null, TestServer.Options()));
-			batch.RunThrough(factory.CreateListTask(scripts, batch, null));
+			TestServer.Run(factory.CreateListTask(scripts, batch, null));
 
 			Assert.Equal(1, batch.Code);
 			Assert.Equal(7, second.Rows("RESULTSET")[0]["a"]);

@@ -16,7 +16,7 @@ namespace IBM.Data.Tools.Tests
 				+ "SELECT ID, NAME FROM SCRIPT_ROWS ORDER BY ID;"
 				+ "DROP TABLE SCRIPT_ROWS", null,
 				recorder, null, TestServer.Options());
-			recorder.RunThrough(task);
+			TestServer.Run(task);
 
 			Assert.Equal(1, recorder.Code);
 			Assert.Equal(2, recorder.Rows("RESULTSET").Count);
@@ -28,7 +28,7 @@ namespace IBM.Data.Tools.Tests
 		{
 			Recorder recorder = new Recorder();
 			ExecuteScriptTask task = new TaskDbAccess().CreateExecuteScriptTask("SELECT * FROM NO_SUCH_TABLE", null, recorder, null, TestServer.Options());
-			recorder.RunThrough(task);
+			TestServer.Run(task);
 
 			Assert.Equal(2, recorder.Code);
 			Assert.Contains("42P01", recorder.AllMessages());

@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.Data;
 using System.Threading;
+using IBM.Data.DB2;
+using IBM.Data.Tools.Commands;
 using IBM.Data.Tools.db2vcxml;
 using IBM.Data.Tools.TaskFramework;
 using Xunit;
@@ -29,6 +31,60 @@ namespace IBM.Data.Tools.Tests
 		public static CatalogOptions Options()
 		{
 			return XmlHelper.a(ConnectionXml(""));
+		}
+
+		// runs the task through a TaskManager, as the caller does, and waits for it
+		public static void Run(DbTask task)
+		{
+			TaskManager manager = new TaskManager();
+			manager.AddTask(task);
+			manager.Run();
+			manager.Wait();
+		}
+
+		// runs SQL on the test database through the library's connection; the rows it hands back
+		public static DataTable Sql(string text)
+		{
+			Db2Connector connector = new Db2Connector(Options());
+			connector.Open2();
+			try
+			{
+				DataTable table = new DataTable();
+				DB2DataAdapter adapter = new DB2DataAdapter();
+				adapter.SelectCommand = new DB2Command(text, connector.AdoConn);
+				adapter.Fill(table);
+				return table;
+			}
+			finally
+			{
+				connector.Close2();
+			}
+		}
+	}
+
+	/// <summary>
+	/// A primary caller's requestor (derived from TaskRequestor itself): some tasks hand only such a one
+	/// their result sets or messages.
+	/// </summary>
+	public class Primary : TaskRequestor
+	{
+		public ArrayList Messages = new ArrayList();
+		public ArrayList ResultSets = new ArrayList();
+		public int Code;
+
+		public override void OnTaskCompleted(DbTask task, int completionCode)
+		{
+			Code = completionCode;
+		}
+
+		public override void OnResultSet(DbTask task, DataSet resultSet)
+		{
+			ResultSets.Add(resultSet);
+		}
+
+		public override void OnMessage(DbTask task, string message)
+		{
+			Messages.Add(message);
 		}
 	}
 
@@ -74,15 +130,6 @@ namespace IBM.Data.Tools.Tests
 				if (resultSet.Tables[tableName] != null)
 					return resultSet.Tables[tableName].Rows;
 			return null;
-		}
-
-		// runs the task through a TaskManager, as the caller does, and waits for it
-		public void RunThrough(DbTask task)
-		{
-			TaskManager manager = new TaskManager();
-			manager.AddTask(task);
-			manager.Run();
-			manager.Wait();
 		}
 	}
 }

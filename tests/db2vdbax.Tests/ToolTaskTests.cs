@@ -17,17 +17,6 @@ namespace IBM.Data.Tools.Tests
 	/// </summary>
 	public class ToolTaskTests
 	{
-		// a primary caller's requestor: DatabaseTask tells only such a one its messages
-		private class Primary : TaskRequestor
-		{
-			public ArrayList Messages = new ArrayList();
-			public int Code;
-
-			public override void OnTaskCompleted(DbTask task, int completionCode) { Code = completionCode; }
-			public override void OnResultSet(DbTask task, DataSet resultSet) { }
-			public override void OnMessage(DbTask task, string message) { Messages.Add(message); }
-		}
-
 		static ToolTaskTests()
 		{
 			// the stand-in batch tool, unless DB2PATH names a DB2 client already
@@ -40,27 +29,12 @@ namespace IBM.Data.Tools.Tests
 			}
 		}
 
-		private static void Run(DbTask task)
-		{
-			TaskManager manager = new TaskManager();
-			manager.AddTask(task);
-			manager.Run();
-			manager.Wait();
-		}
-
 		private static DB2Connection Connect()
 		{
 			CatalogOptions options = TestServer.Options();
 			DB2Connection connection = new DB2Connection();
 			connection.ConnectionString = "server=" + options.b() + ";database=" + options.c() + ";user id=db2admin;password=db2admin";
 			return connection;
-		}
-
-		private static void Sql(DB2Connection connection, string sql)
-		{
-			connection.Open();
-			try { new DB2Command(sql, connection).ExecuteNonQuery(); }
-			finally { connection.Close(); }
 		}
 
 		private static DB2Parameter Column(string name, DB2Type type)
@@ -89,7 +63,7 @@ namespace IBM.Data.Tools.Tests
 		private static Recorder Grid(DB2DataAdapter adapter, DataSet edited, TaskStage stage, int maxRows)
 		{
 			Recorder recorder = new Recorder();
-			recorder.RunThrough(new TaskDbAccess().CreateDataSetTask(adapter, edited, ObjectType.Table, "DB2ADMIN", "GRID_ROWS", null,
+			TestServer.Run(new TaskDbAccess().CreateDataSetTask(adapter, edited, ObjectType.Table, "DB2ADMIN", "GRID_ROWS", null,
 				stage, new QueryOptions(maxRows, DbCommitRollback.NONE), recorder, null));
 			return recorder;
 		}
@@ -106,15 +80,15 @@ namespace IBM.Data.Tools.Tests
 		private static void WithGridRows(Action<DB2Connection> test)
 		{
 			DB2Connection connection = Connect();
-			Sql(connection, "CREATE TABLE GRID_ROWS (ID INTEGER PRIMARY KEY, NAME VARCHAR(10))");
+			TestServer.Sql("CREATE TABLE GRID_ROWS (ID INTEGER PRIMARY KEY, NAME VARCHAR(10))");
 			try
 			{
-				Sql(connection, "INSERT INTO GRID_ROWS VALUES (1, 'one'), (2, 'two'), (3, 'three')");
+				TestServer.Sql("INSERT INTO GRID_ROWS VALUES (1, 'one'), (2, 'two'), (3, 'three')");
 				test(connection);
 			}
 			finally
 			{
-				Sql(connection, "DROP TABLE GRID_ROWS");
+				TestServer.Sql("DROP TABLE GRID_ROWS");
 			}
 		}
 
@@ -176,9 +150,9 @@ namespace IBM.Data.Tools.Tests
 			CatalogOptions options = TestServer.Options();
 			string host = options.b().Split(':')[0];
 			Recorder servers = new Recorder();
-			servers.RunThrough(new TaskDbAccess().CreateIndexTask(0, null, servers, null));
+			TestServer.Run(new TaskDbAccess().CreateIndexTask(0, null, servers, null));
 			Recorder databases = new Recorder();
-			databases.RunThrough(new TaskDbAccess().CreateIndexTask(1, options.b(), databases, null));
+			TestServer.Run(new TaskDbAccess().CreateIndexTask(1, options.b(), databases, null));
 
 			Assert.Equal(1, servers.Code);
 			DataRow server = Assert.Single(servers.Rows("LIST").Cast<DataRow>());
@@ -191,9 +165,9 @@ namespace IBM.Data.Tools.Tests
 		public void DatabaseCreatedAndDroppedAreReported()
 		{
 			Primary created = new Primary();
-			Run(new TaskDbAccess().CreateDatabaseTask("SAMPLE", created, null));
+			TestServer.Run(new TaskDbAccess().CreateDatabaseTask("SAMPLE", created, null));
 			Primary dropped = new Primary();
-			Run(new TaskDbAccess().CreateDatabaseTaskVariant("SAMPLE", dropped, null));
+			TestServer.Run(new TaskDbAccess().CreateDatabaseTaskVariant("SAMPLE", dropped, null));
 
 			Assert.Equal(1, created.Code);
 			Assert.Equal("The database SAMPLE was created.", Assert.Single(created.Messages));
@@ -206,9 +180,9 @@ namespace IBM.Data.Tools.Tests
 		{
 			string file = Path.Combine(Path.GetTempPath(), "db2vdbax_touched_" + Guid.NewGuid().ToString("N"));
 			Recorder ran = new Recorder();
-			ran.RunThrough(new TaskDbAccess().CreateNamedTask("touch", file, ran, null));
+			TestServer.Run(new TaskDbAccess().CreateNamedTask("touch", file, ran, null));
 			Recorder failed = new Recorder();
-			failed.RunThrough(new TaskDbAccess().CreateNamedTask("/no/such/command", "x", failed, null));
+			TestServer.Run(new TaskDbAccess().CreateNamedTask("/no/such/command", "x", failed, null));
 
 			Assert.Equal(1, ran.Code);
 			Assert.True(File.Exists(file));
@@ -223,7 +197,7 @@ namespace IBM.Data.Tools.Tests
 			string file = Path.GetTempFileName();
 			File.WriteAllText(file, "SELECT UPPER('batch') AS WORD, 6 * 7 AS ANSWER;\n");
 			Recorder recorder = new Recorder();
-			recorder.RunThrough(new TaskDbAccess().CreateTableTaskWithColumns(ObjectType.Table, "DB2ADMIN", "T1", recorder, null,
+			TestServer.Run(new TaskDbAccess().CreateTableTaskWithColumns(ObjectType.Table, "DB2ADMIN", "T1", recorder, null,
 				TestServer.Options(), "db2batch", "-d " + TestServer.Options().c() + " -f " + file, "SCRIPT"));
 			File.Delete(file);
 
@@ -240,7 +214,7 @@ namespace IBM.Data.Tools.Tests
 			try
 			{
 				Recorder recorder = new Recorder();
-				recorder.RunThrough(new TaskDbAccess().CreateTableTaskWithSchema(ObjectType.Table, "DB2ADMIN", "T1", recorder, null,
+				TestServer.Run(new TaskDbAccess().CreateTableTaskWithSchema(ObjectType.Table, "DB2ADMIN", "T1", recorder, null,
 					TestServer.Options(), "db2batch", "-f none.sql", "SCRIPT", "<wizard/>"));
 
 				Assert.Equal(2, recorder.Code);
