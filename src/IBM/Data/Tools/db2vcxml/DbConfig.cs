@@ -1,11 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 
 namespace IBM.Data.Tools.db2vcxml
 {
 	/// <summary>
-	/// The library's settings, read from db2vdbax.settings beside the library:
+	/// The library's settings, read once from db2vdbax.settings beside the library:
 	/// one "key = value" a line, '#' starts a comment, an empty value is unset.
 	/// </summary>
 	public class DbConfig
@@ -56,21 +57,29 @@ namespace IBM.Data.Tools.db2vcxml
 
 		private static string Read(string key)
 		{
+			string value;
+			return settings.Value.TryGetValue(key, out value) ? value : null;
+		}
+
+		// the settings file, read once: the first value of each key (null when empty), case-insensitive
+		private static readonly Lazy<Dictionary<string, string>> settings = new Lazy<Dictionary<string, string>>(delegate()
+		{
+			Dictionary<string, string> read = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 			string path = Path.Combine(Path.GetDirectoryName(typeof(DbConfig).Assembly.Location), FileName);
 			if (!File.Exists(path))
-				return null;
+				return read;
 			foreach (string line in File.ReadAllLines(path))
 			{
 				string text = line.Trim();
-				if (text.StartsWith("#"))
-					continue;
 				int equals = text.IndexOf('=');
-				if (equals <= 0 || string.Compare(text.Substring(0, equals).Trim(), key, true) != 0)
+				if (text.StartsWith("#") || equals <= 0)
 					continue;
+				string key = text.Substring(0, equals).Trim();
 				string value = text.Substring(equals + 1).Trim();
-				return (value.Length != 0) ? value : null;
+				if (!read.ContainsKey(key))
+					read[key] = (value.Length != 0) ? value : null;
 			}
-			return null;
-		}
+			return read;
+		});
 	}
 }
