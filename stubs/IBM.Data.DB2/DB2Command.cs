@@ -153,43 +153,38 @@ namespace IBM.Data.DB2
 
         public override int ExecuteNonQuery()
         {
-            bool isCall;
-            bool savepoint;
-            using (NpgsqlCommand command = StartStatement(out isCall, out savepoint))
+            return Execute(delegate(NpgsqlCommand command, bool isCall)
             {
-                int rows;
-                try
+                if (isCall)
                 {
-                    if (isCall)
-                    {
-                        ExecuteCall(command);
-                        rows = -1;
-                    }
-                    else
-                    {
-                        rows = command.ExecuteNonQuery();
-                    }
+                    ExecuteCall(command);
+                    return -1;
                 }
-                catch (Exception e) when (DB2Exception.IsServerError(e))
-                {
-                    EndStatement(savepoint, true);
-                    throw DB2Exception.Wrap(e);
-                }
-                EndStatement(savepoint, false);
-                return rows;
-            }
+                return command.ExecuteNonQuery();
+            });
         }
 
         public override object ExecuteScalar()
+        {
+            return Execute(delegate(NpgsqlCommand command, bool isCall)
+            {
+                return isCall ? ExecuteCall(command) : command.ExecuteScalar();
+            });
+        }
+
+        /// <summary>
+        /// Runs one statement (a CALL when isCall) inside its savepoint, wrapping the server's errors.
+        /// </summary>
+        private T Execute<T>(Func<NpgsqlCommand, bool, T> run)
         {
             bool isCall;
             bool savepoint;
             using (NpgsqlCommand command = StartStatement(out isCall, out savepoint))
             {
-                object result;
+                T result;
                 try
                 {
-                    result = isCall ? ExecuteCall(command) : command.ExecuteScalar();
+                    result = run(command, isCall);
                 }
                 catch (Exception e) when (DB2Exception.IsServerError(e))
                 {
