@@ -121,6 +121,12 @@ namespace IBM.Data.Tools.Tests
 
 			Assert.Null(messages);
 			Assert.Equal("ID", Column(resultSets, "colname"));
+
+			Primary primary = new Primary();
+			TestServer.Run(new TaskDbAccess().CreateBindTask(ObjectType.Table, "PUBLIC", "cat_t", primary, null, TestServer.Options()));
+
+			Assert.Equal(1, primary.Code);
+			Assert.Equal("ID,NAME", Column(primary.ResultSets, "colname"));
 		}
 
 		[Theory]

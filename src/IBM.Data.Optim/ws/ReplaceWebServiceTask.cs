@@ -156,7 +156,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 				return;
 
 			string requestorType = listener.GetType().BaseType.ToString();
-			if (string.Compare(requestorType, "IBM.Data.Tools.db2vtask.TaskRequestor", false) != 0)
+			if (string.Compare(requestorType, "IBM.Data.Tools.TaskFramework.TaskRequestor", false) != 0)
 			{
 				TaskCompletedEvent += new TaskCompletedEventHandler(listener.OnTaskCompleted);
 				ResultSetEvent += new ResultSetEventHandler(listener.OnResultSet);

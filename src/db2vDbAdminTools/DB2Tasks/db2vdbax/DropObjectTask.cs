@@ -132,7 +132,7 @@ namespace IBM.Data.Tools.DatabaseTasks
       if (client == null)
         return;
 
-      if (client.GetType().BaseType.ToString() == "IBM.Data.Tools.db2vtask.TaskRequestor")
+      if (client.GetType().BaseType.ToString() == "IBM.Data.Tools.TaskFramework.TaskRequestor")
       {
         TaskCompletedEvent += new TaskCompletedEventHandler(client.OnTaskCompleted);
         ResultSetEvent += new ResultSetEventHandler(client.OnResultSet);

@@ -47,7 +47,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
 
 			baseTypeName=listener.GetType().BaseType.ToString();
 
-			if(string.Compare(baseTypeName,"IBM.Data.Tools.db2vtask.TaskRequestor",StringComparison.Ordinal)!=0)
+			if(string.Compare(baseTypeName,"IBM.Data.Tools.TaskFramework.TaskRequestor",StringComparison.Ordinal)!=0)
 			{
 				TaskCompletedEvent+=new TaskCompletedEventHandler(listener.OnTaskCompleted);
 				ResultSetEvent+=new ResultSetEventHandler(listener.OnResultSet);

@@ -185,7 +185,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			if (listener != null)
 			{
 				string baseStr = listener.GetType().BaseType.ToString();		
-				if (string.Compare(baseStr, "IBM.Data.Tools.db2vtask.TaskRequestor", false) == 0)
+				if (string.Compare(baseStr, "IBM.Data.Tools.TaskFramework.TaskRequestor", false) == 0)
 				{
 					TaskCompletedEvent += new TaskCompletedEventHandler(listener.OnTaskCompleted);					
 					ResultSetEvent += new ResultSetEventHandler(listener.OnResultSet);					
@@ -367,7 +367,7 @@ public class ExternalCommandTask : DbTask
 		if (listener != null)
 		{
 			string baseStr = listener.GetType().BaseType.ToString();		
-			if (string.Compare(baseStr, "IBM.Data.Tools.db2vtask.TaskRequestor", false) == 0)
+			if (string.Compare(baseStr, "IBM.Data.Tools.TaskFramework.TaskRequestor", false) == 0)
 			{
 				TaskCompletedEvent += new TaskCompletedEventHandler(listener.OnTaskCompleted);					
 				ResultSetEvent += new ResultSetEventHandler(listener.OnResultSet);					

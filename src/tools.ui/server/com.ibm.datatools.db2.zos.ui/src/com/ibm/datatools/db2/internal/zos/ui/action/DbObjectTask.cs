@@ -74,7 +74,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			if (listener != null)
 			{
 				baseTypeName = listener.GetType().BaseType.ToString();
-				if (String.Compare(baseTypeName, "IBM.Data.Tools.db2vtask.TaskRequestor") == 0)
+				if (String.Compare(baseTypeName, "IBM.Data.Tools.TaskFramework.TaskRequestor") == 0)
 				{
 					this.TaskCompletedEvent +=
 						new IBM.Data.Tools.TaskFramework.DbTask.TaskCompletedEventHandler(listener.OnTaskCompleted);
@@ -250,7 +250,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			if (listener != null)
 			{
 				baseTypeName = listener.GetType().BaseType.ToString();
-				if (String.Compare(baseTypeName, "IBM.Data.Tools.db2vtask.TaskRequestor") == 0)
+				if (String.Compare(baseTypeName, "IBM.Data.Tools.TaskFramework.TaskRequestor") == 0)
 				{
 					this.TaskCompletedEvent +=
 						new IBM.Data.Tools.TaskFramework.DbTask.TaskCompletedEventHandler(listener.OnTaskCompleted);
