@@ -170,6 +170,21 @@ CREATE OR REPLACE FUNCTION rt_repeat(n integer, word varchar) RETURNS varchar
 		}
 
 		[Theory]
+		[InlineData("IBMDATA_DB2LUW", "SYSPROC.PSMD_GET_REPORT", "SYSPROC.PSMD_INIT_SESSION", "SYSPROC.PSMD_SET_SESSION")]
+		[InlineData("IBMDATA_DB2ZOS", "DB2DEBUG.GET_REPORT", "DB2DEBUG.CREATE_SESSION", null)]
+		public void CommandBuildersHandOutTheCommandsTheirInterfaceNames(string platform, string report, string initSession, string setSession)
+		{
+			IDbCommandSource source = CommandBuilderFactory.CreateCommandBuilder(
+				new DebuggingSettings(ConnectionNode("platform=\"" + platform + "\" version=\"IBMDATA_V9\""), "dbghost", 8001));
+
+			Assert.Equal(report, source.CreateReportCommand().CommandText);
+			Assert.Equal(initSession, source.CreateInitSessionCommand().CommandText);
+			Assert.Equal(setSession, source.CreateSetSessionCommand()?.CommandText);
+			Assert.Null(new TaskDbAccess().CreateDebugTask("PUBLIC.RT_ORDER",
+				new SessionSettings("80", OrderParms(1), DbCommitRollback.Commit), new Recorder(), null, null));
+		}
+
+		[Theory]
 		[InlineData("platform=\"AS400\" version=\"IBMDATA_V9\"")]
 		[InlineData("platform=\"IBMDATA_DB2LUW\" version=\"V7\"")]
 		[InlineData("platform=\"IBMDATA_DB2ZOS\" version=\"UDB390V8\"")]

@@ -183,6 +183,13 @@ namespace IBM.Data.Tools.Tests
 			TestServer.Run(new TaskDbAccess().CreateNamedTask("touch", file, ran, null));
 			Recorder failed = new Recorder();
 			TestServer.Run(new TaskDbAccess().CreateNamedTask("/no/such/command", "x", failed, null));
+			Recorder talkative = new Recorder();
+			TaskManager manager = new TaskManager();
+			manager.AddTask(new TaskDbAccess().CreateNamedTask("seq", "1 200000", talkative, null));
+			manager.Run();
+
+			Assert.True(talkative.Done.WaitOne(60000));
+			Assert.Equal(1, talkative.Code);
 
 			Assert.Equal(1, ran.Code);
 			Assert.True(File.Exists(file));

@@ -141,17 +141,17 @@ namespace IBM.Data.Tools.Tests
 			redeploy.GetMessages(out error);
 			Assert.Null(error);
 			Assert.Equal(deploy.URL, redeploy.URL);
-			Assert.EndsWith(" by wasuser", redeploy.OutMessage);
+			Assert.EndsWith(" by wasadmin", redeploy.OutMessage);
 
 			UpdatePasswordTask password = factory.CreateDropTask("SAMPLE", "newpw", "wasadmin", "secret", Settings(), new Recorder(), null, TestServer.Options(), Service("washost:9080"));
 			password.GetMessages(out error);
 			Assert.Null(error);
-			Assert.Equal("Password of group SAMPLE updated by wasuser", password.message);
+			Assert.Equal("Password of group SAMPLE updated by wasadmin", password.message);
 
 			DeleteWebServiceTask undeploy = factory.CreateViewTask(file, "SAMPLE", "wasadmin", "secret", Settings(), new Recorder(), null, TestServer.Options(), Service("washost:9080"));
 			undeploy.GetMessages(out error);
 			Assert.Null(error);
-			Assert.EndsWith(" by wasuser", undeploy.OutMessage);
+			Assert.EndsWith(" by wasadmin", undeploy.OutMessage);
 		}
 	}
 }

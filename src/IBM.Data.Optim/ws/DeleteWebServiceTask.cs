@@ -67,11 +67,11 @@ namespace IBM.Data.Tools.DatabaseTasks
 			{
 				outputParm = new DB2Parameter("wuid", DB2Type.VarChar, 50);
 				outputParm.Direction = ParameterDirection.Input;
-				outputParm.Value = catalogOptions.GetUserId();
+				outputParm.Value = projectUser;
 				Command.Parms.Add(outputParm);
 				outputParm = new DB2Parameter("wpwd", DB2Type.VarChar, 50);
 				outputParm.Direction = ParameterDirection.Input;
-				outputParm.Value = catalogOptions.GetPassword();
+				outputParm.Value = projectPassword;
 				Command.Parms.Add(outputParm);
 			}
 

@@ -73,12 +73,12 @@ namespace IBM.Data.Tools.DatabaseTasks
 			{
 				DB2Parameter inputParm = new DB2Parameter("wuid", DB2Type.VarChar, 50);
 				inputParm.Direction = ParameterDirection.Input;
-				inputParm.Value = catalogOptions.GetUserId();
+				inputParm.Value = projectUser;
 				Command.Parms.Add(inputParm);
 
 				inputParm = new DB2Parameter("wpwd", DB2Type.VarChar, 50);
 				inputParm.Direction = ParameterDirection.Input;
-				inputParm.Value = catalogOptions.GetPassword();
+				inputParm.Value = projectPassword;
 				Command.Parms.Add(inputParm);
 			}
 

@@ -149,7 +149,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 
         DB2Command IDbCommandSource.CreateReportCommand()
         {
-            return BuildInitSession();
+            return CreateInitSessionCommand();
         }
 
         public DB2Command BuildSetSession()
@@ -166,7 +166,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 
         DB2Command IDbCommandSource.CreateInitSessionCommand()
         {
-            return BuildSetSession();
+            return BuildInitSession();
         }
 
         public DB2Command BuildSendCommand()
@@ -206,7 +206,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 
         DB2Command IDbCommandSource.CreateSetSessionCommand()
         {
-            return CreateInitSessionCommand();
+            return BuildSetSession();
         }
 
         public DB2Command CreateCleanupCommand()

@@ -300,8 +300,10 @@ namespace IBM.Data.Tools.DatabaseTasks {
                 completionCode = 2;
                 Complete(2);
             } //in catch
-            catch (System.Exception)
+            catch (System.Exception exp)
             {
+                string[] message1 = { exp.Message };
+                AddMessage(CNLS.loadString("GeneralErrorWindow", message1));
                 try { CompleteTransaction(DbCommitRollback.Rollback); }
                 catch (Exception)
                 {

@@ -65,7 +65,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			this.AddListener((TaskListener)requestor);
 
 			commandSource = CommandBuilderFactory.CreateCommandBuilder(debugSet);
-			setSessionCommand    = commandSource.CreateInitSessionCommand();
+			setSessionCommand    = commandSource.CreateSetSessionCommand();
 			cleanupSessionCommand = commandSource.CreateCleanupCommand();
 		}
 
@@ -90,7 +90,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			this.AddListener((TaskListener)requestor);
 
 			commandSource = CommandBuilderFactory.CreateCommandBuilder(debugSet);
-			setSessionCommand    = commandSource.CreateInitSessionCommand();
+			setSessionCommand    = commandSource.CreateSetSessionCommand();
 			cleanupSessionCommand = commandSource.CreateCleanupCommand();
 		}
 

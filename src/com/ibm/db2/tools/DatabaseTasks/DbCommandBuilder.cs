@@ -141,7 +141,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
         }
 
         DB2Command IDbCommandSource.CreateReportCommand() {
-            return BuildInitSession();
+            return CreateInitSessionCommand();
         }
 
         // builds the won't ever change (until we build more functionality into the debugger daemon!) commands
@@ -155,7 +155,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
         }
 
         DB2Command IDbCommandSource.CreateInitSessionCommand() {
-            return BuildSetSession();
+            return BuildInitSession();
         }
 
         public DB2Command BuildSendCommand() {
@@ -210,7 +210,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
         }
 
         DB2Command IDbCommandSource.CreateSetSessionCommand() {
-            return CreateInitSessionCommand();
+            return BuildSetSession();
         }
 
         public DB2Command CreateCleanupCommand() {

@@ -365,7 +365,7 @@ namespace IBM.Data.Tools.DatabaseTasks
                         SPBuildOptions buildOption = SPBuildOptions.NONE;
                         if (RemarkStatement(ref routineName, ref buildOption))
                         {
-                            if (checkQueryLevel)
+                            if (checkQueryLevel && NameValidator.IsValid(parentDir))
                             {
                                 XmlDocument parentDoc = new XmlDocument();
                                 parentDoc.LoadXml(parentDir);

@@ -475,6 +475,7 @@ public class ExternalCommandTask : DbTask
                     si.CreateNoWindow = true;
                     Process proc = Process.Start(si);
 
+                    proc.StandardOutput.ReadToEnd();
                     proc.WaitForExit(); 
 				}
 			}

@@ -71,7 +71,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 		public TaskExecuteRoutine CreateDebugTask(string A_sName, SessionSettings A_oSession, TaskRequestor A_oRequestor, TaskManager A_oManager, DebuggingSettings A_oDebugSettings)
 		{
 			TaskExecuteRoutine return_value = null;
-			if (A_oSession != null)
+			if (A_oSession != null && A_oDebugSettings != null)
 			{
 				XmlNode connectionXml = A_oDebugSettings.getConnectionXml();
 				if (connectionXml != null)

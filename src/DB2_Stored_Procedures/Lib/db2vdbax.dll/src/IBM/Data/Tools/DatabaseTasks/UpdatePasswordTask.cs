@@ -42,11 +42,11 @@ namespace IBM.Data.Tools.DatabaseTasks
 			{
 				parameter = new DB2Parameter("wuid", DB2Type.VarChar, 50);
 				parameter.Direction = ParameterDirection.Input;
-				parameter.Value = options.GetUserId();
+				parameter.Value = userId;
 				settings.Parms.Add(parameter);
 				parameter = new DB2Parameter("wpwd", DB2Type.VarChar, 50);
 				parameter.Direction = ParameterDirection.Input;
-				parameter.Value = options.GetPassword();
+				parameter.Value = userPassword;
 				settings.Parms.Add(parameter);
 			}
 
