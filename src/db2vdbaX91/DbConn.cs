@@ -279,6 +279,8 @@ namespace IBM.Data.Tools.Commands
 
             // pass it on
             adoCommand.CommandText = sql;
+            adoCommand.CommandType = CommandType.Text;
+            adoCommand.Parameters.Clear();
             sqlTrace.TraceInfo(15, sql);
             adoCommand.Connection = adoConnection;
 
@@ -497,7 +499,7 @@ namespace IBM.Data.Tools.Commands
                 }
 
                 // pick the install routine
-                if (platformName == DbPlatformName.DB2LUW && PlatformVersion == DbPlatformVersion.DB2ZOS_VERSION_8)
+                if (platformName == DbPlatformName.DB2LUW && PlatformVersion == DbPlatformVersion.IBMDATA_V8)
                     adoCommand.CommandText = "db2psmdr!InstallAssembly";
                 else
                     adoCommand.CommandText = "SYSPROC.DNET_INSTALLASSEMBLY";
@@ -506,6 +508,7 @@ namespace IBM.Data.Tools.Commands
                 adoCommand.CommandType = CommandType.StoredProcedure;
 
                 adoCommand.Connection = adoConnection;
+                adoCommand.Parameters.Clear();
                 adoCommand.Parameters.Add( new DB2Parameter("INDIRNAME", DB2Type.VarChar, 1024, ParameterDirection.Input, true, 0, 0, "INDIRNAME", DataRowVersion.Current, null) );
                 adoCommand.Parameters.Add( new DB2Parameter("INASSEMBLYNAME", DB2Type.VarChar, 1024, ParameterDirection.Input, true, 0, 0, "INASSEMBLYNAME", DataRowVersion.Current, null) );
                 adoCommand.Parameters.Add( new DB2Parameter("INASSEMBLYGUID", DB2Type.VarChar, 1024, ParameterDirection.Input, true, 0, 0, "INASSEMBLYGUID", DataRowVersion.Current, null) );
@@ -558,7 +561,8 @@ namespace IBM.Data.Tools.Commands
         // process sql command with rowsaffected
         // iTableName = the table name for the dataset table
         // iSql = the sql to be processed
-        private DataSet ProcessSqlRowsAffected(string iTableName, string iSql)
+        // iParms = the params for the sql
+        private DataSet ProcessSqlRowsAffected(string iTableName, string iSql, ArrayList iParms)
         {
             string sql = null;
             int db2Timeout;
@@ -591,6 +595,15 @@ namespace IBM.Data.Tools.Commands
 
             if (adoTransaction != null)
                 adoCommand.Transaction = adoTransaction;
+
+            adoCommand.Parameters.Clear();
+            if (iParms != null)
+            {
+                foreach (DB2Parameter parm in iParms)
+                {
+                    adoCommand.Parameters.Add(parm);
+                }
+            }
 
             rowsAffected = adoCommand.ExecuteNonQuery();
 
@@ -650,7 +663,7 @@ namespace IBM.Data.Tools.Commands
             else if (string.Compare(stmtToks[0], SqlStatement.INSERT.ToString(), true) == 0
                 || string.Compare(stmtToks[0], SqlStatement.UPDATE.ToString(), true) == 0
                 || string.Compare(stmtToks[0], SqlStatement.DELETE.ToString(), true) == 0)
-                r = this.ProcessSqlRowsAffected(RoutineConstant.RESULTSET.ToString(), inStmt);
+                r = this.ProcessSqlRowsAffected(RoutineConstant.RESULTSET.ToString(), inStmt, inParms);
             else
                 r = this.ProcessSqlParam(RoutineConstant.RESULTSET.ToString(), inStmt, inParms, false);
             return r;
@@ -708,6 +721,8 @@ namespace IBM.Data.Tools.Commands
                 callStmt += value;
             }
 
+            // the options below come from the options document alone
+            value = null;
             callStmt += " (?,?,?,?,?,?,?,?,?,?,?,?,?)";
             routineTrace.TraceInfo(52, callStmt);
             parms = new ArrayList();

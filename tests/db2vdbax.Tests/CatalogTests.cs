@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Data;
+using IBM.Data.DB2;
 using IBM.Data.Tools.Commands;
 using IBM.Data.Tools.DatabaseTasks;
 using IBM.Data.Tools.db2vcxml;
@@ -44,7 +45,12 @@ namespace IBM.Data.Tools.Tests
 	{
 		private static FilterCriteria Filter(bool excludeSystemSchemas, params FilterItem[] items)
 		{
-			FilterCriteria filter = new FilterCriteria("AND", excludeSystemSchemas);
+			return Filter("AND", excludeSystemSchemas, items);
+		}
+
+		private static FilterCriteria Filter(string conjunction, bool excludeSystemSchemas, params FilterItem[] items)
+		{
+			FilterCriteria filter = new FilterCriteria(conjunction, excludeSystemSchemas);
 			foreach (FilterItem item in items)
 				filter.Add(item);
 			return filter;
@@ -81,6 +87,35 @@ namespace IBM.Data.Tools.Tests
 
 			Assert.Equal(1, primary.Code);
 			Assert.Equal(expected, Column(primary.ResultSets, column));
+		}
+
+		[Fact]
+		public void ListTaskKeepsTheTypeAndTheSystemSchemaExclusionOverAnOrFilter()
+		{
+			Primary primary = new Primary();
+			TestServer.Run(new TaskDbAccess().CreateScopeTask(ObjectType.Table, Filter("OR", true,
+				Item(FilterType.Name, "IN", "cat_t"), Item(FilterType.Name, "IN", "cat_v")), primary, null, TestServer.Options()));
+
+			Assert.Equal(1, primary.Code);
+			Assert.Equal("CAT_T", Column(primary.ResultSets, "tabname"));
+		}
+
+		[Fact]
+		public void CatalogQueryAfterAProcedureCallOnTheSameConnectionRunsAsAQuery()
+		{
+			Db2Connector connector = new CatalogQueryBuilder(TestServer.Options());
+			connector.Open2();
+			try
+			{
+				DB2Parameter mode = new DB2Parameter("MODE", DB2Type.Integer);
+				mode.Value = 0;
+				connector.FillResultSet("sysproc.psmd_set_compilemode", new ArrayList(new object[] { mode }));
+				Assert.Equal("CAT_T", connector.GetObjectDataByName(ObjectType.Table, "PUBLIC", "CAT_T").Tables[0].Rows[0]["tabname"]);
+			}
+			finally
+			{
+				connector.Close2();
+			}
 		}
 
 		[Theory]
@@ -173,8 +208,8 @@ namespace IBM.Data.Tools.Tests
 				Item(FilterType.Name, "contains", "ab", "cd"), Item(FilterType.Name, "startswith", "e'f"),
 				Item(FilterType.Name, "endswith", "\"gH\""), Item(FilterType.Schema, "endswith", "x")));
 
-			Assert.Contains(" where TABNAME IN ('ABC','MiXed','O''K') AND  TABSCHEMA NOT IN ('SYS') AND  ( TABNAME like '%AB%' OR  TABNAME like '%CD%')"
-				+ " AND  ( TABNAME like 'E''F%') AND  ( TABNAME like '%gH') AND  ( " + schemaEnding + " like '%X') AND ", sql);
+			Assert.Contains(" where ( TABNAME IN ('ABC','MiXed','O''K') AND  TABSCHEMA NOT IN ('SYS') AND  ( TABNAME like '%AB%' OR  TABNAME like '%CD%')"
+				+ " AND  ( TABNAME like 'E''F%') AND  ( TABNAME like '%gH') AND  ( " + schemaEnding + " like '%X')) AND ", sql);
 		}
 
 		[Theory]
@@ -187,10 +222,34 @@ namespace IBM.Data.Tools.Tests
 			FilterCriteria filter = Filter(true, Item(FilterType.Language, "IN", "sql"));
 
 			Assert.Contains(exclusion, builder.BuildSelectStatement(ObjectType.Procedure, Filter(true)));
-			Assert.Contains(" where LANGUAGE IN ('SQL') AND  ( PROCSCHEMA not like 'SYS%')", builder.BuildSelectStatement(ObjectType.Procedure, filter));
+			Assert.Contains(" where ( LANGUAGE IN ('SQL')) AND  ( PROCSCHEMA not like 'SYS%')", builder.BuildSelectStatement(ObjectType.Procedure, filter));
 			string parameters = builder.BuildObjectStatement(ObjectType.Procedure, filter);
 			Assert.Contains(" where ( PROCSCHEMA not like 'SYS%')", parameters);
 			Assert.DoesNotContain("LANGUAGE IN", parameters);
+		}
+
+		[Theory]
+		[InlineData("LUW", " AND  ( TABSCHEMA NOT IN 'SQLJ') AND  ( TABSCHEMA NOT IN 'XUDF') AND VIEWSCHEMA = TABSCHEMA")]
+		[InlineData("UDB390", " AND TYPE IN ('V')")]
+		[InlineData("AS400", " AND  ( TABSCHEMA NOT IN 'SQLJ') AND  ( TABSCHEMA NOT IN 'XUDF') AND TYPE IN ('V')")]
+		public void AnOrFilterStaysOneGroupBeforeTheSystemSchemaAndTypeConditions(string platform, string rest)
+		{
+			string sql = Builder(platform).BuildSelectStatement(ObjectType.View, Filter("OR", true,
+				Item(FilterType.Name, "IN", "a"), Item(FilterType.Name, "IN", "b")));
+
+			Assert.Contains("where ( TABNAME IN ('A') OR  TABNAME IN ('B')) AND  ( TABSCHEMA not like 'SYS%')" + rest, sql);
+		}
+
+		[Fact]
+		public void ZosIndexAndSchemaListsTakeTheFilter()
+		{
+			Db2Connector builder = Builder("UDB390");
+			string indexes = builder.BuildSelectStatement(ObjectType.Index, Filter(false, Item(FilterType.Name, "IN", "t")));
+
+			Assert.Contains("A.CREATOR=B.IXCREATOR) and ( TBNAME IN ('T')) GROUP BY", indexes);
+			Assert.EndsWith("A.CREATOR=B.IXCREATOR) and ( TBNAME IN ('T'))", indexes);
+			Assert.EndsWith("SYSSCHEMAAUTH where ( SCHEMANAME IN ('S'))",
+				builder.BuildSelectStatement(ObjectType.Schema, Filter(false, Item(FilterType.Schema, "IN", "s"))));
 		}
 	}
 }

@@ -153,6 +153,10 @@ namespace IBM.Data.Tools.Tests
 				parameter.Value = 41;
 				Assert.Contains("<n>42</n>", connector.QueryXmlWithParams("SELECT CAST(? AS INTEGER) + 1 AS N FROM SYSIBM.SYSDUMMY1",
 					new ArrayList(new object[] { parameter })));
+				connector.QueryXml("CREATE TEMPORARY TABLE XML_T (N INTEGER)");
+				Assert.Contains("<SQLROWSAFFECTED>1</SQLROWSAFFECTED>", connector.QueryXmlWithParams("INSERT INTO XML_T VALUES (?)",
+					new ArrayList(new object[] { parameter })));
+				Assert.Contains("<n>41</n>", connector.QueryXml("SELECT N FROM XML_T"));
 			}
 			finally
 			{
@@ -176,6 +180,8 @@ namespace IBM.Data.Tools.Tests
 				Assert.Equal(0, code);
 				Assert.Equal("ASM_DIR/Test.Asm.dll", external);
 				Assert.Equal(Convert.ToHexString(MD5.HashData(bytes)).ToLowerInvariant(), message);
+				connector.InstallAssembly(file, "ASM_DIR", "Test.Asm.dll", "guid-2", out external, out message, out code);
+				Assert.Equal(0, code);
 				connector.InstallAssembly(file + ".missing", "ASM_DIR", "Test.Asm.dll", "guid-1", out external, out message, out code);
 				Assert.Equal(-2, code);
 				connector.InstallAssembly(empty, "ASM_DIR", "Test.Asm.dll", "guid-1", out external, out message, out code);
@@ -223,6 +229,30 @@ namespace IBM.Data.Tools.Tests
 			Assert.Equal("CREATE PROCEDURE ZOS_P (IN A INT) LANGUAGE SQL BEGIN END", log[1]["source"]);
 			Assert.Equal("ISOLATION(CS)", log[1]["bindoptions"]);
 			Assert.Equal("ZOS_S", log[1]["buildowner"]);
+		}
+
+		[Fact]
+		public void ZosScriptWithoutBuildOptionsRunsProcedureStatementsItselfAndTheUtilityGetsNoOptions()
+		{
+			Recorder recorder = Run("--<ScriptOptions statementSeparator=\"@\"/>\nCREATE PROCEDURE ZOS_PLAIN() LANGUAGE SQL AS 'SELECT 1'@"
+				+ "SELECT ROUTINENAME FROM SYSCAT.ROUTINES WHERE ROUTINENAME = 'ZOS_PLAIN'@DROP PROCEDURE ZOS_PLAIN", null, Zos);
+
+			Assert.Equal(1, recorder.Code);
+			Assert.True(Returned(recorder, "ZOS_PLAIN"));
+
+			Db2Connector connector = new Db2Connector(TestServer.Options());
+			connector.Open2();
+			try
+			{
+				connector.BuildProcedureCall(null, "ZOS_S.NO_OPTIONS", null, SPBuildOptions.DESTROY);
+			}
+			finally
+			{
+				connector.Close2();
+			}
+			DataRow logged = TestServer.Sql("SELECT BINDOPTIONS, LINKOPTIONS FROM SYSPROC.DSNTPSMP_LOG WHERE PROCNAME = 'ZOS_S.NO_OPTIONS' ORDER BY SEQ DESC").Rows[0];
+			Assert.Equal("", logged[0]);
+			Assert.Equal("", logged[1]);
 		}
 
 		[Theory]

@@ -63,7 +63,7 @@ namespace IBM.Data.Tools.Commands
 				else
 				{
 					hasCondition = true;
-					clause = "where";
+					clause = "where (";
 				}
 				column = null;
 				switch (item.GetFilterType())
@@ -232,11 +232,15 @@ namespace IBM.Data.Tools.Commands
 					clause += ")";
 				}
 			}
+			if (hasCondition)
+			{
+				clause += ")";
+			}
 			if (criteria.ExcludeSystemSchemas())
 			{
 				if (criteria.GetItems().Count != 0)
 				{
-					clause = clause + " " + criteria.GetConjunction().ToString() + " ";
+					clause = clause + " AND ";
 				}
 				else
 				{
@@ -310,7 +314,7 @@ namespace IBM.Data.Tools.Commands
 				else
 				{
 					hasCondition = true;
-					clause = "where";
+					clause = "where (";
 				}
 				column = null;
 				switch (item.GetFilterType())
@@ -479,6 +483,10 @@ namespace IBM.Data.Tools.Commands
 					clause += ")";
 				}
 			}
+			if (hasCondition)
+			{
+				clause += ")";
+			}
 			if (criteria.ExcludeSystemSchemas())
 			{
 				if (criteria.GetItems().Count == 0
@@ -488,7 +496,7 @@ namespace IBM.Data.Tools.Commands
 				}
 				else
 				{
-					clause = clause + " " + criteria.GetConjunction().ToString() + " ";
+					clause = clause + " AND ";
 				}
 				clause += " (";
 				clause = clause + " " + schemaColumn + " ";
@@ -564,6 +572,7 @@ namespace IBM.Data.Tools.Commands
 					if (condition.StartsWith("where") || condition.StartsWith("WHERE"))
 					{
 						condition = condition.Remove(0, 5);
+						query = query.Replace(" GROUP BY", " and" + condition + " GROUP BY");
 						query += "and" + condition;
 					}
 					else
@@ -596,7 +605,8 @@ namespace IBM.Data.Tools.Commands
 					query += " ORDER BY FUNCNAME, FUNCSCHEMA";
 					break;
 				case ObjectType.Schema:
-					query = "select GRANTOR, GRANTEE, SCHEMANAME, AUTHHOWGOT, Grantor, CREATEINAUTH, ALTERINAUTH, DROPINAUTH, GRANTEDTS, IBMREQD from SYSIBM.SYSSCHEMAAUTH";
+					query = "select GRANTOR, GRANTEE, SCHEMANAME, AUTHHOWGOT, Grantor, CREATEINAUTH, ALTERINAUTH, DROPINAUTH, GRANTEDTS, IBMREQD from SYSIBM.SYSSCHEMAAUTH ";
+					query += whereClause;
 					break;
 				case ObjectType.TableSpace:
 					query = "select NAME as TBSpace, CREATOR, DBNAME, DBID, OBID, PSID, BPOOL, PARTITIONS, LOCKRULE, PGSIZE, ERASERULE, STATUS, IMPLICIT, NTABLES, NACTIVE, CLOSERULE from SYSIBM.SYSTABLESPACE";

@@ -57,10 +57,15 @@ namespace IBM.Data.Tools.Commands
                 else
                 {
                     hasCondition = true;
-                    clause = "where";
+                    clause = "where (";
                 }
 
                 clause = AppendFilterCondition(clause, item, ResolveColumn(item, nameColumn, schemaColumn, languageColumn));
+            }
+
+            if (hasCondition)
+            {
+                clause += ")";
             }
 
             if (criteria.ExcludeSystemSchemas())
@@ -124,10 +129,15 @@ namespace IBM.Data.Tools.Commands
                 else
                 {
                     hasCondition = true;
-                    clause = "where";
+                    clause = "where (";
                 }
 
                 clause = AppendFilterCondition(clause, item, ResolveColumn(item, nameColumn, schemaColumn, languageColumn));
+            }
+
+            if (hasCondition)
+            {
+                clause += ")";
             }
 
             if (criteria.ExcludeSystemSchemas())
@@ -266,7 +276,7 @@ namespace IBM.Data.Tools.Commands
         {
             if (clause != null)
             {
-                clause = clause + " " + criteria.GetConjunction() + " ";
+                clause = clause + " AND ";
             }
             else
             {
@@ -278,13 +288,13 @@ namespace IBM.Data.Tools.Commands
             clause += "not like ";
             clause += "'SYS%'";
             clause += ")";
-            clause = clause + " " + criteria.GetConjunction() + " ";
+            clause = clause + " AND ";
             clause += " (";
             clause = clause + " " + schemaColumn + " ";
             clause += "NOT IN ";
             clause += "'SQLJ'";
             clause += ")";
-            clause = clause + " " + criteria.GetConjunction() + " ";
+            clause = clause + " AND ";
             clause += " (";
             clause = clause + " " + schemaColumn + " ";
             clause += "NOT IN ";

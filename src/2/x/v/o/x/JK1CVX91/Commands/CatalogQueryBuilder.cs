@@ -48,7 +48,7 @@ namespace IBM.Data.Tools.Commands
 				}
 				else
 				{
-					where = "where";
+					where = "where (";
 					hasCondition = true;
 				}
 				string column = null;
@@ -214,13 +214,17 @@ namespace IBM.Data.Tools.Commands
 					where += ")";
 				}
 			}
+			if (hasCondition)
+			{
+				where += ")";
+			}
 			if (!filter.ExcludeSystemSchemas())
 			{
 				return where;
 			}
 			if (filter.GetItems().Count != 0)
 			{
-				where = where + " " + filter.GetConjunction().ToString() + " ";
+				where = where + " AND ";
 			}
 			else
 			{
@@ -231,13 +235,13 @@ namespace IBM.Data.Tools.Commands
 			where += "not like ";
 			where += "'SYS%'";
 			where += ")";
-			where = where + " " + filter.GetConjunction().ToString() + " ";
+			where = where + " AND ";
 			where += " (";
 			where = where + " " + schemaColumn + " ";
 			where += "NOT IN ";
 			where += "'SQLJ'";
 			where += ")";
-			where = where + " " + filter.GetConjunction().ToString() + " ";
+			where = where + " AND ";
 			where += " (";
 			where = where + " " + schemaColumn + " ";
 			where += "NOT IN ";
@@ -292,7 +296,7 @@ namespace IBM.Data.Tools.Commands
 				}
 				else
 				{
-					where = "where";
+					where = "where (";
 					hasCondition = true;
 				}
 				string column = null;
@@ -457,13 +461,17 @@ namespace IBM.Data.Tools.Commands
 					where += ")";
 				}
 			}
+			if (hasCondition)
+			{
+				where += ")";
+			}
 			if (!filter.ExcludeSystemSchemas())
 			{
 				return where;
 			}
 			if (where != null)
 			{
-				where = where + " " + filter.GetConjunction().ToString() + " ";
+				where = where + " AND ";
 			}
 			else
 			{
@@ -474,13 +482,13 @@ namespace IBM.Data.Tools.Commands
 			where += "not like ";
 			where += "'SYS%'";
 			where += ")";
-			where = where + " " + filter.GetConjunction().ToString() + " ";
+			where = where + " AND ";
 			where += " (";
 			where = where + " " + schemaColumn + " ";
 			where += "NOT IN ";
 			where += "'SQLJ'";
 			where += ")";
-			where = where + " " + filter.GetConjunction().ToString() + " ";
+			where = where + " AND ";
 			where += " (";
 			where = where + " " + schemaColumn + " ";
 			where += "NOT IN ";
