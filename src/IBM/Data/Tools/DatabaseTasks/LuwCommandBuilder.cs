@@ -8,7 +8,7 @@ namespace IBM.Data.Tools.DatabaseTasks
     using IBM.Data.Tools.db2vutlx;
 
     [ComVisible(false)]
-    public class DBCommandBuilder : IDbCommandSource
+    public class LuwCommandBuilder : IDbCommandSource
     {
         private const TraceLogger.TraceLevel ComponentLevel = (TraceLogger.TraceLevel)9;
         private const string SourceFile = "DBCommandBuilder.cs";
@@ -40,7 +40,7 @@ namespace IBM.Data.Tools.DatabaseTasks
         protected string CleanupProcedure = "SYSPROC.PSMD_CLEAR_SESSION";
         protected string KillSessionProcedure = "SYSPROC.PSMD_TERM_SESSION";
 
-        public DBCommandBuilder(DebuggingSettings A_0)
+        public LuwCommandBuilder(DebuggingSettings A_0)
         {
         }
 

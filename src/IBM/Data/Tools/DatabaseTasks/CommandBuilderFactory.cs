@@ -79,7 +79,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 
 
 			// create command builder based on current version of server
-			DBCmdBld = new DBCommandBuilder(debuggingSettings);
+			DBCmdBld = new LuwCommandBuilder(debuggingSettings);
 			break;
 		default:
 			throw new DebugNotSupportedException();
@@ -94,7 +94,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 
 			// create command builder based on current version of server
 
-			DBCmdBld = new DbCommandBuilder(debuggingSettings);
+			DBCmdBld = new ZosCommandBuilder(debuggingSettings);
 			break;
 		default:
 			throw new DebugNotSupportedException();

@@ -9,12 +9,12 @@ namespace IBM.Data.Tools.DatabaseTasks {
     using IBM.Data.Tools.db2vutlx;
 
     [ComVisible(false)]
-    public class DbCommandBuilder : IDbCommandSource {
+    public class ZosCommandBuilder : IDbCommandSource {
         private const TraceLogger.TraceLevel TRACE_FACILITY = TraceLogger.TraceLevel.TRACE_FACILITY_DEBUG_MANAGER;
         private const string SOURCE_FILE = "DBCommandBuilder.cs";
         private const int TRACE_PROBE_LEVEL = 4;
 
-        public DbCommandBuilder(DebuggingSettings configParams){
+        public ZosCommandBuilder(DebuggingSettings configParams){
             m_DebuggerDaemonHost = configParams.getDebuggerDaemonHost();
             m_DebuggerDaemonPort = configParams.getDebuggerDaemonPort();
         }
