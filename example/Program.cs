@@ -37,7 +37,7 @@ namespace IBM.Data.Tools.Example
 			string host = Environment.GetEnvironmentVariable("DB2_HOST");
 			if (host == null || host.Length == 0)
 				host = "localhost";
-			CatalogOptions connection = XmlHelper.a("<connection name=\"example\" server=\"" + host
+			CatalogOptions connection = XmlHelper.ReadConnection("<connection name=\"example\" server=\"" + host
 				+ ":5432\" database=\"db2test\" userId=\"db2admin\" password=\"db2admin\"/>");
 
 			TaskDbAccess factory = new TaskDbAccess();

@@ -189,7 +189,7 @@ namespace IBM.Data.Tools.Tests
 
 		private static Db2Connector Builder(string platform)
 		{
-			CatalogOptions options = XmlHelper.a("<connection name=\"rules\" platform=\"" + platform + "\"/>");
+			CatalogOptions options = XmlHelper.ReadConnection("<connection name=\"rules\" platform=\"" + platform + "\"/>");
 			if (platform == "UDB390")
 				return new CatalogQueryBuilder2(options);
 			if (platform == "AS400")

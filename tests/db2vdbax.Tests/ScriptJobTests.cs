@@ -101,7 +101,7 @@ namespace IBM.Data.Tools.Tests
 			CatalogOptions options = TestServer.Options();
 			Recorder recorder = new Recorder();
 			DbConnectTask task = new TaskDbAccess().CreateScriptTask(TestServer.ConnectionXml(""),
-				"server=" + options.b() + ";database=" + options.c(), "db2admin", password, recorder, null);
+				"server=" + options.GetServer() + ";database=" + options.GetDatabase(), "db2admin", password, recorder, null);
 			task.Execute();
 
 			Assert.Equal(1, recorder.Code);

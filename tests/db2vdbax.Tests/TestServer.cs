@@ -30,7 +30,7 @@ namespace IBM.Data.Tools.Tests
 
 		public static CatalogOptions Options()
 		{
-			return XmlHelper.a(ConnectionXml(""));
+			return XmlHelper.ReadConnection(ConnectionXml(""));
 		}
 
 		// runs the task through a TaskManager, as the caller does, and waits for it

@@ -33,7 +33,7 @@ namespace IBM.Data.Tools.Tests
 		{
 			CatalogOptions options = TestServer.Options();
 			DB2Connection connection = new DB2Connection();
-			connection.ConnectionString = "server=" + options.b() + ";database=" + options.c() + ";user id=db2admin;password=db2admin";
+			connection.ConnectionString = "server=" + options.GetServer() + ";database=" + options.GetDatabase() + ";user id=db2admin;password=db2admin";
 			return connection;
 		}
 
@@ -148,17 +148,17 @@ namespace IBM.Data.Tools.Tests
 		public void ServersAndTheirDatabasesAreListed()
 		{
 			CatalogOptions options = TestServer.Options();
-			string host = options.b().Split(':')[0];
+			string host = options.GetServer().Split(':')[0];
 			Recorder servers = new Recorder();
 			TestServer.Run(new TaskDbAccess().CreateIndexTask(0, null, servers, null));
 			Recorder databases = new Recorder();
-			TestServer.Run(new TaskDbAccess().CreateIndexTask(1, options.b(), databases, null));
+			TestServer.Run(new TaskDbAccess().CreateIndexTask(1, options.GetServer(), databases, null));
 
 			Assert.Equal(1, servers.Code);
 			DataRow server = Assert.Single(servers.Rows("LIST").Cast<DataRow>());
-			Assert.Equal(options.b(), server["Name"] + ":" + server["InstanceName"]);
+			Assert.Equal(options.GetServer(), server["Name"] + ":" + server["InstanceName"]);
 			Assert.Equal(1, databases.Code);
-			Assert.Contains(databases.Rows("LIST").Cast<DataRow>(), row => (string)row["Name"] == options.c() && (string)row["Server"] == host);
+			Assert.Contains(databases.Rows("LIST").Cast<DataRow>(), row => (string)row["Name"] == options.GetDatabase() && (string)row["Server"] == host);
 		}
 
 		[Fact]
@@ -205,7 +205,7 @@ namespace IBM.Data.Tools.Tests
 			File.WriteAllText(file, "SELECT UPPER('batch') AS WORD, 6 * 7 AS ANSWER;\n");
 			Recorder recorder = new Recorder();
 			TestServer.Run(new TaskDbAccess().CreateTableTaskWithColumns(ObjectType.Table, "DB2ADMIN", "T1", recorder, null,
-				TestServer.Options(), "db2batch", "-d " + TestServer.Options().c() + " -f " + file, "SCRIPT"));
+				TestServer.Options(), "db2batch", "-d " + TestServer.Options().GetDatabase() + " -f " + file, "SCRIPT"));
 			File.Delete(file);
 
 			Assert.Equal(1, recorder.Code);

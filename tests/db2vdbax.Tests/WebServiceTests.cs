@@ -14,7 +14,7 @@ namespace IBM.Data.Tools.Tests
 
 		static CatalogOptions Service(string server)
 		{
-			return XmlHelper.a("<connection name=\"was\" server=\"" + server + "\" database=\"SAMPLE\" userId=\"wasuser\" password=\"waspw\"/>");
+			return XmlHelper.ReadConnection("<connection name=\"was\" server=\"" + server + "\" database=\"SAMPLE\" userId=\"wasuser\" password=\"waspw\"/>");
 		}
 
 		static ScriptSettings Settings()

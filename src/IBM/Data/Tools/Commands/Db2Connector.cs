@@ -41,9 +41,9 @@ namespace IBM.Data.Tools.Commands
 
                 // create connection
                 adoConnection = new DB2Connection();
-                if( inCi.d() != null && ( inCi.d().Length != 0 ) )
+                if( inCi.GetOwner() != null && ( inCi.GetOwner().Length != 0 ) )
                 {
-                    ownerName = inCi.d();
+                    ownerName = inCi.GetOwner();
                 }
 
 
@@ -52,8 +52,8 @@ namespace IBM.Data.Tools.Commands
                     authId = inCi.GetUserId();
                 }
 
-                if (NameValidator.IsValid(inCi.b()))
-                    sConn += "server=" + inCi.b() + ";";
+                if (NameValidator.IsValid(inCi.GetServer()))
+                    sConn += "server=" + inCi.GetServer() + ";";
 
                  if ((null != inCi.GetUserId()) && (inCi.GetUserId().Length != 0 )){
                      authId = inCi.GetUserId();
@@ -65,13 +65,13 @@ namespace IBM.Data.Tools.Commands
                     sConn += "password=" + inCi.GetPassword() + ";";
                  }
 
-                   if (NameValidator.IsValid(inCi.c()))
-                    sConn += "database=" + inCi.c() + ";";
+                   if (NameValidator.IsValid(inCi.GetDatabase()))
+                    sConn += "database=" + inCi.GetDatabase() + ";";
 
-                if (NameValidator.IsValid(inCi.f()))
-                    sConn += inCi.f();
-                if (inCi.h != null)
-                    defaultSchema = inCi.h;
+                if (NameValidator.IsValid(inCi.GetOptions()))
+                    sConn += inCi.GetOptions();
+                if (inCi.DefaultSchema != null)
+                    defaultSchema = inCi.DefaultSchema;
                 if (sConn.Length != 0)
                     adoConnection.ConnectionString = sConn;
                 else
@@ -203,7 +203,7 @@ namespace IBM.Data.Tools.Commands
         }
 
         // test a connection: the server's product and version, or the error text and a negative code
-        public void a(string connectionString, string userId, string password, string requestId,
+        public void TestConnection(string connectionString, string userId, string password, string requestId,
             out string serverInfo, out string errorMessage, out int returnCode)
         {
             serverInfo = null;
@@ -286,7 +286,7 @@ namespace IBM.Data.Tools.Commands
 
             // calculate the command timeout
             db2Timeout = 30;
-            DbConfig.f(out db2Timeout);
+            DbConfig.GetCommandTimeout(out db2Timeout);
 
             adoCommand.CommandTimeout = db2Timeout;
 
@@ -314,7 +314,7 @@ namespace IBM.Data.Tools.Commands
             bool iIsProcedure)
         {
             int cmdTimeout = 30;
-            DbConfig.f(out cmdTimeout);
+            DbConfig.GetCommandTimeout(out cmdTimeout);
 
             return ProcessSqlParam(iTableName, iSql, iParms,
                 iIsProcedure, cmdTimeout);
@@ -381,7 +381,7 @@ namespace IBM.Data.Tools.Commands
 
             // init the max row count
             maxRows = -1;
-            DbConfig.d(out maxRows);
+            DbConfig.GetMaxRows(out maxRows);
 
             // get the dataset
             if (maxRows < 0)
@@ -589,7 +589,7 @@ namespace IBM.Data.Tools.Commands
             // pass it on
             adoCommand.Connection = adoConnection;
             db2Timeout = 30;
-            DbConfig.f(out db2Timeout);
+            DbConfig.GetCommandTimeout(out db2Timeout);
 
             adoCommand.CommandTimeout = db2Timeout;
 
@@ -705,7 +705,7 @@ namespace IBM.Data.Tools.Commands
             // the build utility to call
             value = null;
             if (iOptions != null)
-                value = XmlConverter.a(iOptions, optionPath + Options390.BUILD_UTILITY.ToString());
+                value = XmlConverter.GetNodeText(iOptions, optionPath + Options390.BUILD_UTILITY.ToString());
 
             callStmt = "CALL ";
             if (value != null && value.Length != 0)
@@ -715,7 +715,7 @@ namespace IBM.Data.Tools.Commands
             }
             else
             {
-                bool found = DbConfig.q(out value);
+                bool found = DbConfig.GetBuildUtility(out value);
                 if (!found || value == null || value.Length == 0)
                     value = "SYSPROC.DSNTPSMP";
                 callStmt += value;
@@ -779,7 +779,7 @@ namespace IBM.Data.Tools.Commands
             parm.Size = 1024;
             parm.Direction = ParameterDirection.Input;
             if (iOptions != null)
-                value = XmlConverter.a(iOptions, optionPath + Options390.BIND_OPTIONS.ToString());
+                value = XmlConverter.GetNodeText(iOptions, optionPath + Options390.BIND_OPTIONS.ToString());
             if (value != null && value.Length != 0)
                 parm.Value = value;
             else
@@ -793,7 +793,7 @@ namespace IBM.Data.Tools.Commands
             parm.Size = 225;
             parm.Direction = ParameterDirection.Input;
             if (iOptions != null)
-                value = XmlConverter.a(iOptions, optionPath + Options390.COMPILE_OPTIONS.ToString());
+                value = XmlConverter.GetNodeText(iOptions, optionPath + Options390.COMPILE_OPTIONS.ToString());
             if (value != null && value.Length != 0)
                 parm.Value = value;
             else
@@ -807,7 +807,7 @@ namespace IBM.Data.Tools.Commands
             parm.Size = 225;
             parm.Direction = ParameterDirection.Input;
             if (iOptions != null)
-                value = XmlConverter.a(iOptions, optionPath + Options390.PRECOMPILE_OPTIONS.ToString());
+                value = XmlConverter.GetNodeText(iOptions, optionPath + Options390.PRECOMPILE_OPTIONS.ToString());
             if (value != null && value.Length != 0)
                 parm.Value = value;
             else
@@ -821,7 +821,7 @@ namespace IBM.Data.Tools.Commands
             parm.Size = 225;
             parm.Direction = ParameterDirection.Input;
             if (iOptions != null)
-                value = XmlConverter.a(iOptions, optionPath + Options390.PRELINK_OPTIONS.ToString());
+                value = XmlConverter.GetNodeText(iOptions, optionPath + Options390.PRELINK_OPTIONS.ToString());
             if (value != null && value.Length != 0)
                 parm.Value = value;
             else
@@ -835,7 +835,7 @@ namespace IBM.Data.Tools.Commands
             parm.Size = 225;
             parm.Direction = ParameterDirection.Input;
             if (iOptions != null)
-                value = XmlConverter.a(iOptions, optionPath + Options390.LINK_OPTIONS.ToString());
+                value = XmlConverter.GetNodeText(iOptions, optionPath + Options390.LINK_OPTIONS.ToString());
             if (value != null && value.Length != 0)
                 parm.Value = value;
             else
@@ -883,7 +883,7 @@ namespace IBM.Data.Tools.Commands
             parm.Size = 18;
             parm.Direction = ParameterDirection.Input;
             if (iOptions != null)
-                value = XmlConverter.a(iOptions, optionPath + Options390.BUILD_UTILITY.ToString());
+                value = XmlConverter.GetNodeText(iOptions, optionPath + Options390.BUILD_UTILITY.ToString());
             if (value != null && value.Length != 0)
                 parm.Value = value;
             else

@@ -24,7 +24,7 @@ namespace IBM.Data.Tools.Commands
 		public QueryOptions( DbCommitRollback dcrCommitRollback )
 		{
 
-			DbConfig.d( out m_lMaxRows );
+			DbConfig.GetMaxRows( out m_lMaxRows );
 
 			m_dcrCommitRollback = dcrCommitRollback;
 

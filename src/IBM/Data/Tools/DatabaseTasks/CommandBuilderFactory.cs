@@ -28,15 +28,15 @@ namespace IBM.Data.Tools.DatabaseTasks
 			System.Xml.XmlNode nodeServerType;
 			CatalogOptions serverinfo;
 			DbPlatformName serverType;
-			DbPlatformVersion serverUniMajorVersion;
 			DbPlatformVersion serverLUWMajorVersion;
+			DbPlatformVersion serverZosMajorVersion;
 
 			m_utlTrace.TraceEntry( "DBCommandBuilderFactory.createDBCommandBuilder(DebuggingSettings)", m_dbgctx, 4, s_sourceFile, StatusCodes.TraceSourceId );
 
 		// check arguments
 			if (null == debuggingSettings)
 			{
-				m_utlTrace.a( 0, "debuggingSettings == null", 0 );
+				m_utlTrace.TraceError( 0, "debuggingSettings == null", 0 );
 				throw new ArgumentException("debuggingSettings");
 			}
 
@@ -49,7 +49,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 
 	if (nodeServerType != null)
 	{
-		serverinfo = XmlHelper.a( nodeServerType );
+		serverinfo = XmlHelper.ReadConnection( nodeServerType );
 
 		if (serverinfo != null)
 		{
@@ -71,8 +71,8 @@ namespace IBM.Data.Tools.DatabaseTasks
 	case DbPlatformName.IBMDATA_ODBCDB2UNIX:
 	case DbPlatformName.IBMDATA_ODBCDB2WIN:
 	case DbPlatformName.IBMDATA_OLEDB:
-		serverUniMajorVersion = version;
-		switch ( serverUniMajorVersion )
+		serverLUWMajorVersion = version;
+		switch ( serverLUWMajorVersion )
 		{
 		case DbPlatformVersion.IBMDATA_V8:
 		case DbPlatformVersion.IBMDATA_V9:
@@ -86,8 +86,8 @@ namespace IBM.Data.Tools.DatabaseTasks
 		}
 		break;
 	case DbPlatformName.IBMDATA_DB2ZOS:
-		serverLUWMajorVersion = version;
-		switch ( serverLUWMajorVersion )
+		serverZosMajorVersion = version;
+		switch ( serverZosMajorVersion )
 		{
 		case DbPlatformVersion.IBMDATA_V8:
 		case DbPlatformVersion.IBMDATA_V9:

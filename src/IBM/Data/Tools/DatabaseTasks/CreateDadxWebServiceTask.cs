@@ -121,7 +121,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 
             iparm = new DB2Parameter("dbname", DB2Type.VarChar, 8);
             iparm.Direction = System.Data.ParameterDirection.Input;		
-            iparm.Value = aDb2CliConn.c();
+            iparm.Value = aDb2CliConn.GetDatabase();
             Context.Parms.Add(iparm);
 
             iparm = new DB2Parameter("uid", DB2Type.VarChar, 8);
@@ -134,11 +134,11 @@ namespace IBM.Data.Tools.DatabaseTasks
             iparm.Value = aDb2CliConn.GetPassword();
             Context.Parms.Add(iparm);
             
-            if (aDb2CliConn.b().IndexOf(":") < 0)
+            if (aDb2CliConn.GetServer().IndexOf(":") < 0)
             {
                 iparm = new DB2Parameter("server", DB2Type.VarChar, 50);
                 iparm.Direction = System.Data.ParameterDirection.Input;		
-                iparm.Value = aDb2CliConn.b();
+                iparm.Value = aDb2CliConn.GetServer();
                 Context.Parms.Add(iparm);
 
                 iparm = new DB2Parameter("port", DB2Type.Integer);			 
@@ -148,7 +148,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             }
             else
             {
-                string[] servStr = aDb2CliConn.b().Split(new char[]{':'});
+                string[] servStr = aDb2CliConn.GetServer().Split(new char[]{':'});
                 if (servStr != null && servStr.Length == 2)
                 {
                     if (NameValidator.IsValid(servStr[0]) && NameValidator.IsValid(servStr[1]))

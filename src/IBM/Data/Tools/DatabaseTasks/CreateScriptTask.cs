@@ -95,8 +95,8 @@ namespace IBM.Data.Tools.DatabaseTasks {
 			DataSet dataSet;
 			string messages;
 			string errorLine;
-			string[] names=new string[]{NameFormatter.b(owner)+"."+
-  									NameFormatter.b(uniqueName)};
+			string[] names=new string[]{NameFormatter.RemoveQuotes(owner)+"."+
+  									NameFormatter.RemoveQuotes(uniqueName)};
 
 			messages="";
 			
@@ -152,8 +152,8 @@ namespace IBM.Data.Tools.DatabaseTasks {
 		{
 			ArrayList results=new ArrayList();
 			DataSet dataSet;
-			String[] names=new String[]{NameFormatter.b(owner)+"."+
-  									NameFormatter.b(uniqueName)};
+			String[] names=new String[]{NameFormatter.RemoveQuotes(owner)+"."+
+  									NameFormatter.RemoveQuotes(uniqueName)};
 
 			String errorText;
 
@@ -226,8 +226,8 @@ namespace IBM.Data.Tools.DatabaseTasks {
 			DataSet dataSet;
 			DataTable table;
 			DataRow row;
-			String[] names=new string[]{NameFormatter.b(owner)+"."+
-  									 NameFormatter.b(uniqueName)};
+			String[] names=new string[]{NameFormatter.RemoveQuotes(owner)+"."+
+  									 NameFormatter.RemoveQuotes(uniqueName)};
 
 			output=null;
 			dataSet=null;
@@ -235,7 +235,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
 
 			try
 			{
-				executablePath=System.IO.Path.Combine(InstallPaths.a(),"bin",DB2Utils.DB2BATCH.ToString());
+				executablePath=System.IO.Path.Combine(InstallPaths.GetInstallPath(),"bin",DB2Utils.DB2BATCH.ToString());
 
 				startInfo=new ProcessStartInfo();
 

@@ -62,7 +62,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             }
             this.platformName = dbconninfo.GetPlatformName();
             this.platformVersion = dbconninfo.GetPlatformVersion();
-            this.ConnectionLabel = dbconninfo.GetConnectionString();
+            this.ConnectionLabel = dbconninfo.GetConnectionName();
             vload.TraceExit(110, 0);
             return;
         }

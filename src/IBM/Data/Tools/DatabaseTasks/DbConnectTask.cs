@@ -62,7 +62,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             try
             {
                 base.DbConnection.Open2();
-                base.DbConnection.a(this.ConnectionString, this.UserId, this.Password, this.RequestId, out this.ServerInfo, out this.ErrorMessage, out this.ReturnCode);
+                base.DbConnection.TestConnection(this.ConnectionString, this.UserId, this.Password, this.RequestId, out this.ServerInfo, out this.ErrorMessage, out this.ReturnCode);
                 try
                 {
                     this.CompleteTransaction(IBM.Data.Tools.Commands.DbCommitRollback.Commit);

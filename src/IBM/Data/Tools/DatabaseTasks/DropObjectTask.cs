@@ -186,8 +186,8 @@ namespace IBM.Data.Tools.DatabaseTasks
           string tempOwner = this.owner;
           string tempUniqueName = this.uniqueName;
 
-          IdentifierHelper.b(ref tempOwner);
-          IdentifierHelper.b(ref tempUniqueName);
+          IdentifierHelper.Delimit(ref tempOwner);
+          IdentifierHelper.Delimit(ref tempUniqueName);
 
           if (platform == DbPlatformName.DB2ZOS)
           {
@@ -333,8 +333,8 @@ namespace IBM.Data.Tools.DatabaseTasks
           string tempOwner = this.owner;
           string tempUniqueName = this.uniqueName;
 
-          IdentifierHelper.b(ref tempOwner);
-          IdentifierHelper.b(ref tempUniqueName);
+          IdentifierHelper.Delimit(ref tempOwner);
+          IdentifierHelper.Delimit(ref tempUniqueName);
 
           if (platform == DbPlatformName.DB2ZOS)
           {

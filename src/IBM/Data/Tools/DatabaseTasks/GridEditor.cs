@@ -170,7 +170,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
                     xmlDoc = new XmlDocument();
 
                     if ( dataSet != null &&
-                         XmlConverter.SetProperDTD( dataSet.GetXml(), out xmlDoc ) &&
+                         XmlConverter.IsWellFormed( dataSet.GetXml(), out xmlDoc ) &&
                          xmlDoc.DocumentElement.ChildNodes.Count != 0 ) {
 
                         if ( ObjType == ObjectType.Table ) {
@@ -270,7 +270,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
             XmlDocument	doc = null;
             XmlNode	     	node;
 
-            if ( XmlConverter.SetProperDTD( xml, out doc ) ) {
+            if ( XmlConverter.IsWellFormed( xml, out doc ) ) {
 
                 node = doc.DocumentElement.SelectSingleNode( "DA_NUM_RESULT_SETS" );
 
@@ -322,7 +322,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
                     xmlDoc = new XmlDocument();
 
                     if ( dataSet != null &&
-                         XmlConverter.SetProperDTD( dataSet.GetXml(), out xmlDoc ) &&
+                         XmlConverter.IsWellFormed( dataSet.GetXml(), out xmlDoc ) &&
                          xmlDoc.DocumentElement.ChildNodes.Count != 0 ) {
 
                         if ( ObjType == ObjectType.Table ) {

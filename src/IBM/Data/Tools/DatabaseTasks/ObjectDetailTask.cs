@@ -22,7 +22,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 		{
 			if ((object) options != null)
 			{
-				connName = options.GetConnectionString();
+				connName = options.GetConnectionName();
 			}
 		    	
 			base.Initialize (options);
@@ -99,7 +99,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 					this.completionCode = 1;
 					this.Complete(1);
 
-                    this.AddMessage(IBM.Data.Tools.Utilities.Common.CNLS.loadString("TaskRetrievedDetailsFromDatabase", new string[] { db2vcxml.XmlHelper.b(this.objectType) }));
+                    this.AddMessage(IBM.Data.Tools.Utilities.Common.CNLS.loadString("TaskRetrievedDetailsFromDatabase", new string[] { db2vcxml.XmlHelper.GetObjectTypeName(this.objectType) }));
 				}
 				else
 				{
@@ -149,7 +149,7 @@ namespace IBM.Data.Tools.DatabaseTasks
                     retVal.Add(ds);
                     this.AddResultSet(ds);
 
-                    this.AddMessage(IBM.Data.Tools.Utilities.Common.CNLS.loadString("TaskRetrievedDetailsFromDatabase", new string[] { db2vcxml.XmlHelper.b(this.objectType) }));
+                    this.AddMessage(IBM.Data.Tools.Utilities.Common.CNLS.loadString("TaskRetrievedDetailsFromDatabase", new string[] { db2vcxml.XmlHelper.GetObjectTypeName(this.objectType) }));
                     this.completionCode = 1;
                     this.Complete(1);
                 }

@@ -102,7 +102,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 					{
 						if (this.objectType != ObjectType.ROUTINE)
 						{
-                            this.AddMessage(IBM.Data.Tools.Utilities.Common.CNLS.loadString("TaskRetrievedFromDatabase", new string[] { db2vcxml.XmlHelper.b(this.objectType) }));
+                            this.AddMessage(IBM.Data.Tools.Utilities.Common.CNLS.loadString("TaskRetrievedFromDatabase", new string[] { db2vcxml.XmlHelper.GetObjectTypeName(this.objectType) }));
 						}
 					}
 				}
@@ -156,7 +156,7 @@ namespace IBM.Data.Tools.DatabaseTasks
                     {
                         if (this.objectType != ObjectType.ROUTINE)
                         {
-                          this.AddMessage(IBM.Data.Tools.Utilities.Common.CNLS.loadString("TaskRetrievedFromDatabase", new string[] { db2vcxml.XmlHelper.b(this.objectType) }));
+                          this.AddMessage(IBM.Data.Tools.Utilities.Common.CNLS.loadString("TaskRetrievedFromDatabase", new string[] { db2vcxml.XmlHelper.GetObjectTypeName(this.objectType) }));
                         }
                     }
                 }

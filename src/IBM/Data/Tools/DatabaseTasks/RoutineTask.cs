@@ -288,11 +288,11 @@ namespace IBM.Data.Tools.DatabaseTasks
             string s = null;
             DataSet ds = null;
             ObjectType t;
-            ArrayList l = NameFormatter.a(RoutineName);
+            ArrayList l = NameFormatter.SplitQualifiedName(RoutineName);
 
             if (null != l && 2 == l.Count)
             {
-                AddMessage(CNLS.loadString("TaskExecutingRoutine", new string[] { NameFormatter.b((string)l[0]) + "." + NameFormatter.b((string)l[1]) }));
+                AddMessage(CNLS.loadString("TaskExecutingRoutine", new string[] { NameFormatter.RemoveQuotes((string)l[0]) + "." + NameFormatter.RemoveQuotes((string)l[1]) }));
             }
 
             rl = new ArrayList();
@@ -389,9 +389,9 @@ namespace IBM.Data.Tools.DatabaseTasks
                         s += ",";
                     firstParm = false;
 
-                    string typeName = DB2TypeNames.a(p.DB2Type);
-                    if (0 == string.Compare(typeName, DB2TypeNames.o))
-                        typeName = DB2TypeNames.p;
+                    string typeName = DB2TypeNames.GetTypeName(p.DB2Type);
+                    if (0 == string.Compare(typeName, DB2TypeNames.LongVarCharType))
+                        typeName = DB2TypeNames.LongVarCharCast;
 
                     switch (p.DB2Type)
                     {

@@ -80,7 +80,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
 				{								
 					instances=DB2Enumerator.InternalOperation3(0);
 					InstanceList=instances;
-					dataSet=ListConverter.a(instances);														
+					dataSet=ListConverter.ToDataSet(instances);														
 				}
 				else if(retObjectType==1)
 				{
@@ -102,7 +102,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
 					instance=new DB2Enumerator.DB2EnumInstance(name,instanceName);
 					databases=DB2Enumerator.InternalOperation2(instance,"","");
 					DatabaseList=databases;
-					dataSet=ListConverter.a(databases);
+					dataSet=ListConverter.ToDataSet(databases);
 				}
 
 				if(dataSet!=null)
@@ -164,7 +164,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
 				{								
 					instances=DB2Enumerator.InternalOperation3(0);
 					InstanceList=instances;
-					dataSet=ListConverter.a(instances);														
+					dataSet=ListConverter.ToDataSet(instances);														
 				}
 				else if(retObjectType==1)
 				{
@@ -186,7 +186,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
 					instance=new DB2Enumerator.DB2EnumInstance(name,instanceName);
 					databases=DB2Enumerator.InternalOperation2(instance,"","");
 					DatabaseList=databases;
-					dataSet=ListConverter.a(databases);
+					dataSet=ListConverter.ToDataSet(databases);
 				}
 
 				if(dataSet!=null)

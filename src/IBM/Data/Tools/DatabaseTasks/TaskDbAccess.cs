@@ -47,7 +47,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			RoutineTask return_value = null;
 			if (A_sConnectionXml != null && A_sConnectionXml.Length != 0)
 			{
-				CatalogOptions options = XmlHelper.a(A_sConnectionXml);
+				CatalogOptions options = XmlHelper.ReadConnection(A_sConnectionXml);
 				if (options != null)
 				{
 					return_value = new RoutineTask(A_sName, A_oObjectType, A_oSettings, this, A_oRequestor, A_oManager, 0);
@@ -76,7 +76,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 				XmlNode connectionXml = A_oDebugSettings.getConnectionXml();
 				if (connectionXml != null)
 				{
-					CatalogOptions options = XmlHelper.a(connectionXml);
+					CatalogOptions options = XmlHelper.ReadConnection(connectionXml);
 					if (options != null)
 					{
 						return_value = new TaskExecuteRoutine(A_sName, A_oSession, this, A_oRequestor, A_oManager, 0, A_oDebugSettings);
@@ -95,7 +95,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 				XmlNode connectionXml = A_oDebugSettings.getConnectionXml();
 				if (connectionXml != null)
 				{
-					CatalogOptions options = XmlHelper.a(connectionXml);
+					CatalogOptions options = XmlHelper.ReadConnection(connectionXml);
 					if (options != null)
 					{
 						return_value = new TaskExecuteRoutine(A_sName, A_oSession, A_iId, this, A_oRequestor, A_oManager, 0, A_oDebugSettings);
@@ -111,7 +111,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			DbConnectTask return_value = null;
 			if (A_sConnectionXml != null && A_sConnectionXml.Length != 0)
 			{
-				CatalogOptions options = XmlHelper.a(A_sConnectionXml);
+				CatalogOptions options = XmlHelper.ReadConnection(A_sConnectionXml);
 				if (options != null)
 				{
 					return_value = new DbConnectTask(A_sName, A_sUserId, A_sPassword, this, A_oRequestor, A_oManager, 11);
@@ -174,7 +174,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			ExecuteScriptTask return_value = null;
 			if (A_sConnectionXml != null && A_sConnectionXml.Length != 0)
 			{
-				CatalogOptions options = XmlHelper.a(A_sConnectionXml);
+				CatalogOptions options = XmlHelper.ReadConnection(A_sConnectionXml);
 				if (options != null)
 				{
 					return_value = new ExecuteScriptTask(A_sName, A_sScript, this, A_oRequestor, A_oManager, 1);
@@ -289,7 +289,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			ExecuteScriptTask return_value = null;
 			if (A_sConnectionXml != null && A_sConnectionXml.Length != 0)
 			{
-				CatalogOptions options = XmlHelper.a(A_sConnectionXml);
+				CatalogOptions options = XmlHelper.ReadConnection(A_sConnectionXml);
 				if (options != null)
 				{
 					return_value = new ExecuteScriptTask(A_sName, A_sScript, this, A_oManager, 1);
@@ -345,7 +345,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			CreateScriptTask return_value = null;
 			if (A_oOptions != null)
 			{
-				return_value = new CreateScriptTask(A_oObjectType, A_sSchemaName, A_sObjectName, this, A_oRequestor, A_oManager, 4, A_oOptions.GetConnectionString(), A_oOptions.c(), A_sValue1, A_sValue2, A_sValue3);
+				return_value = new CreateScriptTask(A_oObjectType, A_sSchemaName, A_sObjectName, this, A_oRequestor, A_oManager, 4, A_oOptions.GetConnectionName(), A_oOptions.GetDatabase(), A_sValue1, A_sValue2, A_sValue3);
 			}
 			return return_value;
 		}
@@ -355,7 +355,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			CreateScriptTask return_value = null;
 			if (A_oOptions != null)
 			{
-				return_value = new CreateScriptTask(A_oObjectType, A_sSchemaName, A_sObjectName, this, A_oRequestor, A_oManager, 4, A_oOptions.GetConnectionString(), A_oOptions.c(), A_sValue1, A_sValue2, A_sValue3, A_sValue4);
+				return_value = new CreateScriptTask(A_oObjectType, A_sSchemaName, A_sObjectName, this, A_oRequestor, A_oManager, 4, A_oOptions.GetConnectionName(), A_oOptions.GetDatabase(), A_sValue1, A_sValue2, A_sValue3, A_sValue4);
 			}
 			return return_value;
 		}

@@ -84,7 +84,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			this.debugSettings = debugSet;
 
 			int timeout = 30;
-			DbConfig.f(out timeout);
+			DbConfig.GetCommandTimeout(out timeout);
 			dbCmdTimeoutSecs_ = timeout;
 
 			this.AddListener((TaskListener)requestor);
@@ -337,7 +337,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			}
 			finally
 			{
-				runSyncTrace.a(completionCode != CompletionNone, 0, "Unexpected completion code NONE");
+				runSyncTrace.TraceAssert(completionCode != CompletionNone, 0, "Unexpected completion code NONE");
 				Complete(completionCode);
 
 				if (DbConnection != null)
@@ -368,10 +368,10 @@ namespace IBM.Data.Tools.DatabaseTasks
 		{
 			executeTrace.TraceEntry("TaskExecuteRoutineDbg.executeRoutine", EntryTraceLevel, TraceCategory, SourceFileName, 0);
 
-			ArrayList nameParts = NameFormatter.a(RoutineName);
+			ArrayList nameParts = NameFormatter.SplitQualifiedName(RoutineName);
 			if (nameParts != null && nameParts.Count == 2)
 			{
-				string[] msgArgs = { NameFormatter.b((string)nameParts[0]) + "." + NameFormatter.b((string)nameParts[1]) };
+				string[] msgArgs = { NameFormatter.RemoveQuotes((string)nameParts[0]) + "." + NameFormatter.RemoveQuotes((string)nameParts[1]) };
 				AddMessage(CNLS.loadString("TaskExecutingRoutine", msgArgs));
 			}
 
@@ -464,7 +464,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 					first = false;
 				}
 
-				string typeName = DB2TypeNames.a(parm.DB2Type);
+				string typeName = DB2TypeNames.GetTypeName(parm.DB2Type);
 
 				switch (parm.DB2Type)
 				{

@@ -32,37 +32,37 @@ namespace IBM.Data.Tools.db2vcxml
 		}
 
 		// the server: host or host:port
-		public string b()
+		public string GetServer()
 		{
 			return server;
 		}
 
 		// the database
-		public string c()
+		public string GetDatabase()
 		{
 			return database;
 		}
 
 		// the owner used in DDL
-		public string d()
+		public string GetOwner()
 		{
 			return owner;
 		}
 
 		// more connection-string text, as key=value; pairs
-		public string f()
+		public string GetOptions()
 		{
 			return extraOptions;
 		}
 
 		// the default schema
-		public string h
+		public string DefaultSchema
 		{
 			get { return schema; }
 		}
 
 		// the connection's name
-		public string GetConnectionString()
+		public string GetConnectionName()
 		{
 			return name;
 		}

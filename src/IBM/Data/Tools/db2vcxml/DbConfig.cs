@@ -14,19 +14,19 @@ namespace IBM.Data.Tools.db2vcxml
 		public const string FileName = "db2vdbax.settings";
 
 		// the most rows a query hands back; -1 when unset: no limit
-		public static void d(out int maxRows)
+		public static void GetMaxRows(out int maxRows)
 		{
 			maxRows = ReadInt("maxRows", -1);
 		}
 
 		// the command timeout in seconds; 30 when unset
-		public static void f(out int timeoutSeconds)
+		public static void GetCommandTimeout(out int timeoutSeconds)
 		{
 			timeoutSeconds = ReadInt("commandTimeout", 30);
 		}
 
 		// the z/OS build utility; false when unset
-		public static bool q(out string buildUtility)
+		public static bool GetBuildUtility(out string buildUtility)
 		{
 			buildUtility = Read("buildUtility");
 			return NameValidator.IsValid(buildUtility);

@@ -24,7 +24,7 @@ namespace IBM.Data.Tools.db2vcxml
 		/// The name as it goes into an SQL statement: quoted only where it is not an
 		/// ordinary upper-case identifier.
 		/// </summary>
-		public static void b(ref string name)
+		public static void Delimit(ref string name)
 		{
 			if (!NameValidator.IsValid(name) || OrdinaryName.IsMatch(name))
 				return;

@@ -7,7 +7,7 @@ namespace IBM.Data.Tools.db2vcxml
 		/// <summary>
 		/// The inner text of the node at the path, null when there is none.
 		/// </summary>
-		public static string a(XmlDocument document, string path)
+		public static string GetNodeText(XmlDocument document, string path)
 		{
 			if (document == null || !NameValidator.IsValid(path))
 				return null;
@@ -34,11 +34,6 @@ namespace IBM.Data.Tools.db2vcxml
 			{
 				return false;
 			}
-		}
-
-		public static bool SetProperDTD(string xml, out XmlDocument document)
-		{
-			return IsWellFormed(xml, out document);
 		}
 	}
 }

@@ -12,15 +12,15 @@ namespace IBM.Data.Tools.db2vcxml
 	/// </summary>
 	public class XmlHelper
 	{
-		public static CatalogOptions a(string xml)
+		public static CatalogOptions ReadConnection(string xml)
 		{
 			XmlDocument document;
 			if (!XmlConverter.IsWellFormed(xml, out document))
 				return null;
-			return a(document.DocumentElement);
+			return ReadConnection(document.DocumentElement);
 		}
 
-		public static CatalogOptions a(XmlNode node)
+		public static CatalogOptions ReadConnection(XmlNode node)
 		{
 			if (node is XmlDocument)
 				node = ((XmlDocument)node).DocumentElement;
@@ -47,7 +47,7 @@ namespace IBM.Data.Tools.db2vcxml
 		/// <summary>
 		/// The name of the object kind as the messages show it.
 		/// </summary>
-		public static string b(ObjectType type)
+		public static string GetObjectTypeName(ObjectType type)
 		{
 			switch (type)
 			{

@@ -36,14 +36,14 @@ namespace IBM.Data.Tools.db2vutlx
 		}
 
 		// a message when the condition does not hold
-		public void a(bool condition, int probe, string text)
+		public void TraceAssert(bool condition, int probe, string text)
 		{
 			if (!condition)
 				Write("assert " + probe + ": " + text);
 		}
 
 		// a message with its return code
-		public void a(int probe, string text, int returnCode)
+		public void TraceError(int probe, string text, int returnCode)
 		{
 			Write(probe + ": " + text + " rc " + returnCode);
 		}

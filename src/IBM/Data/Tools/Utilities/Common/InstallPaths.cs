@@ -7,7 +7,7 @@ namespace IBM.Data.Tools.Utilities.Common
 		/// <summary>
 		/// The DB2 client's install folder, from the DB2PATH environment variable as DB2 sets it.
 		/// </summary>
-		public static string a()
+		public static string GetInstallPath()
 		{
 			return Environment.GetEnvironmentVariable("DB2PATH");
 		}

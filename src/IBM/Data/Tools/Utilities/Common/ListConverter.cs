@@ -10,7 +10,7 @@ namespace IBM.Data.Tools.Utilities.Common
 		/// <summary>
 		/// The list as a DataSet: one table, a row an item, a column for each public property of the items.
 		/// </summary>
-		public static DataSet a(IList list)
+		public static DataSet ToDataSet(IList list)
 		{
 			if (list == null)
 				return null;

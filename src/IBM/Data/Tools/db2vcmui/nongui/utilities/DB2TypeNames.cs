@@ -5,13 +5,13 @@ namespace IBM.Data.Tools.db2vcmui.nongui.utilities
 	public class DB2TypeNames
 	{
 		// a type name that is no cast function, and the cast function that stands for it
-		public const string o = "LONG VARCHAR";
-		public const string p = "LONG_VARCHAR";
+		public const string LongVarCharType = "LONG VARCHAR";
+		public const string LongVarCharCast = "LONG_VARCHAR";
 
 		/// <summary>
 		/// The DB2 SQL type name of a parameter type, as a routine call casts its arguments.
 		/// </summary>
-		public static string a(DB2Type type)
+		public static string GetTypeName(DB2Type type)
 		{
 			switch (type)
 			{
@@ -25,7 +25,7 @@ namespace IBM.Data.Tools.db2vcmui.nongui.utilities
 				case DB2Type.Numeric: return "DECIMAL";
 				case DB2Type.Char: return "CHAR";
 				case DB2Type.VarChar: return "VARCHAR";
-				case DB2Type.LongVarChar: return o;
+				case DB2Type.LongVarChar: return LongVarCharType;
 				case DB2Type.Clob: return "CLOB";
 				case DB2Type.Date: return "DATE";
 				case DB2Type.Time: return "TIME";

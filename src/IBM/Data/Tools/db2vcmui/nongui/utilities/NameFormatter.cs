@@ -8,7 +8,7 @@ namespace IBM.Data.Tools.db2vcmui.nongui.utilities
 		/// <summary>
 		/// A qualified name split at the dots that stand outside quotes: [schema, name].
 		/// </summary>
-		public static ArrayList a(string qualifiedName)
+		public static ArrayList SplitQualifiedName(string qualifiedName)
 		{
 			ArrayList parts = new ArrayList();
 			if (qualifiedName == null)
@@ -34,7 +34,7 @@ namespace IBM.Data.Tools.db2vcmui.nongui.utilities
 		/// <summary>
 		/// A part of a name as it is shown: without its quotes.
 		/// </summary>
-		public static string b(string part)
+		public static string RemoveQuotes(string part)
 		{
 			if (part != null && part.Length > 1 && part[0] == '"' && part[part.Length - 1] == '"')
 				return part.Substring(1, part.Length - 2).Replace("\"\"", "\"");
@@ -46,7 +46,7 @@ namespace IBM.Data.Tools.db2vcmui.nongui.utilities
 		/// </summary>
 		public static string GetSafeDelimited(string name)
 		{
-			return "\"" + b(name == null ? "" : name).Replace("\"", "\"\"") + "\"";
+			return "\"" + RemoveQuotes(name == null ? "" : name).Replace("\"", "\"\"") + "\"";
 		}
 	}
 }
