@@ -18,7 +18,7 @@ CREATE OR REPLACE VIEW sysibm.sysdummy1 AS
 CREATE VIEW sysibmadm.env_inst_info AS
     SELECT CAST('DB2 stand-in on PostgreSQL ' || current_setting('server_version') AS varchar(128)) AS service_level;
 
--- ==== catalog: SYSCAT and SYSIBM views over PostgreSQL's catalog (jobs 2 to 6) ====
+-- ==== catalog: SYSCAT and SYSIBM views over PostgreSQL's catalog ====
 
 -- Stands in for DB2 LUW's catalog views (SYSCAT, and the SYSIBM ones CatalogQueryBuilder reads) over
 -- PostgreSQL's own catalog: an object outside PostgreSQL's own schemas shows up as soon as it exists.
@@ -178,7 +178,7 @@ CREATE VIEW syscat.tablespaces AS
 CREATE VIEW syscat.bufferpools AS
     SELECT 1 AS bufferpoolid, 'IBMDEFAULTBP' AS bpname, CAST(current_setting('block_size') AS integer) AS pagesize;
 
--- ==== script routines: assembly install, z/OS build utility (jobs 1, 20 to 22) ====
+-- ==== script routines: assembly install, z/OS build utility ====
 
 -- Stands in for DB2's SYSPROC.DNET_INSTALLASSEMBLY, the routine Db2Connector.InstallAssembly calls
 -- to put a .NET assembly on the server: it keeps the assembly's bytes under its directory and name
@@ -289,7 +289,7 @@ BEGIN
         ON CONFLICT (backend) DO UPDATE SET compilemode = EXCLUDED.compilemode;
 END $$;
 
--- ==== routine and debugger session procedures (jobs 8 and 9) ====
+-- ==== routine and debugger session procedures ====
 
 -- the debugger sessions the PSMD_* stand-ins keep: which connection (backend) joined which
 -- session, with the client information it carried; cleared_at is set when the session ends
@@ -329,7 +329,7 @@ BEGIN
     result := CASE WHEN FOUND THEN 0 ELSE 1 END;
 END $$;
 
--- ==== web-service procedures (jobs 10 to 13) ====
+-- ==== web-service procedures ====
 
 -- Stands in for the registry of DB2's embedded application server: the DADX groups (one a database, with
 -- the server, port and database user its services run as) and the web services deployed in them.

@@ -13,7 +13,7 @@ using Xunit;
 namespace IBM.Data.Tools.Tests
 {
 	/// <summary>
-	/// Jobs 14 to 18: external command, grid editing, database report, batch-tool script, server listing.
+	/// External command, grid editing, database report, batch-tool script, server listing.
 	/// </summary>
 	public class ToolTaskTests
 	{

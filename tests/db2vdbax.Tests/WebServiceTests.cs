@@ -6,7 +6,7 @@ using Xunit;
 
 namespace IBM.Data.Tools.Tests
 {
-	// jobs 10 to 13: the web-service tasks run synchronously, as a caller runs them, against the stand-in server's
+	// The web-service tasks run synchronously, as a caller runs them, against the stand-in server's
 	// web-service procedures; the service options are a second connection XML naming the web-service server
 	public class WebServiceTests
 	{
