@@ -25,13 +25,10 @@ namespace IBM.Data.Tools.DatabaseTasks
 			IDbCommandSource DBCmdBld = null;
 			DbPlatformName type;
 			DbPlatformVersion version;
-			System.Xml.XmlNode nodeServerType;
+			System.Xml.XmlNode connectionXml;
 			CatalogOptions serverinfo;
-			DbPlatformName serverType;
-			DbPlatformVersion serverLUWMajorVersion;
-			DbPlatformVersion serverZosMajorVersion;
 
-			m_utlTrace.TraceEntry( "DBCommandBuilderFactory.createDBCommandBuilder(DebuggingSettings)", m_dbgctx, 4, s_sourceFile, StatusCodes.TraceSourceId );
+			m_utlTrace.TraceEntry( "DBCommandBuilderFactory.createDBCommandBuilder(DebuggingSettings)", m_dbgctx, 4, s_sourceFile, TraceIds.TraceSourceId );
 
 		// check arguments
 			if (null == debuggingSettings)
@@ -45,11 +42,11 @@ namespace IBM.Data.Tools.DatabaseTasks
 			DBCmdBld = null;
 			type = 0;
 			version = 0;
-			nodeServerType = debuggingSettings.getConnectionXml();
+			connectionXml = debuggingSettings.getConnectionXml();
 
-	if (nodeServerType != null)
+	if (connectionXml != null)
 	{
-		serverinfo = XmlHelper.ReadConnection( nodeServerType );
+		serverinfo = XmlHelper.ReadConnection( connectionXml );
 
 		if (serverinfo != null)
 		{
@@ -61,9 +58,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 		}
 	}
 
-	serverType = type;
-
-	switch ( serverType )
+	switch ( type )
      {
 
 	case DbPlatformName.IBMDATA_DB2LUW:
@@ -71,8 +66,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 	case DbPlatformName.IBMDATA_ODBCDB2UNIX:
 	case DbPlatformName.IBMDATA_ODBCDB2WIN:
 	case DbPlatformName.IBMDATA_OLEDB:
-		serverLUWMajorVersion = version;
-		switch ( serverLUWMajorVersion )
+		switch ( version )
 		{
 		case DbPlatformVersion.IBMDATA_V8:
 		case DbPlatformVersion.IBMDATA_V9:
@@ -86,8 +80,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 		}
 		break;
 	case DbPlatformName.IBMDATA_DB2ZOS:
-		serverZosMajorVersion = version;
-		switch ( serverZosMajorVersion )
+		switch ( version )
 		{
 		case DbPlatformVersion.IBMDATA_V8:
 		case DbPlatformVersion.IBMDATA_V9:
@@ -106,14 +99,14 @@ namespace IBM.Data.Tools.DatabaseTasks
 	}
 	
 
-	m_utlTrace.TraceExit( StatusCodes.TraceEventId, DBCmdBld != null );
+	m_utlTrace.TraceExit( TraceIds.TraceEventId, DBCmdBld != null );
 
 	return DBCmdBld;
 
 		}
 
 
-		private struct StatusCodes
+		private struct TraceIds
 		{
 			public static int TraceSourceId = 1;
 			public static int TraceEventId = 2;

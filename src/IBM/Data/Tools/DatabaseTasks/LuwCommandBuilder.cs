@@ -40,7 +40,7 @@ namespace IBM.Data.Tools.DatabaseTasks
         protected string CleanupProcedure = "SYSPROC.PSMD_CLEAR_SESSION";
         protected string KillSessionProcedure = "SYSPROC.PSMD_TERM_SESSION";
 
-        public LuwCommandBuilder(DebuggingSettings A_0)
+        public LuwCommandBuilder(DebuggingSettings debuggingSettings)
         {
         }
 
@@ -50,22 +50,22 @@ namespace IBM.Data.Tools.DatabaseTasks
             initSessionCommand = BuildInitSession();
             setSessionCommand = BuildSetSession();
             sendCommand = BuildSendCommand();
-            reportCommand = CreateInitSessionCommand();
+            reportCommand = BuildGetReport();
             cleanupCommand = CreateCleanupCommand();
-            killSessionCommand = CreateSendCommand();
+            killSessionCommand = BuildKillSession();
             resetTrace.TraceExit(2, 0);
         }
 
-        public void SetConnection(DB2Connection A_0)
+        public void SetConnection(DB2Connection connection)
         {
             setConnectionTrace.TraceEntry("DBCommandBuilder.build(String, DB2Connection)", ComponentLevel, 4, "DBCommandBuilder.cs", 3);
             Reset();
-            reportCommand.Connection = A_0;
-            sendCommand.Connection = A_0;
-            initSessionCommand.Connection = A_0;
-            setSessionCommand.Connection = A_0;
-            cleanupCommand.Connection = A_0;
-            killSessionCommand.Connection = A_0;
+            reportCommand.Connection = connection;
+            sendCommand.Connection = connection;
+            initSessionCommand.Connection = connection;
+            setSessionCommand.Connection = connection;
+            cleanupCommand.Connection = connection;
+            killSessionCommand.Connection = connection;
             setConnectionTrace.TraceExit(4, 0);
         }
 
@@ -149,7 +149,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 
         DB2Command IDbCommandSource.CreateReportCommand()
         {
-            return CreateInitSessionCommand();
+            return BuildGetReport();
         }
 
         public DB2Command BuildSetSession()
@@ -188,7 +188,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             return BuildSendCommand();
         }
 
-        public DB2Command CreateInitSessionCommand()
+        public DB2Command BuildGetReport()
         {
             buildGetReportTrace.TraceEntry("DBCommandBuilder.buildGetReport()", ComponentLevel, 4, "DBCommandBuilder.cs", 25);
             DB2Command db2Command = new DB2Command();
@@ -221,7 +221,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             return db2Command;
         }
 
-        public DB2Command CreateSendCommand()
+        public DB2Command BuildKillSession()
         {
             buildKillSessionTrace.TraceEntry("DBCommandBuilder.buildKillSession()", ComponentLevel, 4, "DBCommandBuilder.cs", 29);
             DB2Command db2Command = new DB2Command();
@@ -235,7 +235,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 
         DB2Command IDbCommandSource.CreateKillSessionCommand()
         {
-            return CreateSendCommand();
+            return BuildKillSession();
         }
 
         private struct TraceIds

@@ -27,9 +27,9 @@ namespace IBM.Data.Tools.DatabaseTasks {
             m_initSessionCmd = BuildInitSession();
             m_setSessionCmd = BuildSetSession();
             m_sendCmd = BuildSendCommand();
-            m_getReportCmd = CreateInitSessionCommand();
+            m_getReportCmd = BuildGetReport();
             m_cleanupCmd = CreateCleanupCommand();
-            m_killSessionCmd = CreateSendCommand();
+            m_killSessionCmd = BuildKillSession();
 
             // #trace logging
             s_resetTracer.TraceExit(2, 0);
@@ -125,7 +125,6 @@ namespace IBM.Data.Tools.DatabaseTasks {
             // end trace logging
 
             DB2Command cmd = new DB2Command();
-            cmd = new DB2Command();
             cmd.CommandText = initSessionProcedure;
             cmd.CommandType = CommandType.StoredProcedure;
 
@@ -141,7 +140,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
         }
 
         DB2Command IDbCommandSource.CreateReportCommand() {
-            return CreateInitSessionCommand();
+            return BuildGetReport();
         }
 
         // builds the won't ever change (until we build more functionality into the debugger daemon!) commands
@@ -184,7 +183,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
             return BuildSendCommand();
         }
 
-        public DB2Command CreateInitSessionCommand() {
+        public DB2Command BuildGetReport() {
              // #trace logging
             s_buildGetReportTracer.TraceEntry("DBCommandBuilder.buildGetReport()", TRACE_FACILITY, TRACE_PROBE_LEVEL, SOURCE_FILE, 25);
             // end trace logging
@@ -222,7 +221,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
             return null;
         }
 
-        public DB2Command CreateSendCommand() {
+        public DB2Command BuildKillSession() {
              // #trace logging
             s_buildKillSessionTracer.TraceEntry("DBCommandBuilder.buildKillSession()", TRACE_FACILITY, TRACE_PROBE_LEVEL, SOURCE_FILE, 29);
             // end trace logging
@@ -244,7 +243,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
         }
 
         DB2Command IDbCommandSource.CreateKillSessionCommand() {
-            return CreateSendCommand();
+            return BuildKillSession();
         }
 
         DB2Command m_initSessionCmd;
