@@ -104,7 +104,7 @@ namespace IBM.Data.Tools.Tests
 		public void CatalogQueryAfterAProcedureCallOnTheSameConnectionRunsAsAQuery()
 		{
 			Db2Connector connector = new CatalogQueryBuilder(TestServer.Options());
-			connector.Open2();
+			connector.Open();
 			try
 			{
 				DB2Parameter mode = new DB2Parameter("MODE", DB2Type.Integer);
@@ -114,7 +114,7 @@ namespace IBM.Data.Tools.Tests
 			}
 			finally
 			{
-				connector.Close2();
+				connector.Close();
 			}
 		}
 

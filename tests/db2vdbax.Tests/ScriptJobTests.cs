@@ -145,7 +145,7 @@ namespace IBM.Data.Tools.Tests
 		public void QueryXmlHandsBackTheResultAsXml()
 		{
 			Db2Connector connector = new Db2Connector(TestServer.Options());
-			connector.Open2();
+			connector.Open();
 			try
 			{
 				Assert.Contains("<answer>42</answer>", connector.QueryXml("SELECT 6 * 7 AS ANSWER FROM SYSIBM.SYSDUMMY1"));
@@ -160,7 +160,7 @@ namespace IBM.Data.Tools.Tests
 			}
 			finally
 			{
-				connector.Close2();
+				connector.Close();
 			}
 		}
 
@@ -171,7 +171,7 @@ namespace IBM.Data.Tools.Tests
 			byte[] bytes = { 77, 90, 144, 0 };
 			File.WriteAllBytes(file, bytes);
 			Db2Connector connector = new Db2Connector(TestServer.Options());
-			connector.Open2();
+			connector.Open();
 			try
 			{
 				string external, message;
@@ -189,7 +189,7 @@ namespace IBM.Data.Tools.Tests
 			}
 			finally
 			{
-				connector.Close2();
+				connector.Close();
 				File.Delete(file);
 				File.Delete(empty);
 			}
@@ -241,14 +241,14 @@ namespace IBM.Data.Tools.Tests
 			Assert.True(Returned(recorder, "ZOS_PLAIN"));
 
 			Db2Connector connector = new Db2Connector(TestServer.Options());
-			connector.Open2();
+			connector.Open();
 			try
 			{
 				connector.BuildProcedureCall(null, "ZOS_S.NO_OPTIONS", null, SPBuildOptions.DESTROY);
 			}
 			finally
 			{
-				connector.Close2();
+				connector.Close();
 			}
 			DataRow logged = TestServer.Sql("SELECT BINDOPTIONS, LINKOPTIONS FROM SYSPROC.DSNTPSMP_LOG WHERE PROCNAME = 'ZOS_S.NO_OPTIONS' ORDER BY SEQ DESC").Rows[0];
 			Assert.Equal("", logged[0]);

@@ -46,7 +46,7 @@ namespace IBM.Data.Tools.Tests
 		public static DataTable Sql(string text)
 		{
 			Db2Connector connector = new Db2Connector(Options());
-			connector.Open2();
+			connector.Open();
 			try
 			{
 				DataTable table = new DataTable();
@@ -57,7 +57,7 @@ namespace IBM.Data.Tools.Tests
 			}
 			finally
 			{
-				connector.Close2();
+				connector.Close();
 			}
 		}
 	}

@@ -620,24 +620,8 @@ namespace IBM.Data.Tools.Commands
 				schemaColumn = "SCHEMANAME";
 				break;
 			}
-			where = string.Concat(new string[6]
-			{
-				where,
-				" ",
-				schemaColumn,
-				"='",
-				schema,
-				"'"
-			});
-			where = string.Concat(new string[6]
-			{
-				where,
-				" AND ",
-				nameColumn,
-				"='",
-				name,
-				"'"
-			});
+			where = where + " " + schemaColumn + "='" + schema + "'";
+			where = where + " AND " + nameColumn + "='" + name + "'";
 			return where;
 		}
 		public override string BuildObjectStatement(IBM.Data.Tools.db2vcxml.ObjectType objectType, IBM.Data.Tools.db2vcxml.FilterCriteria filter)
@@ -691,7 +675,7 @@ namespace IBM.Data.Tools.Commands
 			}
 			return query;
 		}
-		public override string BuildColumnStatement(IBM.Data.Tools.db2vcxml.ObjectType objectType, string schema, string name)
+		public override string BuildRoutineSourceStatement(IBM.Data.Tools.db2vcxml.ObjectType objectType, string schema, string name)
 		{
 			string query = null;
 			IBM.Data.Tools.db2vcxml.IdentifierHelper.Normalize(ref schema);
@@ -699,35 +683,15 @@ namespace IBM.Data.Tools.Commands
 			switch (objectType)
 			{
 			case IBM.Data.Tools.db2vcxml.ObjectType.Procedure:
-			{
-				string[] array = new string[5]
-				{
-					"select text from syscat.routines where specificname = '",
-					name,
-					"' and routineschema = '",
-					schema,
-					"'"
-				};
-				query = string.Concat(array);
+				query = "select text from syscat.routines where specificname = '" + name + "' and routineschema = '" + schema + "'";
 				break;
-			}
 			case IBM.Data.Tools.db2vcxml.ObjectType.Function:
-			{
-				string[] array = new string[5]
-				{
-					"select text from syscat.routines where specificname = '",
-					name,
-					"' and routineschema = '",
-					schema,
-					"'"
-				};
-				query = string.Concat(array);
+				query = "select text from syscat.routines where specificname = '" + name + "' and routineschema = '" + schema + "'";
 				break;
-			}
 			}
 			return query;
 		}
-		public override string BuildStatement(string schema)
+		public override string BuildSetSchemaStatement(string schema)
 		{
 			string statement = null;
 			if (IBM.Data.Tools.db2vcxml.NameValidator.IsValid(schema))
@@ -736,7 +700,7 @@ namespace IBM.Data.Tools.Commands
 			}
 			return statement;
 		}
-		public override string GetDefaultStatement()
+		public override string GetCurrentSchemaStatement()
 		{
 			return "values current schema";
 		}

@@ -608,7 +608,7 @@ namespace IBM.Data.Tools.Commands
 					query = "select GRANTOR, GRANTEE, SCHEMANAME, AUTHHOWGOT, Grantor, CREATEINAUTH, ALTERINAUTH, DROPINAUTH, GRANTEDTS, IBMREQD from SYSIBM.SYSSCHEMAAUTH ";
 					query += whereClause;
 					break;
-				case ObjectType.TableSpace:
+				case ObjectType.Tablespace:
 					query = "select NAME as TBSpace, CREATOR, DBNAME, DBID, OBID, PSID, BPOOL, PARTITIONS, LOCKRULE, PGSIZE, ERASERULE, STATUS, IMPLICIT, NTABLES, NACTIVE, CLOSERULE from SYSIBM.SYSTABLESPACE";
 					break;
 			}
@@ -724,7 +724,7 @@ namespace IBM.Data.Tools.Commands
 			return query;
 		}
 		
-		public override string BuildColumnStatement(ObjectType objectType, string schema, string name)
+		public override string BuildRoutineSourceStatement(ObjectType objectType, string schema, string name)
 		{
 			string query = null;
 			IdentifierHelper.Normalize(ref schema);
@@ -746,19 +746,16 @@ namespace IBM.Data.Tools.Commands
 			return query;
 		}
 		
-		public override string BuildStatement(string sqlId)
+		public override string BuildSetSchemaStatement(string sqlId)
 		{
-			string statement;
 			if (NameValidator.IsValid(sqlId))
 			{
-				statement = "set current sqlid = '" + sqlId + "'";
-				return statement;
+				return "set current sqlid = '" + sqlId + "'";
 			}
-			statement = null;
-			return statement;
+			return null;
 		}
 		
-		public override string GetDefaultStatement()
+		public override string GetCurrentSchemaStatement()
 		{
 			return "select current sqlid from sysibm.sysdummy1";
 		}

@@ -4,8 +4,8 @@ namespace IBM.Data.Tools.Commands
 {
     public class CatalogQueryGenerator : Db2Connector
     {
-        public CatalogQueryGenerator(CatalogOptions sQLProvider)
-            : base(sQLProvider)
+        public CatalogQueryGenerator(CatalogOptions options)
+            : base(options)
         {
         }
 
@@ -41,7 +41,7 @@ namespace IBM.Data.Tools.Commands
                     schemaColumn = "FUNCSCHEMA";
                     languageColumn = "LANGUAGE";
                     break;
-                case ObjectType.NameSpace:
+                case ObjectType.Schema:
                     schemaColumn = "SCHEMA_NAME";
                     break;
             }
@@ -108,7 +108,7 @@ namespace IBM.Data.Tools.Commands
                     schemaColumn = "FUNCSCHEMA";
                     languageColumn = "LANGUAGE";
                     break;
-                case ObjectType.NameSpace:
+                case ObjectType.Schema:
                     schemaColumn = "SCHEMA_NAME";
                     break;
             }
@@ -152,7 +152,7 @@ namespace IBM.Data.Tools.Commands
         {
             switch (item.GetFilterType())
             {
-                case FilterType.Column:
+                case FilterType.Name:
                     return nameColumn;
                 case FilterType.Schema:
                     return schemaColumn;
@@ -414,7 +414,7 @@ namespace IBM.Data.Tools.Commands
                     nameColumn = "SPECIFICNAME";
                     schemaColumn = "FUNCSCHEMA";
                     break;
-                case ObjectType.NameSpace:
+                case ObjectType.Schema:
                     schemaColumn = "SCHEMA_NAME";
                     break;
             }
@@ -487,7 +487,7 @@ namespace IBM.Data.Tools.Commands
             return result;
         }
 
-        public override string BuildColumnStatement(ObjectType objectType, string schema, string name)
+        public override string BuildRoutineSourceStatement(ObjectType objectType, string schema, string name)
         {
             string text = null;
             IdentifierHelper.Normalize(ref schema);
@@ -503,7 +503,7 @@ namespace IBM.Data.Tools.Commands
             return text;
         }
 
-        public override string BuildStatement(string schema)
+        public override string BuildSetSchemaStatement(string schema)
         {
             string result = null;
             if (NameValidator.IsValid(schema))
@@ -514,7 +514,7 @@ namespace IBM.Data.Tools.Commands
             return result;
         }
 
-        public override string GetDefaultStatement()
+        public override string GetCurrentSchemaStatement()
         {
             return "select current sqlid from sysibm.sysdummy1";
         }

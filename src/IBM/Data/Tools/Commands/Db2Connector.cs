@@ -102,7 +102,7 @@ namespace IBM.Data.Tools.Commands
         }
 
         // open the connection
-        public void Open2()
+        public void Open()
         {
             if (null == adoConnection)
             {
@@ -113,7 +113,7 @@ namespace IBM.Data.Tools.Commands
         }
 
         // close the connection   
-        public void Close2()
+        public void Close()
         {
             if (null == adoConnection)
             {
@@ -517,25 +517,24 @@ namespace IBM.Data.Tools.Commands
                 adoCommand.Parameters.Add( new DB2Parameter("OUTRESULTCODE", DB2Type.Integer, 4, ParameterDirection.Output, true, 0, 0, "OUTRESULTCODE", DataRowVersion.Current, null) );
                 adoCommand.Parameters.Add( new DB2Parameter("OUTRESULTTOKEN", DB2Type.VarChar, 1024, ParameterDirection.Output, true, 0, 0, "OUTRESULTTOKEN", DataRowVersion.Current, null) );
 
-                ((DB2Parameter)adoCommand.Parameters["INDIRNAME"]).Value = inDirName;
-                ((DB2Parameter)adoCommand.Parameters["INASSEMBLYNAME"]).Value = inAssemblyName;
-                ((DB2Parameter)adoCommand.Parameters["INASSEMBLYGUID"]).Value = inAssemblyGuid;
-                ((DB2Parameter)adoCommand.Parameters["OUTASSEMBLYEXTERNAL"]).Size = 1024;
-                ((DB2Parameter)adoCommand.Parameters["OUTASSEMBLYEXTERNAL"]).Value = null;
-                ((DB2Parameter)adoCommand.Parameters["OUTRESULTCODE"]).Value = 0;
-                ((DB2Parameter)adoCommand.Parameters["OUTRESULTTOKEN"]).Size = 1024;
-                ((DB2Parameter)adoCommand.Parameters["OUTRESULTTOKEN"]).Value = null;
-                ((DB2Parameter)adoCommand.Parameters["INASSEMBLYBIN"]).Value = assemblyBuf;
+                adoCommand.Parameters["INDIRNAME"].Value = inDirName;
+                adoCommand.Parameters["INASSEMBLYNAME"].Value = inAssemblyName;
+                adoCommand.Parameters["INASSEMBLYGUID"].Value = inAssemblyGuid;
+                adoCommand.Parameters["OUTASSEMBLYEXTERNAL"].Size = 1024;
+                adoCommand.Parameters["OUTASSEMBLYEXTERNAL"].Value = null;
+                adoCommand.Parameters["OUTRESULTCODE"].Value = 0;
+                adoCommand.Parameters["OUTRESULTTOKEN"].Size = 1024;
+                adoCommand.Parameters["OUTRESULTTOKEN"].Value = null;
+                adoCommand.Parameters["INASSEMBLYBIN"].Value = assemblyBuf;
 
                 adoCommand.ExecuteNonQuery();
 
                 // parse results
-                aExternalFile = ((DB2Parameter)adoCommand.Parameters["OUTASSEMBLYEXTERNAL"]).Value.ToString();
+                aExternalFile = adoCommand.Parameters["OUTASSEMBLYEXTERNAL"].Value.ToString();
 
-                string tempResultCode = ((DB2Parameter)adoCommand.Parameters["OUTRESULTCODE"]).Value.ToString();
-                resultCode = System.Convert.ToInt32 (tempResultCode);
+                resultCode = System.Convert.ToInt32 (adoCommand.Parameters["OUTRESULTCODE"].Value.ToString());
 
-                resultMessage = ((DB2Parameter)adoCommand.Parameters["OUTRESULTTOKEN"]).Value.ToString();
+                resultMessage = adoCommand.Parameters["OUTRESULTTOKEN"].Value.ToString();
             }
             catch (DB2Exception e)
             {
@@ -608,12 +607,12 @@ namespace IBM.Data.Tools.Commands
             rowsAffected = adoCommand.ExecuteNonQuery();
 
             DataSet r = new DataSet( iTableName );
-            DataTable rT = new DataTable( SqlStatement.SQLROWSAFFECTED.ToString() );
-            rT.Columns.Add( SqlStatement.SQLROWSAFFECTED.ToString() );
-            DataRow rDR = rT.NewRow();
-            rDR[ SqlStatement.SQLROWSAFFECTED.ToString() ] = rowsAffected;
-            rT.Rows.Add( rDR );
-            r.Tables.Add( rT );
+            DataTable rowsAffectedTable = new DataTable( SqlStatement.SQLROWSAFFECTED.ToString() );
+            rowsAffectedTable.Columns.Add( SqlStatement.SQLROWSAFFECTED.ToString() );
+            DataRow rowsAffectedRow = rowsAffectedTable.NewRow();
+            rowsAffectedRow[ SqlStatement.SQLROWSAFFECTED.ToString() ] = rowsAffected;
+            rowsAffectedTable.Rows.Add( rowsAffectedRow );
+            r.Tables.Add( rowsAffectedTable );
             sqlTrace.TraceExit(37, 0);
 
             return r;
@@ -623,28 +622,28 @@ namespace IBM.Data.Tools.Commands
         // get dataset for printing stmts
         // input: query type, column name and possible table name
         // output: the statment to print (view defn, create table, create indexes)
-        public DataSet GetObjectData(ObjectType inType, FilterCriteria inItem)
+        public DataSet GetObjectData(ObjectType inType, FilterCriteria inFilter)
         {
-            string sql = this.BuildSelectStatement(inType, inItem);
+            string sql = this.BuildSelectStatement(inType, inFilter);
             return this.ProcessSql(inType.ToString(), sql);
         }
 
-        public DataSet GetObjectDataByName(ObjectType inType, string inItem, string inSchema)
+        public DataSet GetObjectDataByName(ObjectType inType, string inSchema, string inName)
         {
-            string sql = this.BuildSelectStatementByName( inType, inItem, inSchema );
+            string sql = this.BuildSelectStatementByName( inType, inSchema, inName );
             return this.ProcessSql( inType.ToString(), sql );
         }
-        public DataSet GetColumnsByName(ObjectType inType, string elemTableName,
-            string elemName)
+        public DataSet GetColumnsByName(ObjectType inType, string inSchema,
+            string inName)
         {
-            string sql = this.BuildObjectStatementByName( inType, elemTableName, elemName );
+            string sql = this.BuildObjectStatementByName( inType, inSchema, inName );
             return this.ProcessSql(DbDataSetFormat.COLUMN.ToString(), sql);
         }
 
         // this overload handles the old way of getting cols
-        public DataSet GetColumnsByCriteria(ObjectType inType, FilterCriteria inItem)
+        public DataSet GetColumnsByCriteria(ObjectType inType, FilterCriteria inFilter)
         {
-            string sql = this.BuildObjectStatement( inType, inItem );
+            string sql = this.BuildObjectStatement( inType, inFilter );
             return this.ProcessSql(DbDataSetFormat.COLUMN.ToString(), sql);
         }
         public DataSet ExecuteQuery(string inStmt)
@@ -685,7 +684,7 @@ namespace IBM.Data.Tools.Commands
             DataSet returnSet = null;
 
             routineTrace.TraceEntry("executeSQL390", TraceLogger.TraceLevel.ALL, 1, "DbConn.cs", 50);
-            if (iBuildOption == default(SPBuildOptions))
+            if (iBuildOption == SPBuildOptions.NONE)
                 return returnSet;
 
             // all but a level query need a procedure name
@@ -899,7 +898,7 @@ namespace IBM.Data.Tools.Commands
             parms.Add(parm);
 
             // build and run it
-            returnSet = this.ProcessSqlParam(ObjectType.PROCEDURE.ToString(), callStmt, parms, false);
+            returnSet = this.ProcessSqlParam(ObjectType.Procedure.ToString(), callStmt, parms, false);
             if (returnSet != null)
                 routineTrace.TraceInfo(80, returnSet.GetXml());
 
@@ -915,9 +914,9 @@ namespace IBM.Data.Tools.Commands
 
         // process any statements aside from those handled by queries
         // that is, insert, delete, etc
-        public string QueryXmlWithParams(string iTableName, ArrayList iParms)
+        public string QueryXmlWithParams(string iSql, ArrayList iParms)
         {
-            return this.ExecuteSql(iTableName, iParms).GetXml();
+            return this.ExecuteSql(iSql, iParms).GetXml();
         }
 
         // process stored procedure calls
@@ -934,7 +933,7 @@ namespace IBM.Data.Tools.Commands
 
         public DataSet GetObjectDataWithSchema(ObjectType iType, string iSchema, string iObjectName)
         {
-            string sql = this.BuildColumnStatement(iType, iSchema, iObjectName);
+            string sql = this.BuildRoutineSourceStatement(iType, iSchema, iObjectName);
             return this.ProcessSql(iType.ToString(), sql);
         }
 
@@ -946,45 +945,45 @@ namespace IBM.Data.Tools.Commands
         }
 
         // build full sql string for a given source col
-        public virtual string BuildSelectStatement( ObjectType iType, FilterCriteria iObjectName)
+        public virtual string BuildSelectStatement( ObjectType iType, FilterCriteria iFilter)
         {
             return null;
         }
 
         // build full sql string for source cols
-        public virtual string BuildSelectStatementByName(ObjectType iType, string iObjectName,
-            string iSchemaName)
+        public virtual string BuildSelectStatementByName(ObjectType iType, string iSchemaName,
+            string iObjectName)
         {
             return null;
         }
 
 
         // build full sql string for printing cols
-        public virtual string BuildObjectStatement( ObjectType iType, FilterCriteria iObjectName)
+        public virtual string BuildObjectStatement( ObjectType iType, FilterCriteria iFilter)
         {
             return null;
         }
 
         // build full sql string for printing cols using qtd name
-        public virtual string BuildObjectStatementByName(ObjectType iType, string iObjectName,
-            string iSchemaName)
+        public virtual string BuildObjectStatementByName(ObjectType iType, string iSchemaName,
+            string iObjectName)
         {
             return null;
         }
 
         // build full sql string
-        public virtual string BuildColumnStatement(ObjectType iType, string iObjectName,
-            string iSchemaName)
+        public virtual string BuildRoutineSourceStatement(ObjectType iType, string iSchemaName,
+            string iObjectName)
         {
             return null;
         }
         // build full sql string
-        public virtual string BuildStatement(string iTableName)
+        public virtual string BuildSetSchemaStatement(string iSchemaName)
         {
             return null;
         }
         // build full sql string
-        public virtual string GetDefaultStatement()
+        public virtual string GetCurrentSchemaStatement()
         {
             return null;
         }

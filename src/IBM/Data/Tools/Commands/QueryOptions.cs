@@ -34,7 +34,7 @@ namespace IBM.Data.Tools.Commands
 
 
 		// ------------------------------------------------------------------
-		// СommitRollback
+		// CommitRollback
 		// ------------------------------------------------------------------
 		public DbCommitRollback CommitRollback
 		{
@@ -66,7 +66,7 @@ namespace IBM.Data.Tools.Commands
 
 
 		// ------------------------------------------------------------------
-		// m_alColumns
+		// Columns
 		// ------------------------------------------------------------------
 		public ArrayList Columns
 		{

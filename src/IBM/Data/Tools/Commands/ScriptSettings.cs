@@ -34,7 +34,7 @@ namespace IBM.Data.Tools.Commands
 
 
 		// ------------------------------------------------------------------
-		// strPreExecScript
+		// PreExecScript
 		// ------------------------------------------------------------------
 		public string PreExecScript
 		{
@@ -50,7 +50,7 @@ namespace IBM.Data.Tools.Commands
 
 
 		// ------------------------------------------------------------------
-		// strPostExecScript
+		// PostExecScript
 		// ------------------------------------------------------------------
 		public string PostExecScript
 		{
@@ -66,7 +66,7 @@ namespace IBM.Data.Tools.Commands
 
 
 		// ------------------------------------------------------------------
-		// alQueryParameters
+		// Parms
 		// ------------------------------------------------------------------
 		public ArrayList Parms
 		{
@@ -82,7 +82,7 @@ namespace IBM.Data.Tools.Commands
 
 
 		// ------------------------------------------------------------------
-		// СommitRollback
+		// CommitRollback
 		// ------------------------------------------------------------------
 		public DbCommitRollback CommitRollback
 		{

@@ -47,7 +47,7 @@ namespace IBM.Data.Tools.Commands
 
 
 		// ------------------------------------------------------------------
-		// alQueryParameters
+		// Parms
 		// ------------------------------------------------------------------
 		public ArrayList Parms
 		{
@@ -63,7 +63,7 @@ namespace IBM.Data.Tools.Commands
 
 
 		// ------------------------------------------------------------------
-		// СommitRollback
+		// CommitRollback
 		// ------------------------------------------------------------------
 		public DbCommitRollback CommitRollback
 		{

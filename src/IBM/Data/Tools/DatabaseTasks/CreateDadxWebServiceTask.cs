@@ -221,13 +221,13 @@ namespace IBM.Data.Tools.DatabaseTasks
 			try
 			{
 				// Connect
-				DbConnection.Open2();
+				DbConnection.Open();
 		
 				// Determine if we need to change the underlying connection's
 				// connection behavior.
 				if (Context.CommitRollback != DbCommitRollback.NONE)
 				{
-					Disconnect();
+					BeginTransaction();
 				}
 
                 // Perform the PreExec if necessary
@@ -323,7 +323,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			{
                 // Done with the connection
                 if (DbConnection != null)
-				    DbConnection.Close2();
+				    DbConnection.Close();
 			}
 
 			return resultSet;

@@ -83,14 +83,14 @@ namespace IBM.Data.Tools.DatabaseTasks
             get { return platformVersion; }
         }
 
-        protected void Disconnect()
+        protected void BeginTransaction()
         {
             dbConnection.BeginTransaction();
         }
 
-        protected void SetIsolationLevel(IsolationLevel _val)
+        protected void BeginTransaction(IsolationLevel isolationLevel)
         {
-            dbConnection.BeginTransaction(_val);
+            dbConnection.BeginTransaction(isolationLevel);
             return;
         }
 

@@ -61,7 +61,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             ArrayList results = new ArrayList();
             try
             {
-                base.DbConnection.Open2();
+                base.DbConnection.Open();
                 base.DbConnection.TestConnection(this.ConnectionString, this.UserId, this.Password, this.RequestId, out this.ServerInfo, out this.ErrorMessage, out this.ReturnCode);
                 try
                 {
@@ -124,7 +124,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             {
                 if (base.DbConnection != null)
                 {
-                    base.DbConnection.Close2();
+                    base.DbConnection.Close();
                 }
             }
         }
@@ -267,7 +267,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             {
                 if (base.DbConnection != null)
                 {
-                    base.DbConnection.Close2();
+                    base.DbConnection.Close();
                 }
             }
         }
@@ -314,7 +314,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             {
                 if (base.DbConnection != null)
                 {
-                    base.DbConnection.Close2();
+                    base.DbConnection.Close();
                 }
             }
         }

@@ -134,7 +134,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			{
 				if (DbConnection != null)
 				{
-					DbConnection.Close2();
+					DbConnection.Close();
 				}
 			}
 		}
@@ -184,7 +184,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			{
 				if (DbConnection != null)
 				{
-					DbConnection.Close2();
+					DbConnection.Close();
 				}
 			}
 			return results;
@@ -314,7 +314,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			{
 				if (DbConnection != null)
 				{
-					DbConnection.Close2();
+					DbConnection.Close();
 				}
 			}
 		}
@@ -366,7 +366,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			{
 				if (DbConnection != null)
 				{
-					DbConnection.Close2();
+					DbConnection.Close();
 				}
 			}
 			return results;

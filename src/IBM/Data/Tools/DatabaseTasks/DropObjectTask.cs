@@ -200,7 +200,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 
           try
           {
-            DbConnection.Open2();
+            DbConnection.Open();
             string schemaStatement = null;
 
             if (NameValidator.IsValid(DbConnection.SchemaName))
@@ -211,7 +211,7 @@ namespace IBM.Data.Tools.DatabaseTasks
                 schemaStatement = "set current sqlid ='" + (DbConnection.SchemaName ?? "").Replace("'", "''") + "';";
             }
 
-            Disconnect();
+            BeginTransaction();
 
             if (NameValidator.IsValid(DbConnection.SchemaName))
             {
@@ -276,7 +276,7 @@ namespace IBM.Data.Tools.DatabaseTasks
           {
             if (DbConnection != null)
             {
-              DbConnection.Close2();
+              DbConnection.Close();
             }
           }
         }
@@ -347,7 +347,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 
           try
           {
-            DbConnection.Open2();
+            DbConnection.Open();
             string schemaStatement = null;
 
             if (NameValidator.IsValid(DbConnection.SchemaName))
@@ -358,7 +358,7 @@ namespace IBM.Data.Tools.DatabaseTasks
                 schemaStatement = "set current sqlid ='" + (DbConnection.SchemaName ?? "").Replace("'", "''") + "';";
             }
 
-            Disconnect();
+            BeginTransaction();
 
             if (NameValidator.IsValid(DbConnection.SchemaName))
             {
@@ -425,7 +425,7 @@ namespace IBM.Data.Tools.DatabaseTasks
           {
             if (DbConnection != null)
             {
-              DbConnection.Close2();
+              DbConnection.Close();
             }
           }
         }

@@ -136,24 +136,24 @@ namespace IBM.Data.Tools.DatabaseTasks {
 			string saved_schema = null;
 			DataSet ds = null;
 			try { 
-				this.DbConnection.Open2();
-				base.Disconnect();
+				this.DbConnection.Open();
+				base.BeginTransaction();
 
 				if (NameValidator.IsValid(DbConnection.SchemaName))
 				{
-					ds = DbConnection.ExecuteQuery(DbConnection.GetDefaultStatement());
+					ds = DbConnection.ExecuteQuery(DbConnection.GetCurrentSchemaStatement());
 					if (ds != null && ds.Tables != null && ds.Tables[0] != null && ds.Tables[0].Rows.Count > 0)
 					{
 						saved_schema = (string)ds.Tables[0].Rows[0][0];
 					}
-					DbConnection.ExecuteQuery(DbConnection.BuildStatement(DbConnection.SchemaName));
+					DbConnection.ExecuteQuery(DbConnection.BuildSetSchemaStatement(DbConnection.SchemaName));
 				}
 
 				ExecuteScript(this.sp, this.config);
 
 				if (NameValidator.IsValid(DbConnection.SchemaName) && NameValidator.IsValid(saved_schema))
 				{
-					DbConnection.ExecuteQuery(DbConnection.BuildStatement(saved_schema));
+					DbConnection.ExecuteQuery(DbConnection.BuildSetSchemaStatement(saved_schema));
 				}
 
 				CompleteTransaction(DbCommitRollback.Commit);
@@ -169,7 +169,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
 				{ 
 					if (NameValidator.IsValid(DbConnection.SchemaName) && NameValidator.IsValid(saved_schema))
 					{ 
-						DbConnection.ExecuteQuery(DbConnection.BuildStatement(saved_schema));
+						DbConnection.ExecuteQuery(DbConnection.BuildSetSchemaStatement(saved_schema));
 					} 
 				} 
 				catch (Exception) { }
@@ -202,7 +202,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
 				{ 
 					if (NameValidator.IsValid(DbConnection.SchemaName) && NameValidator.IsValid(saved_schema))
 					{ 
-						DbConnection.ExecuteQuery(DbConnection.BuildStatement(saved_schema));
+						DbConnection.ExecuteQuery(DbConnection.BuildSetSchemaStatement(saved_schema));
 					} 
 				} 
 				catch (Exception) { }
@@ -225,7 +225,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
 			{
 				if (DbConnection != null)
 				{ 
-					this.DbConnection.Close2();
+					this.DbConnection.Close();
 				} 
 			} //in finally
 
@@ -249,7 +249,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
             string make_current_schema = null;
             try
             {
-                this.DbConnection.Open2();
+                this.DbConnection.Open();
                 if (NameValidator.IsValid(DbConnection.SchemaName))
                 {
                     if (DbConnection.PlatformName == DbPlatformName.ZOS)
@@ -262,7 +262,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
                     }
                 }
 
-                base.Disconnect();
+                base.BeginTransaction();
 
                 if (NameValidator.IsValid(DbConnection.SchemaName) && NameValidator.IsValid(make_current_schema))
                 {
@@ -317,7 +317,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
             {
                 if (DbConnection != null)
                 {
-                    this.DbConnection.Close2();
+                    this.DbConnection.Close();
                 }
             } //in finally
 
@@ -342,24 +342,24 @@ namespace IBM.Data.Tools.DatabaseTasks {
             DataSet ds = null;
             try
             {
-                this.DbConnection.Open2();
-                base.Disconnect();
+                this.DbConnection.Open();
+                base.BeginTransaction();
 
                 if (NameValidator.IsValid(DbConnection.SchemaName))
                 {
-                    ds = DbConnection.ExecuteQuery(DbConnection.GetDefaultStatement());
+                    ds = DbConnection.ExecuteQuery(DbConnection.GetCurrentSchemaStatement());
                     if (ds != null && ds.Tables != null && ds.Tables[0] != null && ds.Tables[0].Rows.Count > 0)
                     {
                         saved_schema = (string)ds.Tables[0].Rows[0][0];
                     }
-                    DbConnection.ExecuteQuery(DbConnection.BuildStatement(DbConnection.SchemaName));
+                    DbConnection.ExecuteQuery(DbConnection.BuildSetSchemaStatement(DbConnection.SchemaName));
                 }
 
                 retValue = ExecuteScript(this.sp, this.config);
 
                 if (NameValidator.IsValid(DbConnection.SchemaName) && NameValidator.IsValid(saved_schema))
                 {
-                    DbConnection.ExecuteQuery(DbConnection.BuildStatement(saved_schema));
+                    DbConnection.ExecuteQuery(DbConnection.BuildSetSchemaStatement(saved_schema));
                 }
 
                 CompleteTransaction(DbCommitRollback.Commit);
@@ -375,7 +375,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
                 try {
                     if (NameValidator.IsValid(DbConnection.SchemaName) && NameValidator.IsValid(saved_schema))
                     {
-                        DbConnection.ExecuteQuery(DbConnection.BuildStatement(saved_schema));
+                        DbConnection.ExecuteQuery(DbConnection.BuildSetSchemaStatement(saved_schema));
                     }
                 }
                 catch (Exception) { }
@@ -409,7 +409,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
                 try {
                     if (NameValidator.IsValid(DbConnection.SchemaName) && NameValidator.IsValid(saved_schema))
                     {
-                        DbConnection.ExecuteQuery(DbConnection.BuildStatement(saved_schema));
+                        DbConnection.ExecuteQuery(DbConnection.BuildSetSchemaStatement(saved_schema));
                     }
                 }
                 catch (Exception) { }
@@ -429,7 +429,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
             {
                 if (DbConnection != null)
                 {
-                    this.DbConnection.Close2();
+                    this.DbConnection.Close();
                 }
             } //in finally
 

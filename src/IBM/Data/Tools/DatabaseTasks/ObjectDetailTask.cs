@@ -127,7 +127,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             {
                 if (DbConnection != null)
                 {
-                    DbConnection.Close2();
+                    DbConnection.Close();
                 }
             }
 		}
@@ -179,7 +179,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             {
                 if (DbConnection != null)
                 {
-                    DbConnection.Close2();
+                    DbConnection.Close();
                 }
             }
 

@@ -130,7 +130,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			{
 				if (DbConnection != null)
 				{
-					DbConnection.Close2();
+					DbConnection.Close();
 				}
 			}
 		}
@@ -185,7 +185,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             {
                 if (DbConnection != null)
                 {
-                    DbConnection.Close2();
+                    DbConnection.Close();
                 }
             }
 

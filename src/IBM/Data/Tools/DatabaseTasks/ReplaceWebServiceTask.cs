@@ -196,10 +196,10 @@ namespace IBM.Data.Tools.DatabaseTasks
 			error = null;
 			try
 			{
-				DbConnection.Open2();
+				DbConnection.Open();
 
 				if (Command.CommitRollback != DbCommitRollback.NONE)
-					Disconnect();
+					BeginTransaction();
 				
 				if (Command.PreExecScript != null && Command.PreExecScript.Length > 0)
 				{
@@ -272,7 +272,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			finally
 			{				
 				if (DbConnection != null)
-					DbConnection.Close2();
+					DbConnection.Close();
 			}
 			
 			return(list);

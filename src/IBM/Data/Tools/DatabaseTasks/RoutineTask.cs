@@ -62,11 +62,11 @@ namespace IBM.Data.Tools.DatabaseTasks
         {
             try
             {
-                base.DbConnection.Open2();
+                base.DbConnection.Open();
 
                 if (0 != Request.CommitRollback)
                 {
-                    Disconnect();
+                    BeginTransaction();
                 }
 
                 if (null != Request.PreExecScript)
@@ -128,7 +128,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             {
                 if (null != base.DbConnection)
                 {
-                    base.DbConnection.Close2();
+                    base.DbConnection.Close();
                 }
             }
         }
@@ -140,11 +140,11 @@ namespace IBM.Data.Tools.DatabaseTasks
             ArrayList rl = new ArrayList();
             try
             {
-                base.DbConnection.Open2();
+                base.DbConnection.Open();
 
                 if (0 != Request.CommitRollback)
                 {
-                    Disconnect();
+                    BeginTransaction();
                 }
 
                 if (null != Request.PreExecScript)
@@ -194,7 +194,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             {
                 if (null != base.DbConnection)
                 {
-                    base.DbConnection.Close2();
+                    base.DbConnection.Close();
                 }
             }
 
@@ -209,11 +209,11 @@ namespace IBM.Data.Tools.DatabaseTasks
 
             try
             {
-                base.DbConnection.Open2();
+                base.DbConnection.Open();
 
                 if (0 != Request.CommitRollback)
                 {
-                    Disconnect();
+                    BeginTransaction();
                 }
 
                 if (null != Request.PreExecScript)
@@ -274,7 +274,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             {
                 if (null != base.DbConnection)
                 {
-                    base.DbConnection.Close2();
+                    base.DbConnection.Close();
                 }
             }
 

@@ -121,11 +121,11 @@ namespace IBM.Data.Tools.DatabaseTasks
 		{
 			try
 			{
-				DbConnection.Open2();
+				DbConnection.Open();
 
 				if (RuntimeSettings.CommitRollback != DbCommitRollback.Commit)
 				{
-					SetIsolationLevel(IsolationLevel.ReadCommitted);
+					BeginTransaction(IsolationLevel.ReadCommitted);
 				}
 
 				if (RuntimeSettings != null && NameValidator.IsValid(RuntimeSettings.SessionID) && setSessionCommand != null)
@@ -176,7 +176,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			}
 			finally
 			{
-				if (DbConnection != null) DbConnection.Close2();
+				if (DbConnection != null) DbConnection.Close();
 			}
 		}
 		//---------------------------------------------------------------
@@ -197,7 +197,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			try
 			{
 				runSyncTrace.TraceInfo(0, "starting DbConnection.open");
-				DbConnection.Open2();
+				DbConnection.Open();
 
 				// capture these values now, before they're changed by the debugger settings.
 				applCtxName = DbConnection.AdoConn.ClientApplicationInformation;
@@ -223,7 +223,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 				if (RuntimeSettings.CommitRollback != DbCommitRollback.Commit)
 				{
 					runSyncTrace.TraceInfo(0, "starting beginTransaction");
-					this.Disconnect();
+					this.BeginTransaction();
 				}
 
 				if (RuntimeSettings != null && NameValidator.IsValid(RuntimeSettings.SessionID) && setSessionCommand != null)
@@ -347,7 +347,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 					DbConnection.AdoConn.ClientWorkStation = workstationName;
 
 					runSyncTrace.TraceInfo(0, "starting DbConnection.close");
-					DbConnection.Close2();
+					DbConnection.Close();
 					DbConnection = null;
 				}
 			}

@@ -127,10 +127,10 @@ namespace IBM.Data.Tools.DatabaseTasks
 			{
 				try
 				{
-					base.DbConnection.Open2();
+					base.DbConnection.Open();
 					if (settings.CommitRollback != DbCommitRollback.NONE)
 					{
-						this.Disconnect();
+						this.BeginTransaction();
 					}
 					if (settings.PreExecScript != null && settings.PreExecScript.Length != 0)
 					{
@@ -203,7 +203,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			{
 				if (base.DbConnection != null)
 				{
-					base.DbConnection.Close2();
+					base.DbConnection.Close();
 				}
 			}
 			return results;

@@ -6,7 +6,6 @@ namespace IBM.Data.Tools.db2vcxml
 	public enum FilterType
 	{
 		Name = 0,
-		Column = Name,
 		Schema = 1,
 		Language = 2
 	}
