@@ -21,12 +21,12 @@ namespace IBM.Data.Tools.DatabaseTasks
         /// <param name="factory">Factory that created the task</param>
         /// <param name="app">Requestor that is notified about the task</param>
         /// <param name="ctrl">Task manager</param>
-        /// <param name="runMode">Run mode to be executed</param>
-        public BatchScriptTask(ArrayList scripts, TaskFactory factory, TaskRequestor app, TaskManager ctrl, int runMode)
-            : base(factory, app, ctrl, runMode)
+        /// <param name="type">Run mode to be executed</param>
+        public BatchScriptTask(ArrayList scripts, TaskFactory factory, TaskRequestor app, TaskManager ctrl, int type)
+            : base(factory, app, ctrl, type)
         {
             m_scripts = scripts;
-            AddListener((TaskListener)app);
+            AddListener(app);
         }
 
         public override void AddListener(TaskListener listener)
@@ -51,25 +51,25 @@ namespace IBM.Data.Tools.DatabaseTasks
         public override void Run()
         {
 
-            String errorScript = null;
+            String errorMessage = null;
 
-            foreach (DbTask taskRequestor in m_scripts)
+            foreach (DbTask scriptTask in m_scripts)
             {
 
-                taskRequestor.GetMessages(out errorScript);
+                scriptTask.GetMessages(out errorMessage);
 
                 //----
                 // If error, notify the user and hence 
                 // stop the loop.  
                 // Do not continue.
                 //----
-                if (errorScript != null && errorScript.Length != 0)
+                if (errorMessage != null && errorMessage.Length != 0)
                 {
-                    AddMessage(CNLS.loadString("ErrorwhileexecutingBatchscript") + ":" + errorScript);
+                    AddMessage(CNLS.loadString("ErrorwhileexecutingBatchscript") + ":" + errorMessage);
                     break;
                 }
             }
-            completionCode = (errorScript != null && errorScript.Length != 0) ? 2 : 1;
+            completionCode = (errorMessage != null && errorMessage.Length != 0) ? 2 : 1;
         }
     }
 }

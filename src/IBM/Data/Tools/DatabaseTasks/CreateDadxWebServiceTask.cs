@@ -21,14 +21,14 @@ namespace IBM.Data.Tools.DatabaseTasks
 
 
         public CreateDadxWebServiceTask(string filename, string content, 
-			CatalogOptions aDb2CliConn, ScriptSettings dparms,
-			TaskFactory factory, TaskRequestor listener, TaskManager manager, int tmAlive) : 
-			base("db2eas.createdadxwebservice", ObjectType.DB2DADXWebService, dparms, factory, listener, manager, tmAlive)
+			CatalogOptions catalogOptions, ScriptSettings dparms,
+			TaskFactory factory, TaskRequestor listener, TaskManager manager, int kind) : 
+			base("db2eas.createdadxwebservice", ObjectType.DB2DADXWebService, dparms, factory, listener, manager, kind)
 		{
 			Context = dparms;
 			// add IN parameters
 			Context.Parms = new ArrayList();
-            AddDeployParameters(filename, content, aDb2CliConn);
+            AddDeployParameters(filename, content, catalogOptions);
 			
 			// wsdlURL parm
 			DB2Parameter iparm = new DB2Parameter("url", 
@@ -53,14 +53,14 @@ namespace IBM.Data.Tools.DatabaseTasks
 
         // constructor with separate WAS user id and password
         public CreateDadxWebServiceTask(string filename, string content, string uid, string pwd,
-            CatalogOptions aDb2CliConn, ScriptSettings dparms,
-            TaskFactory factory, TaskRequestor listener, TaskManager manager, int tmAlive) :
-            base("db2eas.createdadxwebservice", ObjectType.DB2DADXWebService, dparms, factory, listener, manager, tmAlive)
+            CatalogOptions catalogOptions, ScriptSettings dparms,
+            TaskFactory factory, TaskRequestor listener, TaskManager manager, int kind) :
+            base("db2eas.createdadxwebservice", ObjectType.DB2DADXWebService, dparms, factory, listener, manager, kind)
         {
             Context = dparms;
             // add IN parms
             Context.Parms = new ArrayList();
-            AddDeployParameters(filename, content, aDb2CliConn);
+            AddDeployParameters(filename, content, catalogOptions);
 
             // add WAS id and pwd.
             DB2Parameter iparm = null;
@@ -105,7 +105,7 @@ namespace IBM.Data.Tools.DatabaseTasks
         }
 
         internal void AddDeployParameters(string filename, string content,
-            CatalogOptions aDb2CliConn)
+            CatalogOptions catalogOptions)
         {
             DB2Parameter iparm = new DB2Parameter("filename", 
                 DB2Type.VarChar, 100);
@@ -121,24 +121,24 @@ namespace IBM.Data.Tools.DatabaseTasks
 
             iparm = new DB2Parameter("dbname", DB2Type.VarChar, 8);
             iparm.Direction = System.Data.ParameterDirection.Input;		
-            iparm.Value = aDb2CliConn.GetDatabase();
+            iparm.Value = catalogOptions.GetDatabase();
             Context.Parms.Add(iparm);
 
             iparm = new DB2Parameter("uid", DB2Type.VarChar, 8);
             iparm.Direction = System.Data.ParameterDirection.Input;		
-            iparm.Value = aDb2CliConn.GetUserId();
+            iparm.Value = catalogOptions.GetUserId();
             Context.Parms.Add(iparm);
 
             iparm = new DB2Parameter("pwd", DB2Type.VarChar, 18);
             iparm.Direction = System.Data.ParameterDirection.Input;		
-            iparm.Value = aDb2CliConn.GetPassword();
+            iparm.Value = catalogOptions.GetPassword();
             Context.Parms.Add(iparm);
             
-            if (aDb2CliConn.GetServer().IndexOf(":") < 0)
+            if (catalogOptions.GetServer().IndexOf(":") < 0)
             {
                 iparm = new DB2Parameter("server", DB2Type.VarChar, 50);
                 iparm.Direction = System.Data.ParameterDirection.Input;		
-                iparm.Value = aDb2CliConn.GetServer();
+                iparm.Value = catalogOptions.GetServer();
                 Context.Parms.Add(iparm);
 
                 iparm = new DB2Parameter("port", DB2Type.Integer);			 
@@ -148,7 +148,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             }
             else
             {
-                string[] servStr = aDb2CliConn.GetServer().Split(new char[]{':'});
+                string[] servStr = catalogOptions.GetServer().Split(new char[]{':'});
                 if (servStr != null && servStr.Length == 2)
                 {
                     if (NameValidator.IsValid(servStr[0]) && NameValidator.IsValid(servStr[1]))
@@ -215,7 +215,7 @@ namespace IBM.Data.Tools.DatabaseTasks
         public override ArrayList GetMessages(out string sqlerrmc)
         {
             DB2Parameter iparm;
-            ArrayList resultSet = new ArrayList();			
+            ArrayList results = new ArrayList();			
 			sqlerrmc = null; // errmc == null means worked
 
 			try
@@ -239,7 +239,7 @@ namespace IBM.Data.Tools.DatabaseTasks
                 }
 
                 // Run command
-                resultSet = FetchResults();				
+                results = FetchResults();				
 
                 // Perform the PostExec if necessary                
                 if (Context.PostExecScript != null && Context.PostExecScript.Length > 0)
@@ -326,7 +326,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 				    DbConnection.Close();
 			}
 
-			return resultSet;
+			return results;
 		}
 	}
 
@@ -337,12 +337,12 @@ public class ExternalCommandTask : DbTask
 
 	public ExternalCommandTask(string aCmdName, string aCmdArgs, 
 		TaskFactory factory, TaskRequestor listener, 
-		TaskManager manager, int tmAlive) : base(factory, listener, manager, tmAlive)
+		TaskManager manager, int type) : base(factory, listener, manager, type)
 	{
 		cmdName = aCmdName;
 		cmdArgs = aCmdArgs;
 
-		this.AddListener((TaskListener)listener);		
+		this.AddListener(listener);		
 	}
 
 	public string CmdName
@@ -403,13 +403,12 @@ public class ExternalCommandTask : DbTask
 				this.Complete(1);            
 			}
 		}
-		catch (System.Exception ea)
+		catch (System.Exception ex)
         {
-            string[] parms = { ea.Message };
-            string errormc = CNLS.loadString("GeneralErrorWindow", parms);
+            string[] parms = { ex.Message };
 
             // Done listening
-            this.AddMessage(errormc);
+            this.AddMessage(CNLS.loadString("GeneralErrorWindow", parms));
             
             // Time to notify failure - task completes unsuccessfully
             completionCode = 2;
@@ -439,13 +438,12 @@ public class ExternalCommandTask : DbTask
 				this.Complete(1);            
 			}
 		}
-		catch (System.Exception ea)
+		catch (System.Exception ex)
 		{
-			sqlerrmc = ea.Message;
+			sqlerrmc = ex.Message;
 
-			string[] parms = { ea.Message };
-			string errormc = CNLS.loadString("GeneralErrorWindow", parms);
-			this.AddMessage(errormc);
+			string[] parms = { ex.Message };
+			this.AddMessage(CNLS.loadString("GeneralErrorWindow", parms));
 
 			// Time to notify failure - task completes unsuccessfully
 			completionCode = 2;
@@ -455,10 +453,10 @@ public class ExternalCommandTask : DbTask
 		return null;
 	}
 
-	public void RunProcess(out string cmdOut)
+	public void RunProcess(out string errorMessage)
 	{
         ProcessStartInfo si;
-        cmdOut = null;
+        errorMessage = null;
 
 		try
 		{
@@ -484,7 +482,7 @@ public class ExternalCommandTask : DbTask
 		catch (System.Exception e)
         {
             string[] dat = { e.Message };
-			cmdOut = CNLS.loadString("GeneralErrorWindow", dat);
+			errorMessage = CNLS.loadString("GeneralErrorWindow", dat);
 		}
 	}
 }

@@ -48,7 +48,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
 			this.cmdArgs=cmdArgs;
 			this.datasetName=datasetName;
 
-			AddListener((TaskListener)requestor);
+			AddListener(requestor);
 		}
 
 		public CreateScriptTask(ObjectType objectType,string owner,string uniqueName,TaskFactory factory,TaskRequestor requestor,TaskManager manager,int taskId,string connName,string databaseAliasName,string cmdName,string cmdArgs,string datasetName,string xmlFromWizard):base(factory,requestor,manager,taskId)
@@ -63,7 +63,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
 			this.datasetName=datasetName;
 			this.xmlFromWizard=xmlFromWizard;
 
-			AddListener((TaskListener)requestor);
+			AddListener(requestor);
 		}
 
 		public override void AddListener(TaskListener listener)
@@ -161,7 +161,6 @@ namespace IBM.Data.Tools.DatabaseTasks {
 
 			try
 			{
-				dataSet=null;
 				dataSet=this.BuildDataSet(out messages);
 
 				if(NameValidator.IsValid(messages)||dataSet==null)

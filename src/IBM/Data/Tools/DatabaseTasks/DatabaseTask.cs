@@ -11,8 +11,8 @@ namespace IBM.Data.Tools.DatabaseTasks
     /// </summary>
     public class DatabaseTask : DbTask
     {
-        private const int CreateDatabaseType = 12;
-        private const int DropDatabaseType = 13;
+        internal const int CreateDatabaseType = 12;
+        internal const int DropDatabaseType = 13;
         private const int StatusDone = 1;
         private const int StatusError = 2;
 
@@ -35,12 +35,12 @@ namespace IBM.Data.Tools.DatabaseTasks
         /// <param name="factory">Factory that created the task</param>
         /// <param name="app">Requestor that is notified about the task</param>
         /// <param name="ctrl">Task manager</param>
-        /// <param name="runMode">Run mode to be executed</param>
-        public DatabaseTask(string dbName, TaskFactory factory, TaskRequestor app, TaskManager ctrl, int runMode)
-            : base(factory, app, ctrl, runMode)
+        /// <param name="type">Run mode to be executed</param>
+        public DatabaseTask(string dbName, TaskFactory factory, TaskRequestor app, TaskManager ctrl, int type)
+            : base(factory, app, ctrl, type)
         {
             m_dbName = dbName;
-            AddListener((TaskListener)app);
+            AddListener(app);
         }
         public override void AddListener(TaskListener listener)
         {

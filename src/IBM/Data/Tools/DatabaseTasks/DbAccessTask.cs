@@ -15,7 +15,7 @@ namespace IBM.Data.Tools.DatabaseTasks
     public abstract class DbAccessTask : DbTask
 	{
         private static TraceLogger scriptTrace = new TraceLogger();
-        private static TraceLogger vload = new TraceLogger();
+        private static TraceLogger initTrace = new TraceLogger();
         private Db2Connector dbConnection;
         private DbPlatformName platformName;
         private DbPlatformVersion platformVersion;
@@ -38,8 +38,8 @@ namespace IBM.Data.Tools.DatabaseTasks
 
         internal void Initialize(CatalogOptions dbconninfo)
         {
-            vload.TraceEntry("initializeConn", TraceLogger.TraceLevel.Function, 1, "TaskDbAccess.cs", 100);
-            vload.TraceInfo(105, dbconninfo.GetPlatformName().ToString());
+            initTrace.TraceEntry("initializeConn", TraceLogger.TraceLevel.Function, 1, "TaskDbAccess.cs", 100);
+            initTrace.TraceInfo(105, dbconninfo.GetPlatformName().ToString());
             switch (dbconninfo.GetPlatformName())
             {
                 case DbPlatformName.LUW:
@@ -63,7 +63,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             this.platformName = dbconninfo.GetPlatformName();
             this.platformVersion = dbconninfo.GetPlatformVersion();
             this.ConnectionLabel = dbconninfo.GetConnectionName();
-            vload.TraceExit(110, 0);
+            initTrace.TraceExit(110, 0);
             return;
         }
 
@@ -109,12 +109,12 @@ namespace IBM.Data.Tools.DatabaseTasks
             }
         }
 
-        #region ScriptExec
+        #region ReadScriptOptions
 
         /// <summary>
         /// Reads the attributes of a script options element.
         /// </summary>
-        private void ScriptExec(string scriptOptions, bool readSeparator,
+        private void ReadScriptOptions(string scriptOptions, bool readSeparator,
                                         ref string statementSeparator, ref bool continueOnError,
                                         ref bool gridDisplay, ref bool runOn390, ref bool runOnLUW) 
         {
@@ -233,9 +233,9 @@ namespace IBM.Data.Tools.DatabaseTasks
         /// <summary>
         /// Executes a script statement by statement; the result sets are appended to the returned list.
         /// </summary>
-        public System.Collections.ArrayList ExecuteScript(string _SQL, string parentDir)
+        public System.Collections.ArrayList ExecuteScript(string _SQL, string scriptConfig)
         {
-             System.Collections.ArrayList dsl;
+             System.Collections.ArrayList resultSets;
              bool continueOnError;
              bool gridDisplay;
 	    	 bool runOn390;
@@ -243,12 +243,12 @@ namespace IBM.Data.Tools.DatabaseTasks
              bool checkQueryLevel;
              string statementSeparator;
 			 scriptTrace.TraceEntry("executeScript", TraceLogger.TraceLevel.Function, 1, "TaskDbAccess.cs", 10);
-            if ((parentDir != null) && (parentDir.Length != 0))
+            if ((scriptConfig != null) && (scriptConfig.Length != 0))
             {
-                scriptTrace.TraceInfo(12, parentDir);
+                scriptTrace.TraceInfo(12, scriptConfig);
             }
 
-            dsl = new System.Collections.ArrayList();
+            resultSets = new System.Collections.ArrayList();
             continueOnError = false;
             gridDisplay = true;
             runOn390 = true;
@@ -270,7 +270,7 @@ namespace IBM.Data.Tools.DatabaseTasks
                     if (scriptSeparatorIndex > 0)
                     {
                         header = header.Substring(0, scriptSeparatorIndex + 2);
-                        ScriptExec(header, true, ref statementSeparator, ref continueOnError,
+                        ReadScriptOptions(header, true, ref statementSeparator, ref continueOnError,
                             ref gridDisplay, ref runOn390, ref runOnLUW);
                     }
                 }
@@ -323,7 +323,7 @@ namespace IBM.Data.Tools.DatabaseTasks
                                 {
                                     string statementOptions = cmdSQL.Substring(0, optionsEnd + 2);
                                     string unusedSeparator = "";
-                                    ScriptExec(statementOptions, false, ref unusedSeparator, ref continueOnError,
+                                    ReadScriptOptions(statementOptions, false, ref unusedSeparator, ref continueOnError,
                                         ref gridDisplay, ref runOn390, ref runOnLUW);
                                 }
                             }
@@ -361,14 +361,14 @@ namespace IBM.Data.Tools.DatabaseTasks
 
                     if (dbConnection.PlatformName == DbPlatformName.UDB390)
                     {
-                        string routineName = string.Copy(cmdSQL);
+                        string routineName = cmdSQL;
                         SPBuildOptions buildOption = SPBuildOptions.NONE;
-                        if (RemarkStatement(ref routineName, ref buildOption))
+                        if (ParseRoutineStatement(ref routineName, ref buildOption))
                         {
-                            if (checkQueryLevel && NameValidator.IsValid(parentDir))
+                            if (checkQueryLevel && NameValidator.IsValid(scriptConfig))
                             {
                                 XmlDocument parentDoc = new XmlDocument();
-                                parentDoc.LoadXml(parentDir);
+                                parentDoc.LoadXml(scriptConfig);
                                 ds = dbConnection.BuildProcedureCall(null, null, parentDoc, SPBuildOptions.QUERYLEVEL);
                                 if (!checkResult(ds))
                                 {
@@ -381,16 +381,16 @@ namespace IBM.Data.Tools.DatabaseTasks
                             }
 
                             ds = null;
-                            bool executed = executeSingleStatement(cmdSQL, parentDir, out ds, ref built);
+                            bool executed = executeSingleStatement(cmdSQL, scriptConfig, out ds, ref built);
                             if (!executed && (ds != null))
                             {
                                 if (gridDisplay)
                                 {
-                                    string tableErrors = tableEmptyMessage(ds);
+                                    string tableErrors = GetTableErrors(ds);
                                     if (NameValidator.IsValid(tableErrors))
                                         throw new Exception(tableErrors);
                                 }
-                                dsl.Add(ds);
+                                resultSets.Add(ds);
                                 scriptTrace.TraceInfo(35, ds.GetXml());
                             }
                         }
@@ -400,7 +400,7 @@ namespace IBM.Data.Tools.DatabaseTasks
                         continue;
 
                     bool compileModeFailed = false;
-                    bool debugProcedure = isDebugProcedure(cmdSQL, parentDir);
+                    bool debugProcedure = isDebugProcedure(cmdSQL, scriptConfig);
                     if (debugProcedure && ((dbConnection.PlatformName == DbPlatformName.LUWV9)
                                         || (dbConnection.PlatformName == DbPlatformName.LUW)))
                     {
@@ -408,11 +408,11 @@ namespace IBM.Data.Tools.DatabaseTasks
                         {
                             ArrayList parmlist = new ArrayList();
 
-                            DB2Parameter sqlp3 = new DB2Parameter();
-                            sqlp3.Direction = System.Data.ParameterDirection.Input;
-                            sqlp3.Value = 1;
-                            sqlp3.DB2Type = DB2Type.Integer;
-                            parmlist.Add(sqlp3);
+                            DB2Parameter compileModeParm = new DB2Parameter();
+                            compileModeParm.Direction = System.Data.ParameterDirection.Input;
+                            compileModeParm.Value = 1;
+                            compileModeParm.DB2Type = DB2Type.Integer;
+                            parmlist.Add(compileModeParm);
 
                             ds = dbConnection.FillResultSet("sysproc.psmd_set_compilemode", parmlist);
                         }
@@ -458,7 +458,7 @@ namespace IBM.Data.Tools.DatabaseTasks
                     {
                         if (gridDisplay)
                             AddResultSet(ds);
-                        dsl.Add(ds);
+                        resultSets.Add(ds);
                         scriptTrace.TraceInfo(40, ds.GetXml());
                     }
 
@@ -470,11 +470,11 @@ namespace IBM.Data.Tools.DatabaseTasks
                         {
                             ArrayList parmlist = new ArrayList();
 
-                            DB2Parameter sqlp3 = new DB2Parameter();
-                            sqlp3.Direction = System.Data.ParameterDirection.Input;
-                            sqlp3.Value = 0;
-                            sqlp3.DB2Type = DB2Type.Integer;
-                            parmlist.Add(sqlp3);
+                            DB2Parameter compileModeParm = new DB2Parameter();
+                            compileModeParm.Direction = System.Data.ParameterDirection.Input;
+                            compileModeParm.Value = 0;
+                            compileModeParm.DB2Type = DB2Type.Integer;
+                            parmlist.Add(compileModeParm);
 
                             ds = dbConnection.FillResultSet("sysproc.psmd_set_compilemode", parmlist);
                         }
@@ -515,15 +515,15 @@ namespace IBM.Data.Tools.DatabaseTasks
             }
 
             scriptTrace.TraceExit(50, 0);
-            return dsl;
+            return resultSets;
         }
 
         /// <summary>
-        /// tableEmptyMessage
+        /// GetTableErrors
         /// </summary>
         /// <param name="dataSet"></param>
         /// <returns></returns>
-        private string tableEmptyMessage(DataSet dataSet)
+        private string GetTableErrors(DataSet dataSet)
         {
             XmlDocument xmlDoc;
             XmlNodeList rootNodeList;
@@ -567,49 +567,47 @@ namespace IBM.Data.Tools.DatabaseTasks
             return errors;
         }
        
-        private bool executeSingleStatement(string _SQL, string parentDir, out DataSet dataSet, ref bool built)
+        private bool executeSingleStatement(string _SQL, string scriptConfig, out DataSet dataSet, ref bool built)
         {
-            bool rt = false;
+            bool handled = false;
             built = false;
             dataSet = null;
             if ((_SQL == null) || (_SQL.Length == 0))
-                return rt;
-            if ((parentDir == null) || (parentDir.Length == 0))
-                return rt;
+                return handled;
+            if ((scriptConfig == null) || (scriptConfig.Length == 0))
+                return handled;
 
             string routineName = _SQL;
             SPBuildOptions buildOption = SPBuildOptions.NONE;
-            rt = RemarkStatement(ref routineName, ref buildOption);
-            if (!rt)
-                return rt;
+            handled = ParseRoutineStatement(ref routineName, ref buildOption);
+            if (!handled)
+                return handled;
 
-            if (isDebugRequested(parentDir) && (buildOption == SPBuildOptions.BUILD)
+            if (isDebugRequested(scriptConfig) && (buildOption == SPBuildOptions.BUILD)
                 && (platformVersion == DbPlatformVersion.UDB390V8))
             {
                 buildOption = SPBuildOptions.BUILD_DEBUG;
             }
 
-            rt = executeSingleStatement(_SQL, routineName, parentDir, buildOption, out dataSet);
-            if (rt)
+            handled = executeSingleStatement(_SQL, routineName, scriptConfig, buildOption, out dataSet);
+            if (handled)
                 built = true;
-            return rt;
+            return handled;
         }
 
-        private bool executeSingleStatement(string _SQL, string routineName, string parentDir, SPBuildOptions buildOption, out DataSet dataSet)
+        private bool executeSingleStatement(string _SQL, string routineName, string scriptConfig, SPBuildOptions buildOption, out DataSet dataSet)
         {
             dataSet = null;
             if ((_SQL != null) && (_SQL.Length != 0))
             {
                 if ((routineName != null) && (routineName.Length != 0))
                 {
-                    if ((parentDir != null) && (parentDir.Length != 0))
+                    if ((scriptConfig != null) && (scriptConfig.Length != 0))
                     {
-                        XmlDocument xmlDoc = null;
-                        xmlDoc = new XmlDocument();
-                        xmlDoc.LoadXml(parentDir);
+                        XmlDocument xmlDoc = new XmlDocument();
+                        xmlDoc.LoadXml(scriptConfig);
                         dataSet = dbConnection.BuildProcedureCall(_SQL, routineName, xmlDoc, buildOption);
-                        bool rtnvalue = checkResult(dataSet);
-                        return rtnvalue;
+                        return checkResult(dataSet);
                     }
                 }
             }
@@ -649,19 +647,19 @@ namespace IBM.Data.Tools.DatabaseTasks
             }
             else
             {
-                decimal doubleState = Convert.ToDecimal(state);
+                decimal numericState = Convert.ToDecimal(state);
                 decimal errorLimit = new decimal(1.15);
                 decimal warningLimit = new decimal(1.20);
-                if (doubleState.CompareTo(errorLimit) < 0)
+                if (numericState.CompareTo(errorLimit) < 0)
                     return false;
-                else if (doubleState.CompareTo(warningLimit) > 0)
+                else if (numericState.CompareTo(warningLimit) > 0)
                     return false;
                 else
                     return true;
             }
         }
 
-       private bool RemarkStatement(ref string _SQL, ref SPBuildOptions _option)
+       private bool ParseRoutineStatement(ref string _SQL, ref SPBuildOptions _option)
        {
             bool isRoutine = false;
             char[] stripChars = new char[]{' '};
@@ -723,13 +721,13 @@ namespace IBM.Data.Tools.DatabaseTasks
             return isRoutine;
         }
 
-        private bool isDebugRequested(string parentDir)
+        private bool isDebugRequested(string scriptConfig)
         {
             bool debug = false;
             try
             {
                 XmlDocument xmlDoc;
-                if (XmlConverter.IsWellFormed(parentDir, out xmlDoc) == true)
+                if (XmlConverter.IsWellFormed(scriptConfig, out xmlDoc) == true)
                 {
                     string xpath = CacheElem.ScriptOptions.ToString() + "/" + CacheElem.Debug.ToString();
                     XmlNode xmlNode = xmlDoc.SelectSingleNode(xpath);
@@ -746,7 +744,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             return debug;
         }
 
-        private bool isDebugProcedure(string _SQL, string parentDir)
+        private bool isDebugProcedure(string _SQL, string scriptConfig)
         {
             bool debugProcedure = false;
             char[] stripChars = new char[]{' '};
@@ -754,7 +752,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             bool isCreate = false;
             try
             {
-                isCreate = isDebugRequested(parentDir);
+                isCreate = isDebugRequested(scriptConfig);
                 if (isCreate)
                 {
                     isCreate = false;

@@ -24,8 +24,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             this.ConnectionString = connectionString;
             this.UserId = userId;
             this.Password = password;
-            Guid requestGuid = Guid.NewGuid();
-            this.RequestId = requestGuid.ToString();
+            this.RequestId = Guid.NewGuid().ToString();
             this.AddListener(requestor);
         }
 
@@ -57,7 +56,6 @@ namespace IBM.Data.Tools.DatabaseTasks
         {
             string errorText;
             int index;
-            string[] parts;
             ArrayList results = new ArrayList();
             try
             {
@@ -80,19 +78,7 @@ namespace IBM.Data.Tools.DatabaseTasks
                 errorText = "";
                 for (index = 0; index < db2exception.Errors.Count; index++)
                 {
-                    parts = new string[11];
-                    parts[0] = index.ToString();
-                    parts[1] = ": ";
-                    parts[2] = CNLS.loadString("GeneralError");
-                    parts[3] = ": ";
-                    parts[4] = db2exception.Errors[index].Message;
-                    parts[5] = ": ";
-                    parts[6] = db2exception.Errors[index].NativeError.ToString();
-                    parts[7] = ": ";
-                    parts[8] = db2exception.Errors[index].Source;
-                    parts[9] = ": ";
-                    parts[10] = db2exception.Errors[index].SQLState;
-                    string message = string.Concat(parts);
+                    string message = index.ToString() + ": " + CNLS.loadString("GeneralError") + ": " + db2exception.Errors[index].Message + ": " + db2exception.Errors[index].NativeError.ToString() + ": " + db2exception.Errors[index].Source + ": " + db2exception.Errors[index].SQLState;
                     this.AddMessage(message);
                     errorText = errorText + message;
                 }
@@ -131,9 +117,8 @@ namespace IBM.Data.Tools.DatabaseTasks
 
         public override ArrayList GetMessages(out string errorMessage)
         {
-            ArrayList results = new ArrayList();
             errorMessage = null;
-            return results;
+            return new ArrayList();
         }
     }
 

@@ -52,7 +52,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			this.uniqueName = uniqueName;
 			this.friendlyName = friendlyName;
 
-			this.AddListener((IBM.Data.Tools.TaskFramework.TaskListener)requestor);
+			this.AddListener(requestor);
 		}
 
 
@@ -63,7 +63,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			this.uniqueName = uniqueName;
 			this.friendlyName = uniqueName;
 
-			this.AddListener((IBM.Data.Tools.TaskFramework.TaskListener)requestor);
+			this.AddListener(requestor);
 		}
 
 
@@ -231,7 +231,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			this.owner = owner;
 			this.uniqueName = uniqueName;
 
-			this.AddListener((IBM.Data.Tools.TaskFramework.TaskListener)requestor);
+			this.AddListener(requestor);
 		}
 
 

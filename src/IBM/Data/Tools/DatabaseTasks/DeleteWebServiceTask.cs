@@ -31,8 +31,8 @@ namespace IBM.Data.Tools.DatabaseTasks
 		   Function Name:      DeleteWebServiceTask.DeleteWebServiceTask
 		   Description:        Constructor
 		--------------------------------------------------------------------------------*/
-		public DeleteWebServiceTask(string wsservicename, string groupName, CatalogOptions catalogOptions, ScriptSettings spDescriptor, TaskFactory taskFactory, TaskRequestor taskRequestor, TaskManager taskManager, int aUDbType)
-			: base("db2eas.removedadxwebservice", ObjectType.DeployADXWebService, spDescriptor, taskFactory, taskRequestor, taskManager, aUDbType)
+		public DeleteWebServiceTask(string wsservicename, string groupName, CatalogOptions catalogOptions, ScriptSettings spDescriptor, TaskFactory taskFactory, TaskRequestor taskRequestor, TaskManager taskManager, int kind)
+			: base("db2eas.removedadxwebservice", ObjectType.DeployADXWebService, spDescriptor, taskFactory, taskRequestor, taskManager, kind)
 		{
 			Command = spDescriptor;
 			Command.Parms = new ArrayList();
@@ -55,8 +55,8 @@ namespace IBM.Data.Tools.DatabaseTasks
 		--------------------------------------------------------------------------------*/
 		public DeleteWebServiceTask(string wsservicename, string groupname, string projectUser, string projectPassword,
 			CatalogOptions catalogOptions, ScriptSettings spDescriptor, TaskFactory taskFactory, TaskRequestor taskRequestor,
-			TaskManager taskManager, int aUDbType)
-			: base("db2eas.removedadxwebservice", ObjectType.DeployADXWebService, spDescriptor, taskFactory, taskRequestor, taskManager, aUDbType)
+			TaskManager taskManager, int kind)
+			: base("db2eas.removedadxwebservice", ObjectType.DeployADXWebService, spDescriptor, taskFactory, taskRequestor, taskManager, kind)
 		{
 			Command = spDescriptor;
 			Command.Parms = new ArrayList();

@@ -8,7 +8,7 @@ using IBM.Data.Tools.Commands;
 using IBM.Data.Tools.DatabaseTasks;
 using IBM.Data.Tools.TaskFramework;
 using IBM.Data.Tools.db2vutlx;
-using model=IBM.Data.Tools.Utilities.Common.CNLS;
+using IBM.Data.Tools.Utilities.Common;
 
 namespace IBM.Data.Tools.DatabaseTasks
 {
@@ -22,7 +22,7 @@ namespace IBM.Data.Tools.DatabaseTasks
     DbPlatformName platform;
     System.IntPtr handle;
     string sqlString;
-    string sql;
+    string scriptConfig;
     private static TraceLogger traceInstance = new TraceLogger();
     private static TraceLogger trace = new TraceLogger();
 
@@ -101,8 +101,8 @@ namespace IBM.Data.Tools.DatabaseTasks
       }
     }
 
-    public DropObjectTask(string objSchema, string objUniqueName, ObjectType objType, string connName, DbPlatformName platform, IntPtr handle, string taskName, TaskFactory tsm, TaskRequestor tsk, TaskManager tum, int ID)
-      : base(null, taskName, tsm, tsk, tum, ID)
+    public DropObjectTask(string objSchema, string objUniqueName, ObjectType objType, string connName, DbPlatformName platform, IntPtr handle, string config, TaskFactory factory, TaskRequestor requestor, TaskManager manager, int type)
+      : base(null, config, factory, requestor, manager, type)
     {
       this.owner=objSchema;
       this.uniqueName = objUniqueName;
@@ -113,8 +113,8 @@ namespace IBM.Data.Tools.DatabaseTasks
 
     }
 
-    public DropObjectTask(string objSchema, string objUniqueName, ObjectType objType, string connName, DbPlatformName platform, IntPtr handle, string taskName, TaskFactory tsm, TaskManager tum, int ID)
-      : base(null, taskName, tsm, null, tum, ID)
+    public DropObjectTask(string objSchema, string objUniqueName, ObjectType objType, string connName, DbPlatformName platform, IntPtr handle, string config, TaskFactory factory, TaskManager manager, int type)
+      : base(null, config, factory, null, manager, type)
     {
       this.owner = objSchema;
       this.uniqueName = objUniqueName;
@@ -221,13 +221,13 @@ namespace IBM.Data.Tools.DatabaseTasks
               }
             }
 
-            ExecuteScript(sqlString, sql);
+            ExecuteScript(sqlString, scriptConfig);
 
             base.CompleteTransaction(DbCommitRollback.Commit);
 
             completionCode = 1;
             trace.TraceInfo(42, "completion notify success");
-            this.AddMessage(model.loadString("executedSuccessfully"));
+            this.AddMessage(CNLS.loadString("executedSuccessfully"));
           }
           catch (DB2Exception e)
           {
@@ -236,7 +236,7 @@ namespace IBM.Data.Tools.DatabaseTasks
               for (int i = 0; i < e.Errors.Count; i++)
               {
                 AddMessage(i + ": " +
-                  model.loadString("GeneralError") + ": " + e.Errors[i].Message + ": " + e.Errors[i].NativeError + ": "
+                  CNLS.loadString("GeneralError") + ": " + e.Errors[i].Message + ": " + e.Errors[i].NativeError + ": "
                   + e.Errors[i].Source + ": " + e.Errors[i].SQLState);
               }//end of for
             }
@@ -257,7 +257,7 @@ namespace IBM.Data.Tools.DatabaseTasks
           catch (Exception e)
           {
             String[] msgArgs = { e.Message };
-            this.AddMessage(model.loadString("GeneralErrorWindow", msgArgs));
+            this.AddMessage(CNLS.loadString("GeneralErrorWindow", msgArgs));
 
             try
             {
@@ -265,8 +265,8 @@ namespace IBM.Data.Tools.DatabaseTasks
             }
             catch
             {
-                String[] msgArgs1 = { model.loadString("ConnectionFailed") };
-                this.AddMessage(model.loadString("GeneralErrorWindow", (msgArgs1)));
+                String[] msgArgs1 = { CNLS.loadString("ConnectionFailed") };
+                this.AddMessage(CNLS.loadString("GeneralErrorWindow", (msgArgs1)));
             }
 
             completionCode = 2;
@@ -368,13 +368,13 @@ namespace IBM.Data.Tools.DatabaseTasks
               }
             }
 
-            outArray = ExecuteScript(sqlString, sql);
+            outArray = ExecuteScript(sqlString, scriptConfig);
 
             base.CompleteTransaction(DbCommitRollback.Commit);
 
             completionCode = 1;
             this.Complete(completionCode);
-            this.AddMessage(model.loadString("executedSuccessfully"));
+            this.AddMessage(CNLS.loadString("executedSuccessfully"));
           }
           catch (DB2Exception e)
           {
@@ -382,7 +382,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             for (int i = 0; i < e.Errors.Count; i++)
             {
               errorMsg += i + ": " +
-                  model.loadString("GeneralError") + ": " + e.Errors[i].Message + ": " + e.Errors[i].NativeError + ": "
+                  CNLS.loadString("GeneralError") + ": " + e.Errors[i].Message + ": " + e.Errors[i].NativeError + ": "
                   + e.Errors[i].Source + ": " + e.Errors[i].SQLState;
             }//end of for
             if (DbConnection.AdoConn.State != ConnectionState.Open)
@@ -397,8 +397,8 @@ namespace IBM.Data.Tools.DatabaseTasks
               }
               catch
               {
-                String[] msgArgs1 = { model.loadString("ConnectionFailed") };
-                this.AddMessage(model.loadString("GeneralErrorWindow", (msgArgs1)));
+                String[] msgArgs1 = { CNLS.loadString("ConnectionFailed") };
+                this.AddMessage(CNLS.loadString("GeneralErrorWindow", (msgArgs1)));
               }
             }
 
@@ -414,8 +414,8 @@ namespace IBM.Data.Tools.DatabaseTasks
             }
             catch
             {
-                String[] msgArgs1 = { model.loadString("ConnectionFailed") };
-                this.AddMessage(model.loadString("GeneralErrorWindow", (msgArgs1)));
+                String[] msgArgs1 = { CNLS.loadString("ConnectionFailed") };
+                this.AddMessage(CNLS.loadString("GeneralErrorWindow", (msgArgs1)));
             }
 
             completionCode = 2;

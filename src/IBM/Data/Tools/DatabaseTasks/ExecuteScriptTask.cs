@@ -16,10 +16,10 @@ namespace IBM.Data.Tools.DatabaseTasks {
 	public class ExecuteScriptTask : DbAccessTask
 	{
 
-		private string sp;
+		private string script;
 		private string config;
-		private static TraceLogger tr = new TraceLogger();
-		private static TraceLogger ta = new TraceLogger();
+		private static TraceLogger runSyncTrace = new TraceLogger();
+		private static TraceLogger runTrace = new TraceLogger();
 
 		#region Properties
 		/**
@@ -33,7 +33,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
 		{
 			set
 			{
-				this.sp = value;
+				this.script = value;
 			} //in set
 
 
@@ -44,7 +44,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
 			 * </summary>
 			 */
 			get
-			{return this.sp;}
+			{return this.script;}
 		}
 
 
@@ -61,36 +61,36 @@ namespace IBM.Data.Tools.DatabaseTasks {
 
 		/** <summary> Constructor for ExecuteScriptTask.
 		 * </summary>
-		 * <param name="conn_name"> the value to assign to the Script property. 
+		 * <param name="scriptText"> the value to assign to the Script property. 
 		 * </param>
 		 * <param name="config"> the value to assign to the Config property. </param>
 		 *
 		 */ 
-		public ExecuteScriptTask(string conn_name, string config,
+		public ExecuteScriptTask(string scriptText, string config,
 			TaskFactory task_factory, TaskRequestor task_requestor, TaskManager task_manager,
-			int enable_cancel_button) : base(task_factory, task_requestor, task_manager,
-			enable_cancel_button) 
+			int type) : base(task_factory, task_requestor, task_manager,
+			type) 
 		{
-			this.sp = conn_name;
+			this.script = scriptText;
 			this.config = config;
 
-			this.AddListener((TaskListener) task_requestor);
+			this.AddListener(task_requestor);
 		} //in constructor ExecuteScriptTask
 
 
 		/// <summary>
 		/// Added for back compatibility of old DmUI
 		/// </summary>
-		/// <param name="conn_name"></param>
+		/// <param name="scriptText"></param>
 		/// <param name="config"></param>
 		/// <param name="task_factory"></param>
 		/// <param name="task_manager"></param>
-		/// <param name="enable_cancel_button"></param> 
-		public ExecuteScriptTask(string conn_name, string config,
-			TaskFactory task_factory, TaskManager task_manager, int enable_cancel_button)
-			: base(task_factory, null, task_manager, enable_cancel_button)
+		/// <param name="type"></param> 
+		public ExecuteScriptTask(string scriptText, string config,
+			TaskFactory task_factory, TaskManager task_manager, int type)
+			: base(task_factory, null, task_manager, type)
 		{
-			this.sp = conn_name;
+			this.script = scriptText;
 			this.config = config;
 		} //in constructor ExecuteScriptTask
 
@@ -128,9 +128,9 @@ namespace IBM.Data.Tools.DatabaseTasks {
 		/// </summary>
 		public override void Run()
 		{
-			ta.TraceEntry("Run", TraceLogger.TraceLevel.Verbose, 1, "TaskExecuteScript.cs", 40);
-			if (this.sp == null || this.sp.Length == 0) {
-				ta.TraceExit(50, 0);
+			runTrace.TraceEntry("Run", TraceLogger.TraceLevel.Verbose, 1, "TaskExecuteScript.cs", 40);
+			if (this.script == null || this.script.Length == 0) {
+				runTrace.TraceExit(50, 0);
 				return;
 			}
 			string saved_schema = null;
@@ -149,7 +149,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
 					DbConnection.ExecuteQuery(DbConnection.BuildSetSchemaStatement(DbConnection.SchemaName));
 				}
 
-				ExecuteScript(this.sp, this.config);
+				ExecuteScript(this.script, this.config);
 
 				if (NameValidator.IsValid(DbConnection.SchemaName) && NameValidator.IsValid(saved_schema))
 				{
@@ -159,7 +159,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
 				CompleteTransaction(DbCommitRollback.Commit);
 				completionCode = 1;
 
-				ta.TraceInfo(42, "completion notify success");
+				runTrace.TraceInfo(42, "completion notify success");
 				this.AddMessage(CNLS.loadString("executedSuccessfully"));
 
 			} // in try block
@@ -194,7 +194,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
 				}
 
 				completionCode = 2;
-				ta.TraceInfo(44, "completion notify fail");
+				runTrace.TraceInfo(44, "completion notify fail");
 			} //in catch
 			catch(System.Exception exp)
 			{
@@ -219,7 +219,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
 				}
 
 				completionCode = 2;
-				ta.TraceInfo(46, "completion notify fail");
+				runTrace.TraceInfo(46, "completion notify fail");
 			} //in catch
 			finally
 			{
@@ -229,7 +229,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
 				} 
 			} //in finally
 
-			ta.TraceExit(50, 0);
+			runTrace.TraceExit(50, 0);
 		} //in public Run
 
         /// <summary>
@@ -238,15 +238,15 @@ namespace IBM.Data.Tools.DatabaseTasks {
         /// <returns>ArrayList returned by the script execution</returns>
         public override ArrayList RunSync()
 	    {
-            tr.TraceEntry("RunSync", TraceLogger.TraceLevel.Verbose, 1, "TaskExecuteScript.cs", 10);
+            runSyncTrace.TraceEntry("RunSync", TraceLogger.TraceLevel.Verbose, 1, "TaskExecuteScript.cs", 10);
 		    
             ArrayList retValue = new ArrayList();
-            if (this.sp == null || this.sp.Length == 0)
+            if (this.script == null || this.script.Length == 0)
             {
-                tr.TraceExit(20, 0);
+                runSyncTrace.TraceExit(20, 0);
                 return retValue;
             }
-            string make_current_schema = null;
+            string setSchemaStatement = null;
             try
             {
                 this.DbConnection.Open();
@@ -254,22 +254,22 @@ namespace IBM.Data.Tools.DatabaseTasks {
                 {
                     if (DbConnection.PlatformName == DbPlatformName.ZOS)
                     {
-                        make_current_schema = "set current sqlid ='" + DbConnection.SchemaName.Replace("'", "''") + "';";
+                        setSchemaStatement = "set current sqlid ='" + DbConnection.SchemaName.Replace("'", "''") + "';";
                     }
                     else
                     {
-                        make_current_schema = "set current schema " + DbConnection.SchemaName + ";";
+                        setSchemaStatement = "set current schema " + DbConnection.SchemaName + ";";
                     }
                 }
 
                 base.BeginTransaction();
 
-                if (NameValidator.IsValid(DbConnection.SchemaName) && NameValidator.IsValid(make_current_schema))
+                if (NameValidator.IsValid(DbConnection.SchemaName) && NameValidator.IsValid(setSchemaStatement))
                 {
-                    DbConnection.ExecuteQuery(make_current_schema);
+                    DbConnection.ExecuteQuery(setSchemaStatement);
                 }
 
-                retValue = ExecuteScript(this.sp, this.config);
+                retValue = ExecuteScript(this.script, this.config);
 
                 CompleteTransaction(DbCommitRollback.Commit);
                 completionCode = 1;
@@ -321,7 +321,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
                 }
             } //in finally
 
-            tr.TraceExit(20, 0);
+            runSyncTrace.TraceExit(20, 0);
 		    return retValue;
 	    } //in public RunSync
 
@@ -334,7 +334,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
         {
             ArrayList retValue = new ArrayList();
             msgString = null;
-            if (this.sp == null || this.sp.Length == 0)
+            if (this.script == null || this.script.Length == 0)
             {
                 return retValue;
             }
@@ -355,7 +355,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
                     DbConnection.ExecuteQuery(DbConnection.BuildSetSchemaStatement(DbConnection.SchemaName));
                 }
 
-                retValue = ExecuteScript(this.sp, this.config);
+                retValue = ExecuteScript(this.script, this.config);
 
                 if (NameValidator.IsValid(DbConnection.SchemaName) && NameValidator.IsValid(saved_schema))
                 {

@@ -110,7 +110,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
                 command.CommandText = command.CommandText + " fetch first " + RuntimeSettings.MaxRows + " rows only";
             }
 
-            this.AddListener( (TaskListener) requestor );
+            this.AddListener( requestor );
         }
 
         public override void AddListener( TaskListener listener ) {
@@ -135,10 +135,10 @@ namespace IBM.Data.Tools.DatabaseTasks {
         override public void Run()
         {
             DataSet dataSet = null;
-            int rowCount;
+            int resultSetCount;
             XmlDocument xmlDoc;
             DB2Transaction trxn = null;
-            string[] dummy = { this.fullTableOrViewName };
+            string[] nameInserts = { this.fullTableOrViewName };
 
             try {
                 if ( this.Type == RunQuery ) {
@@ -146,20 +146,20 @@ namespace IBM.Data.Tools.DatabaseTasks {
                 } else {
 
                     if ( ObjType == ObjectType.Table ) {
-                        this.AddMessage( CNLS.loadString( "EditGrid_UpdatingTable", dummy ) );
+                        this.AddMessage( CNLS.loadString( "EditGrid_UpdatingTable", nameInserts ) );
                     } else if ( ObjType == ObjectType.View ) {
-                        this.AddMessage( CNLS.loadString( "EditGrid_UpdatingView", dummy ) );
+                        this.AddMessage( CNLS.loadString( "EditGrid_UpdatingView", nameInserts ) );
                     } else if ( ObjType == ObjectType.Query ) {
-                        this.AddMessage(CNLS.loadString("EditGrid_UpdatingDA", dummy));
+                        this.AddMessage(CNLS.loadString("EditGrid_UpdatingDA", nameInserts));
                     }
                 }
 
                 dataSet = new DataSet();
 
                 if ( this.Type == RunQuery ) {
-                    rowCount = GetResultSetCount( this.dataAdapter.SelectShape );
+                    resultSetCount = GetResultSetCount( this.dataAdapter.SelectShape );
 
-                    if ( rowCount > 1 ) {
+                    if ( resultSetCount > 1 ) {
                         this.dataAdapter.Fill( dataSet );
                     } else {
                         this.dataAdapter.Fill( dataSet, "NewDataSet" );
@@ -167,28 +167,26 @@ namespace IBM.Data.Tools.DatabaseTasks {
 
                     this.AddResultSet( dataSet );
 
-                    xmlDoc = new XmlDocument();
-
                     if ( dataSet != null &&
                          XmlConverter.IsWellFormed( dataSet.GetXml(), out xmlDoc ) &&
                          xmlDoc.DocumentElement.ChildNodes.Count != 0 ) {
 
                         if ( ObjType == ObjectType.Table ) {
-                            this.AddMessage( CNLS.loadString( "EditGrid_RetrieveTableSucceeded", dummy ) );
+                            this.AddMessage( CNLS.loadString( "EditGrid_RetrieveTableSucceeded", nameInserts ) );
                         } else if ( ObjType == ObjectType.View ) {
-                            this.AddMessage( CNLS.loadString( "EditGrid_RetrieveViewSucceeded", dummy ) );
+                            this.AddMessage( CNLS.loadString( "EditGrid_RetrieveViewSucceeded", nameInserts ) );
                         } else if ( ObjType == ObjectType.Query ) {
-                            this.AddMessage( CNLS.loadString( "EditGrid_RetrieveDASucceeded", dummy ) );
+                            this.AddMessage( CNLS.loadString( "EditGrid_RetrieveDASucceeded", nameInserts ) );
                         }
 
                     } else {
 
                         if ( ObjType == ObjectType.Table ) {
-                            this.AddMessage( CNLS.loadString( "EditGrid_NoRowsRetrievedForTable", dummy ) );
+                            this.AddMessage( CNLS.loadString( "EditGrid_NoRowsRetrievedForTable", nameInserts ) );
                         } else if ( ObjType == ObjectType.View ) {
-                            this.AddMessage( CNLS.loadString( "EditGrid_NoRowsRetrievedForView", dummy ) );
+                            this.AddMessage( CNLS.loadString( "EditGrid_NoRowsRetrievedForView", nameInserts ) );
                         } else if ( ObjType == ObjectType.Query ) {
-                            this.AddMessage( CNLS.loadString( "EditGrid_NoRowsRetrievedForDA", dummy ) );
+                            this.AddMessage( CNLS.loadString( "EditGrid_NoRowsRetrievedForDA", nameInserts ) );
                         }
                     }
 
@@ -212,11 +210,11 @@ namespace IBM.Data.Tools.DatabaseTasks {
                     }
 
                     if ( ObjType == ObjectType.Table ) {
-                        this.AddMessage( CNLS.loadString( "EditGrid_UpdateTableSucceeded", dummy ) );
+                        this.AddMessage( CNLS.loadString( "EditGrid_UpdateTableSucceeded", nameInserts ) );
                     } else if ( ObjType == ObjectType.View ) {
-                        this.AddMessage( CNLS.loadString( "EditGrid_UpdateViewSucceeded", dummy ) );
+                        this.AddMessage( CNLS.loadString( "EditGrid_UpdateViewSucceeded", nameInserts ) );
                     } else if ( ObjType == ObjectType.Query ) {
-                        this.AddMessage( CNLS.loadString( "EditGrid_UpdateDASucceeded", dummy ) );
+                        this.AddMessage( CNLS.loadString( "EditGrid_UpdateDASucceeded", nameInserts ) );
                     }
 
                     if ( trxn != null ) {
@@ -228,7 +226,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
 
             } catch ( DB2Exception e ) {
 
-                restoreTypesAfterFailure();
+                AddFailureMessage();
 
                 for ( int i = 0; i < e.Errors.Count; i++) {
                     this.AddMessage( i.ToString() + ": " + CNLS.loadString( "GeneralError" ) + ": " +
@@ -246,7 +244,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
             } catch ( Exception e ) {
                 string[] diagInserts = { e.Message };
 
-                restoreTypesAfterFailure();
+                AddFailureMessage();
                 this.AddMessage( CNLS.loadString( "GeneralErrorWindow", diagInserts ) );
                 this.completionCode = FinishedError;
 
@@ -285,10 +283,10 @@ namespace IBM.Data.Tools.DatabaseTasks {
         public override ArrayList GetMessages( out string failureDetailsString ) {
 
             DataSet			 dataSet = null;
-            int				 rowCount;
+            int				 resultSetCount;
             XmlDocument		 xmlDoc;
             DB2Transaction	 trxn = null;
-            string[]		 dummy = { this.fullTableOrViewName };
+            string[]		 nameInserts = { this.fullTableOrViewName };
             ArrayList		 resultSetList = new ArrayList();
 
             failureDetailsString = null;
@@ -299,19 +297,19 @@ namespace IBM.Data.Tools.DatabaseTasks {
                 } else {
 
                     if ( ObjType == ObjectType.Table ) {
-                        this.AddMessage( CNLS.loadString( "EditGrid_UpdatingTable", dummy ) );
+                        this.AddMessage( CNLS.loadString( "EditGrid_UpdatingTable", nameInserts ) );
                     } else if ( ObjType == ObjectType.View ) {
-                        this.AddMessage( CNLS.loadString( "EditGrid_UpdatingView", dummy ) );
+                        this.AddMessage( CNLS.loadString( "EditGrid_UpdatingView", nameInserts ) );
                     } else if ( ObjType == ObjectType.Query ) {
-                        this.AddMessage(CNLS.loadString("EditGrid_UpdatingDA", dummy));
+                        this.AddMessage(CNLS.loadString("EditGrid_UpdatingDA", nameInserts));
                     }
                 }
 
                 dataSet = new DataSet();
 
                 if ( this.Type == RunQuery ) {
-                    rowCount = GetResultSetCount( this.dataAdapter.SelectShape );
-                    if ( rowCount > 1 ) {
+                    resultSetCount = GetResultSetCount( this.dataAdapter.SelectShape );
+                    if ( resultSetCount > 1 ) {
                         this.dataAdapter.Fill( dataSet );
                     } else {
                         this.dataAdapter.Fill( dataSet, "NewDataSet" );
@@ -319,28 +317,26 @@ namespace IBM.Data.Tools.DatabaseTasks {
 
                     this.AddResultSet( dataSet );
 
-                    xmlDoc = new XmlDocument();
-
                     if ( dataSet != null &&
                          XmlConverter.IsWellFormed( dataSet.GetXml(), out xmlDoc ) &&
                          xmlDoc.DocumentElement.ChildNodes.Count != 0 ) {
 
                         if ( ObjType == ObjectType.Table ) {
-                            this.AddMessage( CNLS.loadString( "EditGrid_RetrieveTableSucceeded", dummy ) );
+                            this.AddMessage( CNLS.loadString( "EditGrid_RetrieveTableSucceeded", nameInserts ) );
                         } else if ( ObjType == ObjectType.View ) {
-                            this.AddMessage( CNLS.loadString( "EditGrid_RetrieveViewSucceeded", dummy ) );
+                            this.AddMessage( CNLS.loadString( "EditGrid_RetrieveViewSucceeded", nameInserts ) );
                         } else if ( ObjType == ObjectType.Query ) {
-                            this.AddMessage( CNLS.loadString( "EditGrid_RetrieveDASucceeded", dummy ) );
+                            this.AddMessage( CNLS.loadString( "EditGrid_RetrieveDASucceeded", nameInserts ) );
                         }
 
                     } else {
 
                         if ( ObjType == ObjectType.Table ) {
-                            this.AddMessage( CNLS.loadString( "EditGrid_NoRowsRetrievedForTable", dummy ) );
+                            this.AddMessage( CNLS.loadString( "EditGrid_NoRowsRetrievedForTable", nameInserts ) );
                         } else if ( ObjType == ObjectType.View ) {
-                            this.AddMessage( CNLS.loadString( "EditGrid_NoRowsRetrievedForView", dummy ) );
+                            this.AddMessage( CNLS.loadString( "EditGrid_NoRowsRetrievedForView", nameInserts ) );
                         } else if ( ObjType == ObjectType.Query ) {
-                            this.AddMessage( CNLS.loadString( "EditGrid_NoRowsRetrievedForDA", dummy ) );
+                            this.AddMessage( CNLS.loadString( "EditGrid_NoRowsRetrievedForDA", nameInserts ) );
                         }
                     }
 
@@ -364,11 +360,11 @@ namespace IBM.Data.Tools.DatabaseTasks {
                     }
 
                     if ( ObjType == ObjectType.Table ) {
-                        this.AddMessage( CNLS.loadString( "EditGrid_UpdateTableSucceeded", dummy ) );
+                        this.AddMessage( CNLS.loadString( "EditGrid_UpdateTableSucceeded", nameInserts ) );
                     } else if ( ObjType == ObjectType.View ) {
-                        this.AddMessage( CNLS.loadString( "EditGrid_UpdateViewSucceeded", dummy ) );
+                        this.AddMessage( CNLS.loadString( "EditGrid_UpdateViewSucceeded", nameInserts ) );
                     } else if ( ObjType == ObjectType.Query ) {
-                        this.AddMessage( CNLS.loadString( "EditGrid_UpdateDASucceeded", dummy ) );
+                        this.AddMessage( CNLS.loadString( "EditGrid_UpdateDASucceeded", nameInserts ) );
                     }
 
                     if ( trxn != null ) {
@@ -380,7 +376,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
 
             } catch ( DB2Exception e ) {
 
-                restoreTypesAfterFailure();
+                AddFailureMessage();
                 failureDetailsString = "";
 
                 for ( int i = 0; i < e.Errors.Count; i++) {
@@ -401,7 +397,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
                 string[] diagInserts = { e.Message };
 
                 failureDetailsString = e.Message;
-                restoreTypesAfterFailure();
+                AddFailureMessage();
                 this.AddMessage( CNLS.loadString( "GeneralErrorWindow", diagInserts ) );
                 this.completionCode = FinishedError;
 
@@ -423,20 +419,20 @@ namespace IBM.Data.Tools.DatabaseTasks {
 
         }
 
-        private void restoreTypesAfterFailure() {
+        private void AddFailureMessage() {
 
-            string[] dummy = { this.fullTableOrViewName };
+            string[] nameInserts = { this.fullTableOrViewName };
 
             if ( this.Type == RunQuery ) {
 
                 if ( this.ObjType == ObjectType.Table ) {
-                    this.AddMessage( CNLS.loadString( "EditGrid_RetrieveTableFailed", dummy ) );
+                    this.AddMessage( CNLS.loadString( "EditGrid_RetrieveTableFailed", nameInserts ) );
 
                 } else if ( this.ObjType == ObjectType.View ) {
-                    this.AddMessage( CNLS.loadString( "EditGrid_RetrieveViewFailed", dummy ) );
+                    this.AddMessage( CNLS.loadString( "EditGrid_RetrieveViewFailed", nameInserts ) );
 
                 } else if ( this.ObjType == ObjectType.Query ) {
-                    this.AddMessage( CNLS.loadString( "EditGrid_RetrieveDAFailed", dummy ) );
+                    this.AddMessage( CNLS.loadString( "EditGrid_RetrieveDAFailed", nameInserts ) );
                 }
 
             } else {
@@ -444,13 +440,13 @@ namespace IBM.Data.Tools.DatabaseTasks {
                 if ( this.Type == RunUpdate ) {
 
                     if ( this.ObjType == ObjectType.Table ) {
-                        this.AddMessage( CNLS.loadString( "EditGrid_UpdateTableFailed", dummy ) );
+                        this.AddMessage( CNLS.loadString( "EditGrid_UpdateTableFailed", nameInserts ) );
 
                     } else if ( this.ObjType == ObjectType.View ) {
-                        this.AddMessage( CNLS.loadString( "EditGrid_UpdateViewFailed", dummy ) );
+                        this.AddMessage( CNLS.loadString( "EditGrid_UpdateViewFailed", nameInserts ) );
 
                     } else if ( this.ObjType == ObjectType.Query ) {
-                        this.AddMessage( CNLS.loadString( "EditGrid_UpdateDAFailed", dummy ) );
+                        this.AddMessage( CNLS.loadString( "EditGrid_UpdateDAFailed", nameInserts ) );
                     }
 
                 }

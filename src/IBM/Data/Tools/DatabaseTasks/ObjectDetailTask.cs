@@ -20,7 +20,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 		#region Class ConnName Property
 		internal void Initialize(CatalogOptions options)
 		{
-			if ((object) options != null)
+			if (options != null)
 			{
 				connName = options.GetConnectionName();
 			}

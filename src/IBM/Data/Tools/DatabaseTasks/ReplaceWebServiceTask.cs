@@ -32,17 +32,17 @@ namespace IBM.Data.Tools.DatabaseTasks
 		Description:        Constructor
 		--------------------------------------------------------------------------------*/
 		public ReplaceWebServiceTask(string wsservicename, string wscontent, string groupname, CatalogOptions catalogOptions,
-			ScriptSettings spDescriptor, TaskFactory taskFactory, TaskRequestor taskRequestor, TaskManager taskManager, int aUDbType)
-			: base("db2eas.replacedadxwebservice", ObjectType.DeployADXWebService, spDescriptor, taskFactory, taskRequestor, taskManager, aUDbType)
+			ScriptSettings spDescriptor, TaskFactory taskFactory, TaskRequestor taskRequestor, TaskManager taskManager, int kind)
+			: base("db2eas.replacedadxwebservice", ObjectType.DeployADXWebService, spDescriptor, taskFactory, taskRequestor, taskManager, kind)
 		{
 			//global variables setings.
 			Command = spDescriptor;
 			Command.Parms = new ArrayList();
 			AddFileParameters(wsservicename, wscontent, groupname);
 
-            DB2Parameter ouputParm = new DB2Parameter("url", DB2Type.VarChar, 512);
-			ouputParm.Direction = ParameterDirection.Output;
-			Command.Parms.Add(ouputParm);
+            DB2Parameter urlParm = new DB2Parameter("url", DB2Type.VarChar, 512);
+			urlParm.Direction = ParameterDirection.Output;
+			Command.Parms.Add(urlParm);
 
 			DB2Parameter outputParm = new DB2Parameter("outmsg", DB2Type.VarChar, 250);
 			outputParm.Direction = ParameterDirection.Output;
@@ -61,8 +61,8 @@ namespace IBM.Data.Tools.DatabaseTasks
 		--------------------------------------------------------------------------------*/
         public ReplaceWebServiceTask(string wsservicename, string wscontent, string groupname, string projectUser, string projectPassword,
 			CatalogOptions catalogOptions, ScriptSettings spDescriptor, TaskFactory taskFactory, TaskRequestor taskRequestor,
-			TaskManager taskManager, int aUDbType)
-			: base("db2eas.replacedadxwebservice", ObjectType.DeployADXWebService, spDescriptor, taskFactory, taskRequestor, taskManager, aUDbType)
+			TaskManager taskManager, int kind)
+			: base("db2eas.replacedadxwebservice", ObjectType.DeployADXWebService, spDescriptor, taskFactory, taskRequestor, taskManager, kind)
 		{
 			//global variables settings.
 			Command = spDescriptor;
@@ -82,9 +82,9 @@ namespace IBM.Data.Tools.DatabaseTasks
 				Command.Parms.Add(inputParm);
 			}
 
-            DB2Parameter ouputParm = new DB2Parameter("url", DB2Type.VarChar, 512);
-            ouputParm.Direction = ParameterDirection.Output;
-            Command.Parms.Add(ouputParm);
+            DB2Parameter urlParm = new DB2Parameter("url", DB2Type.VarChar, 512);
+            urlParm.Direction = ParameterDirection.Output;
+            Command.Parms.Add(urlParm);
 
             DB2Parameter outputParm = new DB2Parameter("outmsg", DB2Type.VarChar, 250);
             outputParm.Direction = ParameterDirection.Output;
@@ -115,10 +115,10 @@ namespace IBM.Data.Tools.DatabaseTasks
 			grp.Value = groupname;
 			Command.Parms.Add(grp);
 
-			DB2Parameter filename = new DB2Parameter("filename", DB2Type.VarChar, 100);
-			filename.Direction = ParameterDirection.Input;
-			filename.Value = wsservicename;
-			Command.Parms.Add(filename);
+			DB2Parameter filenameParm = new DB2Parameter("filename", DB2Type.VarChar, 100);
+			filenameParm.Direction = ParameterDirection.Input;
+			filenameParm.Value = wsservicename;
+			Command.Parms.Add(filenameParm);
 
 			DB2Parameter cont = new DB2Parameter("content", DB2Type.Clob, 1048576);
 			cont.Direction = ParameterDirection.Input;

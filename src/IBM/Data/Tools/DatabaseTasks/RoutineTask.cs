@@ -25,7 +25,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 
         // standard constructor for GUI use
         public RoutineTask(string routineName, ObjectType routineType, ScriptSettings request, TaskFactory factory, TaskRequestor requestor,
-            TaskManager manager, int taskId) : base(factory, requestor, manager, taskId)
+            TaskManager manager, int kind) : base(factory, requestor, manager, kind)
         {
             RoutineName = routineName;
             RoutineType = routineType;
@@ -285,21 +285,19 @@ namespace IBM.Data.Tools.DatabaseTasks
         public ArrayList FetchResults()
         {
             ArrayList rl = null;
-            string s = null;
+            string sql = null;
             DataSet ds = null;
-            ObjectType t;
-            ArrayList l = NameFormatter.SplitQualifiedName(RoutineName);
+            ArrayList nameParts = NameFormatter.SplitQualifiedName(RoutineName);
 
-            if (null != l && 2 == l.Count)
+            if (null != nameParts && 2 == nameParts.Count)
             {
-                AddMessage(CNLS.loadString("TaskExecutingRoutine", new string[] { NameFormatter.RemoveQuotes((string)l[0]) + "." + NameFormatter.RemoveQuotes((string)l[1]) }));
+                AddMessage(CNLS.loadString("TaskExecutingRoutine", new string[] { NameFormatter.RemoveQuotes((string)nameParts[0]) + "." + NameFormatter.RemoveQuotes((string)nameParts[1]) }));
             }
 
             rl = new ArrayList();
-            s = null;
+            sql = null;
             ds = null;
-            t = RoutineType;
-            switch (t)
+            switch (RoutineType)
             {
                 case ObjectType.SPROC:
                 {
@@ -317,11 +315,11 @@ namespace IBM.Data.Tools.DatabaseTasks
                 case ObjectType.TUDF:
                 {
                     // call as a table function
-                    s = "select * from table ("
+                    sql = "select * from table ("
                         + RoutineName + "(";
-                    AppendParameters(ref s);
-                    s += ") ) as z";
-                    ds = base.DbConnection.ExecuteSql(s, Request.Parms);
+                    AppendParameters(ref sql);
+                    sql += ") ) as z";
+                    ds = base.DbConnection.ExecuteSql(sql, Request.Parms);
                     if (null != ds)
                     {
                         rl.Add(ds);
@@ -338,18 +336,18 @@ namespace IBM.Data.Tools.DatabaseTasks
                         || base.DbConnection.PlatformName == DbPlatformName.ISeries)
                     {
                         // call with "select from dummy"
-                        s = "Select " + RoutineName + "(";
-                        AppendParameters(ref s);
-                        s += " ) from SYSIBM.SYSDUMMY1";
+                        sql = "Select " + RoutineName + "(";
+                        AppendParameters(ref sql);
+                        sql += " ) from SYSIBM.SYSDUMMY1";
                     }
                     else
                     {
                         // call with "values"
-                        s = "VALUES " + RoutineName + "(";
-                        AppendParameters(ref s);
-                        s += ")";
+                        sql = "VALUES " + RoutineName + "(";
+                        AppendParameters(ref sql);
+                        sql += ")";
                     }
-                    ds = base.DbConnection.ExecuteSql(s, Request.Parms);  // no cast to get scalar
+                    ds = base.DbConnection.ExecuteSql(sql, Request.Parms);  // no cast to get scalar
                     if (null != ds)
                     {
                         rl.Add(ds);
@@ -370,7 +368,7 @@ namespace IBM.Data.Tools.DatabaseTasks
         }
 
         // return execSql string
-        private void AppendParameters(ref string s)
+        private void AppendParameters(ref string sql)
         {
             if (null == Request.Parms)
                 return;
@@ -386,7 +384,7 @@ namespace IBM.Data.Tools.DatabaseTasks
                         continue;
 
                     if (!firstParm)
-                        s += ",";
+                        sql += ",";
                     firstParm = false;
 
                     string typeName = DB2TypeNames.GetTypeName(p.DB2Type);
@@ -402,12 +400,12 @@ namespace IBM.Data.Tools.DatabaseTasks
                         case DB2Type.Decimal:
                         case DB2Type.Numeric:
                         {
-                            s += typeName + "(" + NumericLiteral(p.Value) + ")";
+                            sql += typeName + "(" + NumericLiteral(p.Value) + ")";
                             break;
                         }
                         default:
                         {
-                            s += typeName + "('" + p.Value.ToString().Replace("'", "''") + "')";
+                            sql += typeName + "('" + p.Value.ToString().Replace("'", "''") + "')";
                             break;
                         }
                     }

@@ -35,7 +35,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
 				this.serverName=serverName;
 			}
 
-			AddListener((TaskListener)requestor);
+			AddListener(requestor);
 		}
 
 		public override void AddListener(TaskListener listener)

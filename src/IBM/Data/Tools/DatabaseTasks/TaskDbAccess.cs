@@ -302,8 +302,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 
 		public GridEditor CreateDataSetTask(DB2DataAdapter A_oAdapter, DataSet A_oDataSet, ObjectType A_oObjectType, string A_sSchemaName, string A_sObjectName, object A_oTag, TaskStage A_oStage, QueryOptions A_oQueryOptions, TaskRequestor A_oRequestor, TaskManager A_oManager)
 		{
-			GridEditor return_value = new GridEditor(A_oAdapter, A_oDataSet, A_oObjectType, A_sSchemaName, A_sObjectName, A_oTag, A_oQueryOptions, this, A_oRequestor, A_oManager, (int)A_oStage);
-			return return_value;
+			return new GridEditor(A_oAdapter, A_oDataSet, A_oObjectType, A_sSchemaName, A_sObjectName, A_oTag, A_oQueryOptions, this, A_oRequestor, A_oManager, (int)A_oStage);
 		}
 
 		public DbObjectTask CreateObjectTaskWithXml(ObjectType A_oObjectType, string A_sSchemaName, string A_sObjectName, string A_sSpecificName, TaskRequestor A_oRequestor, TaskManager A_oManager, CatalogOptions A_oOptions)
@@ -330,14 +329,12 @@ namespace IBM.Data.Tools.DatabaseTasks
 
 		public DatabaseTask CreateDatabaseTask(string A_sName, TaskRequestor A_oRequestor, TaskManager A_oManager)
 		{
-			DatabaseTask return_value = new DatabaseTask(A_sName, this, A_oRequestor, A_oManager, 12);
-			return return_value;
+			return new DatabaseTask(A_sName, this, A_oRequestor, A_oManager, DatabaseTask.CreateDatabaseType);
 		}
 
 		public DatabaseTask CreateDatabaseTaskVariant(string A_sName, TaskRequestor A_oRequestor, TaskManager A_oManager)
 		{
-			DatabaseTask return_value = new DatabaseTask(A_sName, this, A_oRequestor, A_oManager, 13);
-			return return_value;
+			return new DatabaseTask(A_sName, this, A_oRequestor, A_oManager, DatabaseTask.DropDatabaseType);
 		}
 
 		public CreateScriptTask CreateTableTaskWithColumns(ObjectType A_oObjectType, string A_sSchemaName, string A_sObjectName, TaskRequestor A_oRequestor, TaskManager A_oManager, CatalogOptions A_oOptions, string A_sValue1, string A_sValue2, string A_sValue3)
@@ -362,8 +359,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 
 		public ServerEnumerationTask CreateIndexTask(int A_iKind, string A_sName, TaskRequestor A_oRequestor, TaskManager A_oManager)
 		{
-			ServerEnumerationTask return_value = new ServerEnumerationTask(A_iKind, A_sName, this, A_oRequestor, A_oManager, 5);
-			return return_value;
+			return new ServerEnumerationTask(A_iKind, A_sName, this, A_oRequestor, A_oManager, 5);
 		}
 
 		public DbTableTask CreateBindTask(ObjectType A_oObjectType, string A_sSchemaName, string A_sObjectName, TaskRequestor A_oRequestor, TaskManager A_oManager, CatalogOptions A_oOptions)

@@ -53,16 +53,16 @@ namespace IBM.Data.Tools.DatabaseTasks
 		/// Creates the task with an explicit command timeout.
 		/// </summary>
 		/// <exclude />
-		public TaskExecuteRoutine(string sObjectName, SessionSettings rm, int dbCmdTimeoutSecs, TaskFactory task, TaskRequestor requestor, TaskManager taskManager, int maxRecs, DebuggingSettings debugSet):base(task, requestor, taskManager, maxRecs)
+		public TaskExecuteRoutine(string sObjectName, SessionSettings runtimeSettings, int dbCmdTimeoutSecs, TaskFactory factory, TaskRequestor requestor, TaskManager taskManager, int kind, DebuggingSettings debugSet):base(factory, requestor, taskManager, kind)
 		{
 			RoutineName = sObjectName;
 			RoutineObjectType = ObjectType.ExecuteRoutine;
 
-			this.RuntimeSettings = rm;
+			this.RuntimeSettings = runtimeSettings;
 			this.debugSettings = debugSet;
 			this.dbCmdTimeoutSecs_ = dbCmdTimeoutSecs;
 
-			this.AddListener((TaskListener)requestor);
+			this.AddListener(requestor);
 
 			commandSource = CommandBuilderFactory.CreateCommandBuilder(debugSet);
 			setSessionCommand    = commandSource.CreateSetSessionCommand();
@@ -75,19 +75,19 @@ namespace IBM.Data.Tools.DatabaseTasks
 		/// Creates the task with the configured command timeout.
 		/// </summary>
 		/// <exclude />
-		public TaskExecuteRoutine(string sObjectName, SessionSettings rm, TaskFactory task, TaskRequestor requestor, TaskManager taskManager, int maxRecs, DebuggingSettings debugSet):base( task, requestor, taskManager, maxRecs)
+		public TaskExecuteRoutine(string sObjectName, SessionSettings runtimeSettings, TaskFactory factory, TaskRequestor requestor, TaskManager taskManager, int kind, DebuggingSettings debugSet):base( factory, requestor, taskManager, kind)
 		{
 			RoutineName = sObjectName;
 			RoutineObjectType = ObjectType.ExecuteRoutine;
 
-			this.RuntimeSettings = rm;
+			this.RuntimeSettings = runtimeSettings;
 			this.debugSettings = debugSet;
 
 			int timeout = 30;
 			DbConfig.GetCommandTimeout(out timeout);
 			dbCmdTimeoutSecs_ = timeout;
 
-			this.AddListener((TaskListener)requestor);
+			this.AddListener(requestor);
 
 			commandSource = CommandBuilderFactory.CreateCommandBuilder(debugSet);
 			setSessionCommand    = commandSource.CreateSetSessionCommand();
@@ -169,8 +169,8 @@ namespace IBM.Data.Tools.DatabaseTasks
 			}
 			catch (Exception ex)
 			{
-				string[] s = {ex.Message};
-				AddMessage(CNLS.loadString("GeneralErrorWindow", s));
+				string[] args = {ex.Message};
+				AddMessage(CNLS.loadString("GeneralErrorWindow", args));
 				completionCode = CompletionError;
 				Complete(CompletionError);
 			}

@@ -18,11 +18,11 @@ namespace IBM.Data.Tools.DatabaseTasks
 		public string url;
 		private static TraceLogger traceLogger = new TraceLogger();
 
-		public UpdatePasswordTask(string group, string password, CatalogOptions options, ScriptSettings scriptSettings, TaskFactory factory, TaskRequestor requestor, TaskManager manager, int taskId) : base("db2eas.updatepassword", ObjectType.spUpdatePassword, scriptSettings, factory, requestor, manager, taskId)
+		public UpdatePasswordTask(string group, string password, CatalogOptions options, ScriptSettings scriptSettings, TaskFactory factory, TaskRequestor requestor, TaskManager manager, int kind) : base("db2eas.updatepassword", ObjectType.spUpdatePassword, scriptSettings, factory, requestor, manager, kind)
 		{
 			this.settings = scriptSettings;
 			settings.Parms = new System.Collections.ArrayList();
-			this.ExecuteScript(group, password);
+			this.AddPasswordParameters(group, password);
 			DB2Parameter parameter = new DB2Parameter("outmsg", DB2Type.VarChar, 250);
 			parameter.Direction = ParameterDirection.Output;
 			settings.Parms.Add(parameter);
@@ -32,11 +32,11 @@ namespace IBM.Data.Tools.DatabaseTasks
 			this.DisplayGrid = false;
 		}
 
-		public UpdatePasswordTask(string group, string password, string userId, string userPassword, CatalogOptions options, ScriptSettings scriptSettings, TaskFactory factory, TaskRequestor requestor, TaskManager manager, int taskId) : base("db2eas.updatepassword", ObjectType.spUpdatePassword, scriptSettings, factory, requestor, manager, taskId)
+		public UpdatePasswordTask(string group, string password, string userId, string userPassword, CatalogOptions options, ScriptSettings scriptSettings, TaskFactory factory, TaskRequestor requestor, TaskManager manager, int kind) : base("db2eas.updatepassword", ObjectType.spUpdatePassword, scriptSettings, factory, requestor, manager, kind)
 		{
 			this.settings = scriptSettings;
 			settings.Parms = new System.Collections.ArrayList();
-			this.ExecuteScript(group, password);
+			this.AddPasswordParameters(group, password);
 			DB2Parameter parameter = null;
 			if (NameValidator.IsValid(userId) && NameValidator.IsValid(userPassword))
 			{
@@ -61,7 +61,7 @@ namespace IBM.Data.Tools.DatabaseTasks
 			this.DisplayGrid = false;
 		}
 
-		internal void ExecuteScript(string group, string password)
+		internal void AddPasswordParameters(string group, string password)
 		{
 			DB2Parameter parameter = new DB2Parameter("group", DB2Type.VarChar, 50);
 			parameter.Direction = ParameterDirection.Input;
@@ -95,14 +95,14 @@ namespace IBM.Data.Tools.DatabaseTasks
 			string baseTypeName = listener.GetType().BaseType.ToString();
 			if (string.Compare(baseTypeName, "IBM.Data.Tools.TaskFramework.TaskRequestor", false) != 0)
 			{
-				base.TaskCompletedEvent = (DbTask.TaskCompletedEventHandler)Delegate.Combine(base.TaskCompletedEvent, new DbTask.TaskCompletedEventHandler(listener.OnTaskCompleted));
-				base.ResultSetEvent = (DbTask.ResultSetEventHandler)Delegate.Combine(base.ResultSetEvent, new DbTask.ResultSetEventHandler(listener.OnResultSet));
-				base.MessageEvent = (DbTask.MessageEventHandler)Delegate.Combine(base.MessageEvent, new DbTask.MessageEventHandler(listener.OnMessage));
+				TaskCompletedEvent += new TaskCompletedEventHandler(listener.OnTaskCompleted);
+				ResultSetEvent += new ResultSetEventHandler(listener.OnResultSet);
+				MessageEvent += new MessageEventHandler(listener.OnMessage);
 			}
 			else
 			{
-				base.TaskCompletedEvent = (DbTask.TaskCompletedEventHandler)Delegate.Combine(base.TaskCompletedEvent, new DbTask.TaskCompletedEventHandler(listener.OnTaskCompleted));
-				base.ResultSetEvent = (DbTask.ResultSetEventHandler)Delegate.Combine(base.ResultSetEvent, new DbTask.ResultSetEventHandler(listener.OnResultSet));
+				TaskCompletedEvent += new TaskCompletedEventHandler(listener.OnTaskCompleted);
+				ResultSetEvent += new ResultSetEventHandler(listener.OnResultSet);
 			}
 		}
 
