@@ -245,21 +245,21 @@ namespace IBM.Data.Tools.Commands
 
         private static string NormalizeValue(string value)
         {
-            string text = value;
-            if (text.Length > 0 && text[0] == '"' && text[text.Length - 1] == '"')
+            string normalized = value;
+            if (normalized.Length > 0 && normalized[0] == '"' && normalized[normalized.Length - 1] == '"')
             {
-                text = text.Substring(1);
-                if (text.Length != 0)
+                normalized = normalized.Substring(1);
+                if (normalized.Length != 0)
                 {
-                    text = text.Substring(0, text.Length - 1);
+                    normalized = normalized.Substring(0, normalized.Length - 1);
                 }
             }
             else
             {
-                text = text.ToUpper();
+                normalized = normalized.ToUpper();
             }
 
-            return EscapeLiteral(text);
+            return EscapeLiteral(normalized);
         }
 
         private static string EscapeLiteral(string value)
@@ -307,25 +307,25 @@ namespace IBM.Data.Tools.Commands
         {
             IdentifierHelper.Normalize(ref schema);
             IdentifierHelper.Normalize(ref name);
-            string text = this.BuildNameClause(objectType, schema, name);
-            if (text == null)
+            string whereClause = this.BuildNameClause(objectType, schema, name);
+            if (whereClause == null)
             {
                 return null;
             }
 
-            return this.BuildListQuery(objectType, text);
+            return this.BuildListQuery(objectType, whereClause);
         }
 
         public override string BuildSelectStatement(ObjectType objectType, FilterCriteria criteria)
         {
-            string text = this.BuildFilterClause(objectType, criteria);
-            return this.BuildListQuery(objectType, text);
+            string whereClause = this.BuildFilterClause(objectType, criteria);
+            return this.BuildListQuery(objectType, whereClause);
         }
 
         private string BuildListQuery(ObjectType objectType, string filter)
         {
             string condition = null;
-            string text = null;
+            string query = null;
             if (filter == null)
             {
                 filter = "";
@@ -343,11 +343,11 @@ namespace IBM.Data.Tools.Commands
                         condition = filter + " AND TABLE_TYPE IN ('TABLE','SYSTEM TABLE') ";
                     }
 
-                    text = "SELECT TABLE_CAT, TABLE_SCHEM as TABSCHEMA, TABLE_NAME as TABNAME, CASE TABLE_TYPE WHEN 'NICKNAME' THEN 'SYNONYM' ELSE TABLE_TYPE END as TYPE, REMARKS  FROM SYSIBM.SQLTABLES ";
+                    query = "SELECT TABLE_CAT, TABLE_SCHEM as TABSCHEMA, TABLE_NAME as TABNAME, CASE TABLE_TYPE WHEN 'NICKNAME' THEN 'SYNONYM' ELSE TABLE_TYPE END as TYPE, REMARKS  FROM SYSIBM.SQLTABLES ";
                     condition = condition.Replace("TABSCHEMA", "TABLE_SCHEM");
                     condition = condition.Replace("TABNAME", "TABLE_NAME");
-                    text += condition;
-                    text += " ORDER BY TABNAME, TABSCHEMA";
+                    query += condition;
+                    query += " ORDER BY TABNAME, TABSCHEMA";
                     break;
                 case ObjectType.View:
                     if (filter.Length == 0)
@@ -359,36 +359,36 @@ namespace IBM.Data.Tools.Commands
                         condition = filter + " AND TYPE IN ('V') ";
                     }
 
-                    text = "SELECT distinct TABSCHEMA, TABNAME, TYPE, REMARKS FROM (SELECT TABLE_OWNER AS TABSCHEMA, TABLE_NAME AS TABNAME, TABLE_TYPE AS TYPE, LONG_COMMENT AS REMARKS FROM QSYS2.SYSTABLES) AS TEMP ";
-                    text += condition;
-                    text += " ORDER BY TABNAME, TABSCHEMA";
+                    query = "SELECT distinct TABSCHEMA, TABNAME, TYPE, REMARKS FROM (SELECT TABLE_OWNER AS TABSCHEMA, TABLE_NAME AS TABNAME, TABLE_TYPE AS TYPE, LONG_COMMENT AS REMARKS FROM QSYS2.SYSTABLES) AS TEMP ";
+                    query += condition;
+                    query += " ORDER BY TABNAME, TABSCHEMA";
                     break;
                 case ObjectType.Trigger:
-                    text = "SELECT TRIGSCHEMA, TRIGNAME, TABSCHEMA, TABNAME, TRIGTIME, TRIGEVENT, GRANULARITY, TEXT, REMARKS FROM (SELECT TRIGGER_SCHEMA AS TRIGSCHEMA, TRIGGER_NAME AS TRIGNAME, EVENT_OBJECT_SCHEMA AS TABSCHEMA, EVENT_OBJECT_TABLE AS TABNAME, ACTION_TIMING AS TRIGTIME, EVENT_MANIPULATION AS TRIGEVENT, ACTION_ORIENTATION AS GRANULARITY, ACTION_STATEMENT AS TEXT, LONG_COMMENT AS REMARKS FROM QSYS2.SYSTRIGGERS) AS TEMP ";
-                    text += filter;
+                    query = "SELECT TRIGSCHEMA, TRIGNAME, TABSCHEMA, TABNAME, TRIGTIME, TRIGEVENT, GRANULARITY, TEXT, REMARKS FROM (SELECT TRIGGER_SCHEMA AS TRIGSCHEMA, TRIGGER_NAME AS TRIGNAME, EVENT_OBJECT_SCHEMA AS TABSCHEMA, EVENT_OBJECT_TABLE AS TABNAME, ACTION_TIMING AS TRIGTIME, EVENT_MANIPULATION AS TRIGEVENT, ACTION_ORIENTATION AS GRANULARITY, ACTION_STATEMENT AS TEXT, LONG_COMMENT AS REMARKS FROM QSYS2.SYSTRIGGERS) AS TEMP ";
+                    query += filter;
                     break;
                 case ObjectType.Index:
-                    text = "select NAME, CREATOR, TBNAME, TBCREATOR, TBDBNAME, UNIQUERULE, COLCOUNT,DBNAME, SYS_IXNAME, SYS_IDNAME, SYS_TNAME from sysindexes ";
-                    text += filter;
+                    query = "select NAME, CREATOR, TBNAME, TBCREATOR, TBDBNAME, UNIQUERULE, COLCOUNT,DBNAME, SYS_IXNAME, SYS_IDNAME, SYS_TNAME from sysindexes ";
+                    query += filter;
                     break;
                 case ObjectType.Procedure:
-                    text = "SELECT PROCSCHEMA, PROCNAME, SPECIFICNAME, DEFINER, PARM_COUNT, DETERMINISTIC, LANGUAGE, IMPLEMENTATION, PARM_STYLE, CASE CONTAINS_SQL WHEN 'NONE' THEN 'N' WHEN 'CONTAINS' THEN 'C' WHEN 'READS' THEN 'R' WHEN 'MODIFIES' THEN 'M' END, RESULT_SETS, REMARKS FROM (SELECT ROUTINE_SCHEMA AS PROCSCHEMA, ROUTINE_NAME AS PROCNAME, SPECIFIC_NAME AS SPECIFICNAME, ROUTINE_DEFINER AS DEFINER, IN_PARMS + OUT_PARMS + INOUT_PARMS AS PARM_COUNT, IS_DETERMINISTIC AS DETERMINISTIC, EXTERNAL_LANGUAGE AS LANGUAGE, EXTERNAL_NAME AS IMPLEMENTATION, PARAMETER_STYLE AS PARM_STYLE, SQL_DATA_ACCESS AS CONTAINS_SQL, RESULT_SETS, LONG_COMMENT AS REMARKS FROM QSYS2.SYSPROCS) AS TEMP ";
-                    text += filter;
-                    text += " ORDER BY PROCNAME, PROCSCHEMA";
+                    query = "SELECT PROCSCHEMA, PROCNAME, SPECIFICNAME, DEFINER, PARM_COUNT, DETERMINISTIC, LANGUAGE, IMPLEMENTATION, PARM_STYLE, CASE CONTAINS_SQL WHEN 'NONE' THEN 'N' WHEN 'CONTAINS' THEN 'C' WHEN 'READS' THEN 'R' WHEN 'MODIFIES' THEN 'M' END, RESULT_SETS, REMARKS FROM (SELECT ROUTINE_SCHEMA AS PROCSCHEMA, ROUTINE_NAME AS PROCNAME, SPECIFIC_NAME AS SPECIFICNAME, ROUTINE_DEFINER AS DEFINER, IN_PARMS + OUT_PARMS + INOUT_PARMS AS PARM_COUNT, IS_DETERMINISTIC AS DETERMINISTIC, EXTERNAL_LANGUAGE AS LANGUAGE, EXTERNAL_NAME AS IMPLEMENTATION, PARAMETER_STYLE AS PARM_STYLE, SQL_DATA_ACCESS AS CONTAINS_SQL, RESULT_SETS, LONG_COMMENT AS REMARKS FROM QSYS2.SYSPROCS) AS TEMP ";
+                    query += filter;
+                    query += " ORDER BY PROCNAME, PROCSCHEMA";
                     break;
                 case ObjectType.Function:
-                    text = "SELECT FUNCSCHEMA, FUNCNAME, SPECIFICNAME, DEFINER, ORIGIN, TYPE, PARM_COUNT, CASE CONTAINS_SQL WHEN 'NONE' THEN 'N' WHEN 'CONTAINS' THEN 'C' WHEN 'READS' THEN 'R' WHEN 'MODIFIES' THEN 'M' END, LANGUAGE, IMPLEMENTATION, DETERMINISTIC, PARM_STYLE, NULLCALL, FINAL_CALL, SCRATCHPAD, DBINFO, EXTERNAL_ACTION, RESULT_COLS, PARALLELIZABLE, REMARKS FROM (SELECT ROUTINE_SCHEMA AS FUNCSCHEMA, ROUTINE_NAME AS FUNCNAME, SPECIFIC_NAME AS SPECIFICNAME, ROUTINE_DEFINER AS DEFINER, FUNCTION_ORIGIN AS ORIGIN, FUNCTION_TYPE AS TYPE, IN_PARMS + NUMBER_OF_RESULTS AS PARM_COUNT, SQL_DATA_ACCESS AS CONTAINS_SQL, EXTERNAL_LANGUAGE AS LANGUAGE, EXTERNAL_NAME AS IMPLEMENTATION, IS_DETERMINISTIC AS DETERMINISTIC, PARAMETER_STYLE AS PARM_STYLE, IS_NULL_CALL AS NULLCALL, FINAL_CALL, SCRATCH_PAD AS SCRATCHPAD, DBINFO, EXTERNAL_ACTION, NUMBER_OF_RESULTS AS RESULT_COLS, PARALLELIZABLE, LONG_COMMENT AS REMARKS FROM QSYS2.SYSFUNCS) AS TEMP ";
-                    text += filter;
-                    text += " ORDER BY FUNCNAME, FUNCSCHEMA";
+                    query = "SELECT FUNCSCHEMA, FUNCNAME, SPECIFICNAME, DEFINER, ORIGIN, TYPE, PARM_COUNT, CASE CONTAINS_SQL WHEN 'NONE' THEN 'N' WHEN 'CONTAINS' THEN 'C' WHEN 'READS' THEN 'R' WHEN 'MODIFIES' THEN 'M' END, LANGUAGE, IMPLEMENTATION, DETERMINISTIC, PARM_STYLE, NULLCALL, FINAL_CALL, SCRATCHPAD, DBINFO, EXTERNAL_ACTION, RESULT_COLS, PARALLELIZABLE, REMARKS FROM (SELECT ROUTINE_SCHEMA AS FUNCSCHEMA, ROUTINE_NAME AS FUNCNAME, SPECIFIC_NAME AS SPECIFICNAME, ROUTINE_DEFINER AS DEFINER, FUNCTION_ORIGIN AS ORIGIN, FUNCTION_TYPE AS TYPE, IN_PARMS + NUMBER_OF_RESULTS AS PARM_COUNT, SQL_DATA_ACCESS AS CONTAINS_SQL, EXTERNAL_LANGUAGE AS LANGUAGE, EXTERNAL_NAME AS IMPLEMENTATION, IS_DETERMINISTIC AS DETERMINISTIC, PARAMETER_STYLE AS PARM_STYLE, IS_NULL_CALL AS NULLCALL, FINAL_CALL, SCRATCH_PAD AS SCRATCHPAD, DBINFO, EXTERNAL_ACTION, NUMBER_OF_RESULTS AS RESULT_COLS, PARALLELIZABLE, LONG_COMMENT AS REMARKS FROM QSYS2.SYSFUNCS) AS TEMP ";
+                    query += filter;
+                    query += " ORDER BY FUNCNAME, FUNCSCHEMA";
                     break;
             }
 
-            return text;
+            return query;
         }
 
         private string BuildNameClause(ObjectType objectType, string schema, string name)
         {
-            string text = "where";
+            string clause = "where";
             string nameColumn = null;
             string schemaColumn = null;
             switch (objectType)
@@ -419,37 +419,37 @@ namespace IBM.Data.Tools.Commands
                     break;
             }
 
-            text = text + " " + schemaColumn + "='" + EscapeLiteral(schema) + "'";
-            text = text + " AND " + nameColumn + "='" + EscapeLiteral(name) + "'";
-            return text;
+            clause = clause + " " + schemaColumn + "='" + EscapeLiteral(schema) + "'";
+            clause = clause + " AND " + nameColumn + "='" + EscapeLiteral(name) + "'";
+            return clause;
         }
 
         public override string BuildObjectStatement(ObjectType objectType, FilterCriteria criteria)
         {
-            string text = null;
+            string whereClause = null;
             if (objectType == ObjectType.Procedure || objectType == ObjectType.Function)
             {
-                text = this.BuildRoutineFilterClause(objectType, criteria);
+                whereClause = this.BuildRoutineFilterClause(objectType, criteria);
             }
             else
             {
-                text = this.BuildFilterClause(objectType, criteria);
+                whereClause = this.BuildFilterClause(objectType, criteria);
             }
 
-            return this.BuildColumnQuery(objectType, text);
+            return this.BuildColumnQuery(objectType, whereClause);
         }
 
         public override string BuildObjectStatementByName(ObjectType objectType, string schema, string name)
         {
             IdentifierHelper.Normalize(ref schema);
             IdentifierHelper.Normalize(ref name);
-            string text = this.BuildNameClause(objectType, schema, name);
-            if (text == null)
+            string whereClause = this.BuildNameClause(objectType, schema, name);
+            if (whereClause == null)
             {
                 return null;
             }
 
-            return this.BuildColumnQuery(objectType, text);
+            return this.BuildColumnQuery(objectType, whereClause);
         }
 
         private string BuildColumnQuery(ObjectType objectType, string filter)
@@ -489,18 +489,18 @@ namespace IBM.Data.Tools.Commands
 
         public override string BuildRoutineSourceStatement(ObjectType objectType, string schema, string name)
         {
-            string text = null;
+            string query = null;
             IdentifierHelper.Normalize(ref schema);
             IdentifierHelper.Normalize(ref name);
             switch (objectType)
             {
                 case ObjectType.Procedure:
                 case ObjectType.Function:
-                    text = "select ROUTINE_DEFINITION as text from QSYS2.SYSROUTINES where ROUTINE_NAME = '" + EscapeLiteral(name) + "' and ROUTINE_SCHEMA = '" + EscapeLiteral(schema) + "'";
+                    query = "select ROUTINE_DEFINITION as text from QSYS2.SYSROUTINES where ROUTINE_NAME = '" + EscapeLiteral(name) + "' and ROUTINE_SCHEMA = '" + EscapeLiteral(schema) + "'";
                     break;
             }
 
-            return text;
+            return query;
         }
 
         public override string BuildSetSchemaStatement(string schema)

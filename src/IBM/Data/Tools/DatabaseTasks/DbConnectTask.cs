@@ -223,19 +223,7 @@ namespace IBM.Data.Tools.DatabaseTasks
             {
                 for (int index = 0; index < db2exception.Errors.Count; index++)
                 {
-                    string[] parts = new string[11];
-                    parts[0] = index.ToString();
-                    parts[1] = ": ";
-                    parts[2] = CNLS.loadString("GeneralError");
-                    parts[3] = ": ";
-                    parts[4] = db2exception.Errors[index].Message;
-                    parts[5] = ": ";
-                    parts[6] = db2exception.Errors[index].NativeError.ToString();
-                    parts[7] = ": ";
-                    parts[8] = db2exception.Errors[index].Source;
-                    parts[9] = ": ";
-                    parts[10] = db2exception.Errors[index].SQLState;
-                    this.AddMessage(string.Concat(parts));
+                    this.AddMessage(index.ToString() + ": " + CNLS.loadString("GeneralError") + ": " + db2exception.Errors[index].Message + ": " + db2exception.Errors[index].NativeError.ToString() + ": " + db2exception.Errors[index].Source + ": " + db2exception.Errors[index].SQLState);
                 }
                 base.completionCode = 2;
                 base.Complete(2);
@@ -282,7 +270,7 @@ namespace IBM.Data.Tools.DatabaseTasks
                 errorMessage = "";
                 for (int index = 0; index < db2exception.Errors.Count; index++)
                 {
-                    errorMessage = string.Concat(new string[] { errorMessage, index.ToString(), ": ", CNLS.loadString("GeneralError"), ": ", db2exception.Errors[index].Message, ": ", db2exception.Errors[index].NativeError.ToString(), ": ", db2exception.Errors[index].Source, ": ", db2exception.Errors[index].SQLState });
+                    errorMessage = errorMessage + index.ToString() + ": " + CNLS.loadString("GeneralError") + ": " + db2exception.Errors[index].Message + ": " + db2exception.Errors[index].NativeError.ToString() + ": " + db2exception.Errors[index].Source + ": " + db2exception.Errors[index].SQLState;
                 }
                 base.completionCode = 2;
                 base.Complete(2);
