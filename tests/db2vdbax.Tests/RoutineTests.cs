@@ -116,6 +116,11 @@ CREATE OR REPLACE FUNCTION rt_repeat(n integer, word varchar) RETURNS varchar
 			Assert.Equal(2, recorder.Code);
 			Assert.Contains(error, recorder.AllMessages());
 			Assert.Equal("", Log());
+
+			Recorder sync = new Recorder();
+			new TaskDbAccess().CreateConnectTask(name, type, new ScriptSettings(null, null, parms, DbCommitRollback.Commit),
+				sync, null, TestServer.Options()).RunSync();
+			Assert.Contains(error, sync.AllMessages());
 		}
 
 		private static XmlNode ConnectionNode(string attributes)

@@ -59,6 +59,14 @@ namespace IBM.Data.Tools.Tests
 			Assert.Equal(failed, recorder.AllMessages().Contains("42P01"));
 		}
 
+		[Fact]
+		public void OptionsCommentThatIsNotWellFormedIsReported()
+		{
+			Recorder recorder = Run("--<ScriptOptions statementSeparator=\"@\" errors=off/>\nVALUES 'before'", null, "");
+
+			Assert.Contains("An error occurred: 'off'", recorder.AllMessages());
+		}
+
 		[Theory]
 		[InlineData("")]
 		[InlineData(Zos)]

@@ -176,13 +176,17 @@ namespace IBM.Data.Tools.Tests
 		}
 
 		[Fact]
-		public void ExternalCommandRunsAndOneThatCannotStartFails()
+		public void ExternalCommandRunsAndOneThatCannotStartEndsWithAnErrorOrIsNotGivenFails()
 		{
 			string file = Path.Combine(Path.GetTempPath(), "db2vdbax_touched_" + Guid.NewGuid().ToString("N"));
 			Recorder ran = new Recorder();
 			TestServer.Run(new TaskDbAccess().CreateNamedTask("touch", file, ran, null));
 			Recorder failed = new Recorder();
 			TestServer.Run(new TaskDbAccess().CreateNamedTask("/no/such/command", "x", failed, null));
+			Recorder exited = new Recorder();
+			TestServer.Run(new TaskDbAccess().CreateNamedTask("false", "x", exited, null));
+			Recorder missing = new Recorder();
+			TestServer.Run(new TaskDbAccess().CreateNamedTask("true", "", missing, null));
 			Recorder talkative = new Recorder();
 			TaskManager manager = new TaskManager();
 			manager.AddTask(new TaskDbAccess().CreateNamedTask("seq", "1 200000", talkative, null));
@@ -196,6 +200,9 @@ namespace IBM.Data.Tools.Tests
 			File.Delete(file);
 			Assert.Equal(2, failed.Code);
 			Assert.Contains("/no/such/command", failed.AllMessages());
+			Assert.Equal(2, exited.Code);
+			Assert.Contains("exit code 1", exited.AllMessages());
+			Assert.Equal(2, missing.Code);
 		}
 
 		[Fact]

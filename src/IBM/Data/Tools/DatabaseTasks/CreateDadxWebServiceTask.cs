@@ -471,11 +471,23 @@ public class ExternalCommandTask : DbTask
                     si.ErrorDialog = false;
                     si.RedirectStandardOutput = true;
                     si.CreateNoWindow = true;
-                    Process proc = Process.Start(si);
+                    using Process proc = Process.Start(si);
 
                     proc.StandardOutput.ReadToEnd();
                     proc.WaitForExit(); 
+                    if (proc.ExitCode != 0)
+                    {
+                        errorMessage = CNLS.loadString("CommandFailed", new string[] { cmdName, proc.ExitCode.ToString() });
+                    }
 				}
+				else
+				{
+					errorMessage = CNLS.loadString("CommandMissing");
+				}
+			}
+			else
+			{
+				errorMessage = CNLS.loadString("CommandMissing");
 			}
 
 		}

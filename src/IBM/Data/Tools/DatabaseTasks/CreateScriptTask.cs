@@ -229,6 +229,7 @@ namespace IBM.Data.Tools.DatabaseTasks {
   									 NameFormatter.RemoveQuotes(uniqueName)};
 
 			output=null;
+			process=null;
 			dataSet=null;
 			messages=null;
 
@@ -301,6 +302,13 @@ namespace IBM.Data.Tools.DatabaseTasks {
 			{
 				string[] arguments = new String[] { ex.Message };
 				messages=CNLS.loadString("GeneralErrorWindow",arguments);								
+			}
+			finally
+			{
+				if(process!=null)
+				{
+					process.Dispose();
+				}
 			}
 
 			return dataSet;

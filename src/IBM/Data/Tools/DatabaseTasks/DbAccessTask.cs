@@ -221,8 +221,9 @@ namespace IBM.Data.Tools.DatabaseTasks
                     }
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                AddMessage(Common.CNLS.loadString("GeneralErrorWindow", new string[] { ex.Message }));
             }
 
             return;

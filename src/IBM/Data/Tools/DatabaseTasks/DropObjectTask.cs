@@ -248,6 +248,8 @@ namespace IBM.Data.Tools.DatabaseTasks
               }
               catch
               {
+                String[] msgArgs1 = { CNLS.loadString("ConnectionFailed") };
+                this.AddMessage(CNLS.loadString("GeneralErrorWindow", (msgArgs1)));
               }
             }
 

@@ -178,14 +178,24 @@ namespace IBM.Data.Tools.DatabaseTasks
                 this.completionCode = 1;
                 base.Complete(1);
             }
-            catch (DB2Exception)
+            catch (DB2Exception e)
             {
+                for (int i = 0; i < e.Errors.Count; i++)
+                {
+                    AddMessage(i + ": " + CNLS.loadString("GeneralError")
+                        + ": " + e.Errors[i].Message
+                        + ": " + e.Errors[i].NativeError
+                        + ": " + e.Errors[i].Source
+                        + ": " + e.Errors[i].SQLState
+                        );
+                }
                 base.CompleteTransaction(IBM.Data.Tools.Commands.DbCommitRollback.Rollback);
                 this.completionCode = 2;
                 base.Complete(2);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                AddMessage(CNLS.loadString("GeneralErrorWindow", new string[] { e.Message }));
                 base.CompleteTransaction(IBM.Data.Tools.Commands.DbCommitRollback.Rollback);
                 this.completionCode = 2;
                 base.Complete(2);
