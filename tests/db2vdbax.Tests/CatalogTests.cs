@@ -90,11 +90,11 @@ namespace IBM.Data.Tools.Tests
 		}
 
 		[Fact]
-		public void ListTaskKeepsTheTypeAndTheSystemSchemaExclusionOverAnOrFilter()
+		public void ListTaskKeepsTheTypeAndTheSystemSchemaExclusionOverAnOrFilterWithAnEmptyValue()
 		{
 			Primary primary = new Primary();
-			TestServer.Run(new TaskDbAccess().CreateScopeTask(ObjectType.Table, Filter("OR", true,
-				Item(FilterType.Name, "IN", "cat_t"), Item(FilterType.Name, "IN", "cat_v")), primary, null, TestServer.Options()));
+			TestServer.Run(new TaskDbAccess().CreateScopeTask(ObjectType.Table, Filter("OR", true, Item(FilterType.Name, "IN", "cat_t"),
+				Item(FilterType.Name, "IN", "cat_v", ""), Item(FilterType.Name, "contains", "")), primary, null, TestServer.Options()));
 
 			Assert.Equal(1, primary.Code);
 			Assert.Equal("CAT_T", Column(primary.ResultSets, "tabname"));
@@ -226,6 +226,24 @@ namespace IBM.Data.Tools.Tests
 			string parameters = builder.BuildObjectStatement(ObjectType.Procedure, filter);
 			Assert.Contains(" where ( PROCSCHEMA not like 'SYS%')", parameters);
 			Assert.DoesNotContain("LANGUAGE IN", parameters);
+		}
+
+		[Theory]
+		[InlineData("LUW", "IN ('B')")]
+		[InlineData("UDB390", "IN (' ','B')")]
+		[InlineData("AS400", "IN (' ','B')")]
+		public void ItemsWithoutOperatorOrValueAndEmptyValuesAddNoCondition(string platform, string inList)
+		{
+			Db2Connector builder = Builder(platform);
+			FilterCriteria languages = Filter(true, Item(FilterType.Language, "IN", "sql"), Item(FilterType.Language, "IN", "java"));
+			FilterCriteria filter = Filter(true, Item(FilterType.Name, null, "x"), Item(FilterType.Name, "contains", "a", "\"\""),
+				Item(FilterType.Name, "IN", "", " ", "b"), Item(FilterType.Name, "startswith", "\""), Item(FilterType.Language, "IN", "sql"));
+
+			Assert.Contains(" where ( ( PROCNAME like '%A%') AND  PROCNAME " + inList + " AND  LANGUAGE IN ('SQL')) AND  ( PROCSCHEMA not like 'SYS%')",
+				builder.BuildSelectStatement(ObjectType.Procedure, filter));
+			Assert.Contains(" where ( ( PROCNAME like '%A%') AND  PROCNAME " + inList + ") AND  ( PROCSCHEMA not like 'SYS%')",
+				builder.BuildObjectStatement(ObjectType.Procedure, filter));
+			Assert.Contains(" where ( PROCSCHEMA not like 'SYS%')", builder.BuildObjectStatement(ObjectType.Procedure, languages));
 		}
 
 		[Theory]

@@ -42,6 +42,10 @@ namespace IBM.Data.Tools.Commands
 			bool hasCondition = false;
 			foreach (IBM.Data.Tools.db2vcxml.FilterItem item in filter.GetItems())
 			{
+				if (!item.HasCondition(true))
+				{
+					continue;
+				}
 				if (hasCondition)
 				{
 					where = where + " " + filter.GetConjunction().ToString() + " ";
@@ -73,6 +77,10 @@ namespace IBM.Data.Tools.Commands
 					where += " (";
 					foreach (string entry in item.GetValues())
 					{
+						if (IBM.Data.Tools.db2vcxml.FilterItem.IsEmptyValue(entry, true))
+						{
+							continue;
+						}
 						if (hasValue)
 						{
 							where += ",";
@@ -94,7 +102,7 @@ namespace IBM.Data.Tools.Commands
 						{
 							value = value.ToUpper();
 						}
-						if (value.Length != 0 && !value.Equals(' '))
+						if (value.Length != 0 && !value.Equals(" "))
 						{
 							where = where + "'" + value.Replace("'", "''") + "'";
 						}
@@ -106,6 +114,10 @@ namespace IBM.Data.Tools.Commands
 					where += " (";
 					foreach (string entry in item.GetValues())
 					{
+						if (IBM.Data.Tools.db2vcxml.FilterItem.IsEmptyValue(entry, true))
+						{
+							continue;
+						}
 						if (hasValue)
 						{
 							where = where + " " + item.GetConjunction().ToString() + " ";
@@ -129,7 +141,7 @@ namespace IBM.Data.Tools.Commands
 						{
 							value = value.ToUpper();
 						}
-						if (value.Length != 0 && !value.Equals(' '))
+						if (value.Length != 0 && !value.Equals(" "))
 						{
 							where = where + "'%" + value.Replace("'", "''") + "%'";
 						}
@@ -141,6 +153,10 @@ namespace IBM.Data.Tools.Commands
 					where += " (";
 					foreach (string entry in item.GetValues())
 					{
+						if (IBM.Data.Tools.db2vcxml.FilterItem.IsEmptyValue(entry, true))
+						{
+							continue;
+						}
 						if (hasValue)
 						{
 							where = where + " " + item.GetConjunction().ToString() + " ";
@@ -171,7 +187,7 @@ namespace IBM.Data.Tools.Commands
 						{
 							value = value.ToUpper();
 						}
-						if (value.Length != 0 && !value.Equals(' '))
+						if (value.Length != 0 && !value.Equals(" "))
 						{
 							where = where + "'%" + value.Replace("'", "''") + "'";
 						}
@@ -183,6 +199,10 @@ namespace IBM.Data.Tools.Commands
 					where += " (";
 					foreach (string entry in item.GetValues())
 					{
+						if (IBM.Data.Tools.db2vcxml.FilterItem.IsEmptyValue(entry, true))
+						{
+							continue;
+						}
 						if (hasValue)
 						{
 							where = where + " " + item.GetConjunction().ToString() + " ";
@@ -206,7 +226,7 @@ namespace IBM.Data.Tools.Commands
 						{
 							value = value.ToUpper();
 						}
-						if (value.Length != 0 && !value.Equals(' '))
+						if (value.Length != 0 && !value.Equals(" "))
 						{
 							where = where + "'" + value.Replace("'", "''") + "%'";
 						}
@@ -222,7 +242,7 @@ namespace IBM.Data.Tools.Commands
 			{
 				return where;
 			}
-			if (filter.GetItems().Count != 0)
+			if (hasCondition)
 			{
 				where = where + " AND ";
 			}
@@ -290,6 +310,10 @@ namespace IBM.Data.Tools.Commands
 				{
 					continue;
 				}
+				if (!item.HasCondition(true))
+				{
+					continue;
+				}
 				if (hasCondition)
 				{
 					where = where + " " + filter.GetConjunction().ToString() + " ";
@@ -320,6 +344,10 @@ namespace IBM.Data.Tools.Commands
 					where += " (";
 					foreach (string entry in item.GetValues())
 					{
+						if (IBM.Data.Tools.db2vcxml.FilterItem.IsEmptyValue(entry, true))
+						{
+							continue;
+						}
 						if (hasValue)
 						{
 							where += ",";
@@ -341,7 +369,7 @@ namespace IBM.Data.Tools.Commands
 						{
 							value = value.ToUpper();
 						}
-						if (value.Length != 0 && !value.Equals(' '))
+						if (value.Length != 0 && !value.Equals(" "))
 						{
 							where = where + "'" + value.Replace("'", "''") + "'";
 						}
@@ -353,6 +381,10 @@ namespace IBM.Data.Tools.Commands
 					where += " (";
 					foreach (string entry in item.GetValues())
 					{
+						if (IBM.Data.Tools.db2vcxml.FilterItem.IsEmptyValue(entry, true))
+						{
+							continue;
+						}
 						if (hasValue)
 						{
 							where = where + " " + item.GetConjunction().ToString() + " ";
@@ -376,7 +408,7 @@ namespace IBM.Data.Tools.Commands
 						{
 							value = value.ToUpper();
 						}
-						if (value.Length != 0 && !value.Equals(' '))
+						if (value.Length != 0 && !value.Equals(" "))
 						{
 							where = where + "'%" + value.Replace("'", "''") + "%'";
 						}
@@ -388,6 +420,10 @@ namespace IBM.Data.Tools.Commands
 					where += " (";
 					foreach (string entry in item.GetValues())
 					{
+						if (IBM.Data.Tools.db2vcxml.FilterItem.IsEmptyValue(entry, true))
+						{
+							continue;
+						}
 						if (hasValue)
 						{
 							where = where + " " + item.GetConjunction().ToString() + " ";
@@ -418,7 +454,7 @@ namespace IBM.Data.Tools.Commands
 						{
 							value = value.ToUpper();
 						}
-						if (value.Length != 0 && !value.Equals(' '))
+						if (value.Length != 0 && !value.Equals(" "))
 						{
 							where = where + "'%" + value.Replace("'", "''") + "'";
 						}
@@ -430,6 +466,10 @@ namespace IBM.Data.Tools.Commands
 					where += " (";
 					foreach (string entry in item.GetValues())
 					{
+						if (IBM.Data.Tools.db2vcxml.FilterItem.IsEmptyValue(entry, true))
+						{
+							continue;
+						}
 						if (hasValue)
 						{
 							where = where + " " + item.GetConjunction().ToString() + " ";
@@ -453,7 +493,7 @@ namespace IBM.Data.Tools.Commands
 						{
 							value = value.ToUpper();
 						}
-						if (value.Length != 0 && !value.Equals(' '))
+						if (value.Length != 0 && !value.Equals(" "))
 						{
 							where = where + "'" + value.Replace("'", "''") + "%'";
 						}

@@ -56,6 +56,10 @@ namespace IBM.Data.Tools.Commands
 			hasCondition = false;
 			foreach (FilterItem item in criteria.GetItems())
 			{
+				if (!item.HasCondition(false))
+				{
+					continue;
+				}
 				if (hasCondition)
 				{
 					clause = clause + " " + criteria.GetConjunction().ToString() + " ";
@@ -91,6 +95,10 @@ namespace IBM.Data.Tools.Commands
 					clause += " (";
 					foreach (string raw in item.GetValues())
 					{
+						if (FilterItem.IsEmptyValue(raw, false))
+						{
+							continue;
+						}
 						if (separated)
 						{
 							clause += ",";
@@ -126,6 +134,10 @@ namespace IBM.Data.Tools.Commands
 					clause += " (";
 					foreach (string raw in item.GetValues())
 					{
+						if (FilterItem.IsEmptyValue(raw, false))
+						{
+							continue;
+						}
 						if (separated)
 						{
 							clause = clause + " " + item.GetConjunction().ToString() + " ";
@@ -163,6 +175,10 @@ namespace IBM.Data.Tools.Commands
 					separated = false;
 					foreach (string raw in item.GetValues())
 					{
+						if (FilterItem.IsEmptyValue(raw, false))
+						{
+							continue;
+						}
 						if (separated)
 						{
 							clause = clause + " " + item.GetConjunction().ToString() + " ";
@@ -200,6 +216,10 @@ namespace IBM.Data.Tools.Commands
 					separated = false;
 					foreach (string raw in item.GetValues())
 					{
+						if (FilterItem.IsEmptyValue(raw, false))
+						{
+							continue;
+						}
 						if (separated)
 						{
 							clause = clause + " " + item.GetConjunction().ToString() + " ";
@@ -238,7 +258,7 @@ namespace IBM.Data.Tools.Commands
 			}
 			if (criteria.ExcludeSystemSchemas())
 			{
-				if (criteria.GetItems().Count != 0)
+				if (hasCondition)
 				{
 					clause = clause + " AND ";
 				}
@@ -307,6 +327,10 @@ namespace IBM.Data.Tools.Commands
 				{
 					continue;
 				}
+				if (!item.HasCondition(false))
+				{
+					continue;
+				}
 				if (hasCondition)
 				{
 					clause = clause + " " + criteria.GetConjunction().ToString() + " ";
@@ -342,6 +366,10 @@ namespace IBM.Data.Tools.Commands
 					clause += " (";
 					foreach (string raw in item.GetValues())
 					{
+						if (FilterItem.IsEmptyValue(raw, false))
+						{
+							continue;
+						}
 						if (separated)
 						{
 							clause += ",";
@@ -377,6 +405,10 @@ namespace IBM.Data.Tools.Commands
 					clause += " (";
 					foreach (string raw in item.GetValues())
 					{
+						if (FilterItem.IsEmptyValue(raw, false))
+						{
+							continue;
+						}
 						if (separated)
 						{
 							clause = clause + " " + item.GetConjunction().ToString() + " ";
@@ -414,6 +446,10 @@ namespace IBM.Data.Tools.Commands
 					separated = false;
 					foreach (string raw in item.GetValues())
 					{
+						if (FilterItem.IsEmptyValue(raw, false))
+						{
+							continue;
+						}
 						if (separated)
 						{
 							clause = clause + " " + item.GetConjunction().ToString() + " ";
@@ -451,6 +487,10 @@ namespace IBM.Data.Tools.Commands
 					separated = false;
 					foreach (string raw in item.GetValues())
 					{
+						if (FilterItem.IsEmptyValue(raw, false))
+						{
+							continue;
+						}
 						if (separated)
 						{
 							clause = clause + " " + item.GetConjunction().ToString() + " ";
@@ -489,8 +529,7 @@ namespace IBM.Data.Tools.Commands
 			}
 			if (criteria.ExcludeSystemSchemas())
 			{
-				if (criteria.GetItems().Count == 0
-					|| (criteria.GetItems().Count == 1 && ((FilterItem)criteria.GetItems()[0]).GetFilterType() == FilterType.Language))
+				if (!hasCondition)
 				{
 					clause = "where";
 				}

@@ -50,6 +50,11 @@ namespace IBM.Data.Tools.Commands
             bool hasCondition = false;
             foreach (FilterItem item in criteria.GetItems())
             {
+                if (!item.HasCondition(false))
+                {
+                    continue;
+                }
+
                 if (hasCondition)
                 {
                     clause = clause + " " + criteria.GetConjunction() + " ";
@@ -118,6 +123,11 @@ namespace IBM.Data.Tools.Commands
             foreach (FilterItem item in criteria.GetItems())
             {
                 if (item.GetFilterType() == FilterType.Language)
+                {
+                    continue;
+                }
+
+                if (!item.HasCondition(false))
                 {
                     continue;
                 }
@@ -195,6 +205,11 @@ namespace IBM.Data.Tools.Commands
             bool separator = false;
             foreach (string current in item.GetValues())
             {
+                if (FilterItem.IsEmptyValue(current, false))
+                {
+                    continue;
+                }
+
                 if (separator)
                 {
                     clause += ",";
@@ -221,6 +236,11 @@ namespace IBM.Data.Tools.Commands
             bool separator = false;
             foreach (string current in item.GetValues())
             {
+                if (FilterItem.IsEmptyValue(current, false))
+                {
+                    continue;
+                }
+
                 if (separator)
                 {
                     clause = clause + " " + item.GetConjunction() + " ";

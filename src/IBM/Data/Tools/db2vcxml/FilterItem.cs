@@ -44,5 +44,37 @@ namespace IBM.Data.Tools.db2vcxml
 		{
 			return conjunction;
 		}
+
+		/// <summary>
+		/// True for a value that is empty, or only a blank where blankIsEmpty, once its surrounding double
+		/// quotes are removed: such a value adds nothing to a query's condition.
+		/// </summary>
+		public static bool IsEmptyValue(string value, bool blankIsEmpty)
+		{
+			if (value.Length != 0 && value[0] == '"' && value[value.Length - 1] == '"')
+			{
+				value = (value.Length > 1) ? value.Substring(1, value.Length - 2) : "";
+			}
+			return value.Length == 0 || (blankIsEmpty && value == " ");
+		}
+
+		/// <summary>
+		/// True when the item adds a condition to a query: it has an operator and a value that is not empty.
+		/// </summary>
+		public bool HasCondition(bool blankIsEmpty)
+		{
+			if (op == null)
+			{
+				return false;
+			}
+			foreach (string value in values)
+			{
+				if (!IsEmptyValue(value, blankIsEmpty))
+				{
+					return true;
+				}
+			}
+			return false;
+		}
 	}
 }
