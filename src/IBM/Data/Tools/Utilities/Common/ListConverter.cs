@@ -8,7 +8,8 @@ namespace IBM.Data.Tools.Utilities.Common
 	public class ListConverter
 	{
 		/// <summary>
-		/// The list as a DataSet: one table, a row an item, a column for each public property of the items.
+		/// The list as a DataSet: one table, a row an item, a column for each public property of the items
+		/// that takes no index.
 		/// </summary>
 		public static DataSet ToDataSet(IList list)
 		{
@@ -21,7 +22,8 @@ namespace IBM.Data.Tools.Utilities.Common
 			{
 				if (properties == null)
 				{
-					properties = item.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance);
+					properties = Array.FindAll(item.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance),
+						property => property.GetIndexParameters().Length == 0);
 					foreach (PropertyInfo property in properties)
 						table.Columns.Add(property.Name, typeof(string));
 				}
