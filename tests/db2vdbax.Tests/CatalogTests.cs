@@ -11,17 +11,17 @@ using Xunit;
 namespace IBM.Data.Tools.Tests
 {
 	/// <summary>
-	/// A table, a view, an index, a trigger, a procedure and two functions that a script gives the database.
+	/// Two tables, a view, an index, a trigger, a procedure and two functions that a script gives the database.
 	/// </summary>
 	public class CatalogObjects : IDisposable
 	{
 		private const string Drop = "--<ScriptOptions statementSeparator=\"@\"/>\nDROP TABLE IF EXISTS CAT_T CASCADE@"
-			+ "DROP FUNCTION IF EXISTS TRG_FN@DROP PROCEDURE IF EXISTS CAT_P@DROP FUNCTION IF EXISTS CAT_F@";
+			+ "DROP FUNCTION IF EXISTS TRG_FN@DROP PROCEDURE IF EXISTS CAT_P@DROP FUNCTION IF EXISTS CAT_F@DROP TABLE IF EXISTS \"O'T\"@";
 
 		public CatalogObjects()
 		{
 			Assert.Equal(1, Run(Drop + "CREATE TABLE CAT_T (ID INTEGER PRIMARY KEY, NAME VARCHAR(20))@"
-				+ "CREATE VIEW CAT_V AS SELECT ID FROM CAT_T@CREATE INDEX CAT_I ON CAT_T (NAME)@"
+				+ "CREATE VIEW CAT_V AS SELECT ID FROM CAT_T@CREATE INDEX CAT_I ON CAT_T (NAME)@CREATE TABLE \"O'T\" (A INT)@"
 				+ "CREATE FUNCTION TRG_FN() RETURNS TRIGGER LANGUAGE PLPGSQL AS $$ BEGIN RETURN NEW; END $$@"
 				+ "CREATE TRIGGER CAT_TR BEFORE INSERT ON CAT_T FOR EACH ROW EXECUTE FUNCTION TRG_FN()@"
 				+ "CREATE PROCEDURE CAT_P(IN A INTEGER, INOUT B INTEGER) LANGUAGE PLPGSQL AS $$ BEGIN B := A + 1; END $$@"
@@ -137,6 +137,7 @@ namespace IBM.Data.Tools.Tests
 
 		[Theory]
 		[InlineData(ObjectType.Table, "cat_t", "tabname")]
+		[InlineData(ObjectType.Table, "\"O'T\"", "tabname")]
 		[InlineData(ObjectType.Procedure, "CAT_P", "procname")]
 		[InlineData(ObjectType.Function, "\"CAT_F\"", "funcname")]
 		public void RetrievalTaskFindsOneObjectBySchemaAndName(ObjectType type, string name, string column)

@@ -660,8 +660,8 @@ namespace IBM.Data.Tools.Commands
 				schemaColumn = "SCHEMANAME";
 				break;
 			}
-			where = where + " " + schemaColumn + "='" + schema + "'";
-			where = where + " AND " + nameColumn + "='" + name + "'";
+			where = where + " " + schemaColumn + "='" + (schema ?? "").Replace("'", "''") + "'";
+			where = where + " AND " + nameColumn + "='" + (name ?? "").Replace("'", "''") + "'";
 			return where;
 		}
 		public override string BuildObjectStatement(IBM.Data.Tools.db2vcxml.ObjectType objectType, IBM.Data.Tools.db2vcxml.FilterCriteria filter)
@@ -723,10 +723,10 @@ namespace IBM.Data.Tools.Commands
 			switch (objectType)
 			{
 			case IBM.Data.Tools.db2vcxml.ObjectType.Procedure:
-				query = "select text from syscat.routines where specificname = '" + name + "' and routineschema = '" + schema + "'";
+				query = "select text from syscat.routines where specificname = '" + (name ?? "").Replace("'", "''") + "' and routineschema = '" + (schema ?? "").Replace("'", "''") + "'";
 				break;
 			case IBM.Data.Tools.db2vcxml.ObjectType.Function:
-				query = "select text from syscat.routines where specificname = '" + name + "' and routineschema = '" + schema + "'";
+				query = "select text from syscat.routines where specificname = '" + (name ?? "").Replace("'", "''") + "' and routineschema = '" + (schema ?? "").Replace("'", "''") + "'";
 				break;
 			}
 			return query;

@@ -789,7 +789,7 @@ namespace IBM.Data.Tools.Commands
 		{
 			if (NameValidator.IsValid(sqlId))
 			{
-				return "set current sqlid = '" + sqlId + "'";
+				return "set current sqlid = '" + sqlId.Replace("'", "''") + "'";
 			}
 			return null;
 		}
