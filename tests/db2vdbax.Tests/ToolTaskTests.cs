@@ -206,7 +206,7 @@ namespace IBM.Data.Tools.Tests
 		}
 
 		[Fact]
-		public void BatchToolOutputComesBackAsOneCell()
+		public void BatchToolOutputComesBackAsOneCellAndACallWithoutArgumentsSaysWhy()
 		{
 			string file = Path.GetTempFileName();
 			File.WriteAllText(file, "SELECT UPPER('batch') AS WORD, 6 * 7 AS ANSWER;\n");
@@ -218,6 +218,12 @@ namespace IBM.Data.Tools.Tests
 			Assert.Equal(1, recorder.Code);
 			string output = (string)Assert.Single(recorder.Rows("SCRIPT").Cast<DataRow>())["SCRIPT"];
 			Assert.Matches(@"BATCH\s*\|\s*42", output);
+
+			Recorder noArguments = new Recorder();
+			TestServer.Run(new TaskDbAccess().CreateTableTaskWithColumns(ObjectType.Table, "DB2ADMIN", "T1", noArguments, null,
+				TestServer.Options(), "db2batch", "", "SCRIPT"));
+			Assert.Equal(2, noArguments.Code);
+			Assert.Equal("No command or no arguments were given.", Assert.Single(noArguments.Messages));
 		}
 
 		[Fact]

@@ -241,11 +241,13 @@ namespace IBM.Data.Tools.DatabaseTasks {
 
 				if(!NameValidator.IsValid(cmdName))
 				{
+					messages=CNLS.loadString("CommandMissing");
 					return dataSet;
 				}
 
 				if(!NameValidator.IsValid(cmdArgs))
 				{
+					messages=CNLS.loadString("CommandMissing");
 					return dataSet;
 				}
 
